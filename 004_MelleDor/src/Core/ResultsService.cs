@@ -1,7 +1,6 @@
 using MelleDor.Core.Model;
 using MelleDor.Core.Utils.Web;
 using Newtonsoft.Json;
-using Syncfusion.SfChart.XForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

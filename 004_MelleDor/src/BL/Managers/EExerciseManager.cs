@@ -4,7 +4,6 @@ using System.Linq;
 
 using MelleDor.Core;
 using MelleDor.Core.Model;
-using MelleDor.Core.Model.Enums;
 using MelleDor.Core.Utils.Web;
 using MelleDor.DAL;
 

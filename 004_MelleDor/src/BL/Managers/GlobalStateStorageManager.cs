@@ -64,8 +64,7 @@ namespace MelleDor.BL.Managers
         public static void Remove(GlobalStateStorage item)
         {
             lock (locker) {
-                // Only the stored row is deleted; the cached entry stays, so Get keeps returning
-                // the removed item until the process restarts.
+                Cache.Remove(item.Id);
                 GlobalStateStorageRepository.Delete(item.Id);
             }
         }

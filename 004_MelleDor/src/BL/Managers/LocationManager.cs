@@ -24,8 +24,7 @@ namespace MelleDor.BL.Managers
         /// <returns>Returns all Location objects found for the given account.</returns>
         public static IList<Location> GetAll()
         {
-			// Calls itself with nothing to stop it, so calling it never returns normally.
-			return GetAll ();
+			return new List<Location>(LocationRepository.GetAll());
         }
 
         /// <param name="item">The Location object to save.</param>

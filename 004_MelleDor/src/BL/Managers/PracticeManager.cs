@@ -27,11 +27,8 @@ namespace MelleDor.BL.Managers
                     }
                 }
             }
-            // The fallback runs outside the lock, and a null result is also added to the cache.
+            // The fallback reads the repository only; the cache is filled whole by GetAll.
             var practice2 = PracticeRepository.Get(id);
-            if (!cache.Contains(practice2)) {
-                cache.Add(practice2);
-            }
             return practice2;
 
         }

@@ -44,9 +44,7 @@ namespace MelleDor.BL.Managers
             byte[] data = item.GetData ();
             if (data != null) 
             {
-                // OpenOrCreate does not truncate, so writing 10 bytes over an existing 50-byte
-                // file leaves the last 40 old bytes in place.
-                using (FileStream writer = new FileStream (item.FullFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read))
+                using (FileStream writer = new FileStream (item.FullFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
                 {
                     writer.Write (data, 0, data.Length);
                     writer.Close ();
