@@ -1,6 +1,7 @@
-// Stand-in of the Android host: where the phone keeps the app's data (SQLite file, shared preferences, file cache).
+// Stand-in of the Android host: the phone's settings (data, resources and assets folders, locale, version), set by the host program or a test.
 using System;
 using System.IO;
+using System.Xml.Linq;
 
 namespace Android.StandIn
 {
@@ -25,6 +26,46 @@ namespace Android.StandIn
 				Directory.CreateDirectory(value);
 				dataFolder = value;
 			}
+		}
+
+		/// <summary>The app's Android resources folder (layout/, values/, drawable/, raw/), e.g. 003_MelleDor/Resources.</summary>
+		public static string ResourcesFolder { get; set; }
+
+		/// <summary>The app's assets folder (Assets.Open reads here), e.g. 003_MelleDor/Assets.</summary>
+		public static string AssetsFolder { get; set; }
+
+		/// <summary>The app's generated resource class (e.g. typeof(MelleDor.Resource)) with nested Id, Layout, String ... classes.</summary>
+		public static Type ResourceClass { get; set; }
+
+		/// <summary>The phone's locale (Java.Util.Locale.Default).</summary>
+		public static string Language { get; set; } = "nl";
+		public static string Country { get; set; } = "NL";
+
+		/// <summary>The Android API level the phone plays (29 = Android 10).</summary>
+		public static int SdkInt { get; set; } = 29;
+
+		public static string PackageName { get; set; } = "nl.melledor.app";
+		public static string VersionName { get; set; } = "1.0";
+
+		/// <summary>Write Android.Util.Log lines to stderr.</summary>
+		public static bool Logcat { get; set; }
+
+		/// <summary>Whether Google Play services are installed (they are not on the stand-in by default).</summary>
+		public static bool PlayServices { get; set; }
+
+		/// <summary>The last known location the phone reports, or null for none.</summary>
+		public static (double latitude, double longitude)? Location { get; set; }
+
+		/// <summary>Whether a permission request is granted (the user taps "allow").</summary>
+		public static bool GrantPermissions { get; set; } = true;
+
+		/// <summary>Takes package name and version name from an AndroidManifest.xml.</summary>
+		public static void ReadManifest(string manifestFile)
+		{
+			XNamespace android = "http://schemas.android.com/apk/res/android";
+			var root = XDocument.Load(manifestFile).Root;
+			PackageName = (string)root.Attribute("package") ?? PackageName;
+			VersionName = (string)root.Attribute(android + "versionName") ?? VersionName;
 		}
 	}
 }
