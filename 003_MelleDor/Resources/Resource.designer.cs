@@ -449,6 +449,9 @@ namespace MelleDor
 			public const int webView1 = 0x7f0b0159;
 			public const int WebViewHtmlContent = 0x7f0b015a;
 			public const int year = 0x7f0b015b;
+			public const int video_status = 0x7f0b015c;
+			public const int video_view = 0x7f0b015d;
+			public const int video_hangup = 0x7f0b015e;
 		}
 
 		public partial class Layout
@@ -505,6 +508,7 @@ namespace MelleDor
 			public const int view_menu_divider = 0x7f0d0031;
 			public const int view_menu_item = 0x7f0d0032;
 			public const int view_menu_separator = 0x7f0d0033;
+			public const int video_call = 0x7f0d0034;
 		}
 
 		public partial class Mipmap

@@ -7,7 +7,6 @@ using Android.Widget;
 using Android.Webkit;
 using Java.Util;
 using MelleDor.Core;
-using Rg.Plugins.Popup.Extensions;
 using MelleDor.Net;
 using Newtonsoft.Json;
 using MelleDor.Adapters;

@@ -17,15 +17,12 @@ using System;
 using Java.IO;
 using Android.Views;
 using MelleDor.Adapters;
-using MelleDor.Model;
 using MelleDor.BL.Managers;
 using Android.Content;
 using Android.Text;
-using Android.Text.Style;
 using static Android.Views.View;
 using MelleDor.Core.BusinessLayer;
 using MelleDor.Core.Pages;
-using Android.Hardware.Camera2;
 using Android.Provider;
 using Android.Util;
 using Android.Content.Res;
@@ -85,7 +82,7 @@ namespace MelleDor
             profileImage.SetImageResource(Resource.Drawable.logo_m2m);
             profileName.Text = account.UserName;
 
-            InitializeHeaderTitle(forceBackButton: false);
+            InitializeHeaderTitle(noClickEvents: false);
             if (AppConfig.Current.ShowAppTitle)
                 HeaderTitle = AppConfig.Current.AppTitle;
             else
@@ -216,7 +213,7 @@ namespace MelleDor
                 {
                     if (s == "contact")
                     {
-                        Contact.OpenContactOrContactLocation(this, practice, openContact: false, handleToast: true);
+                        Contact.OpenContactOrContactLocation(this, practice, finishCurrent: false, fromHome: true);
                         return;
                     }
                     if (s == "scan")
@@ -294,7 +291,7 @@ namespace MelleDor
             // Blocks this worker thread until the last known location arrives; it is started as a
             // long-running task for that reason. Without a last location a fixed coordinate is
             // used; both calls search a radius of 150000.
-            Location loc = m_fusedLocationClient.GetLastLocationAsync().GetAwaiter().GetResult();
+            Android.Locations.Location loc = m_fusedLocationClient.GetLastLocationAsync().GetAwaiter().GetResult();
             if (loc == null)
                 sync.GetPracticesNearby(52.1326, 5.2913, 150000);
             else
@@ -860,7 +857,7 @@ namespace MelleDor
 
             // Clearing EnteredPincode makes the lock screen ask for the pin again.
             StateReminder.EnteredPincode = false;
-            StartLockScreen(timeOut: true);
+            StartLockScreen(reopenAccountHome: true);
         }
 
         protected override void OnDestroy()

@@ -237,7 +237,7 @@ namespace MelleDor
                                     {
                                         image.SetImageDrawable(drawable);
                                     }
-                                }, fromCache: false, writeToCache: true, cacheKey: url);
+                                }, forceRequest: true, useCache: true, cacheKey: url);
                             }
                         }
 

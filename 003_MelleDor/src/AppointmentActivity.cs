@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
 using MelleDor.BL.Managers;
-using MelleDor.Core.Managers;
 using MelleDor.Core.Model;
 using Android.Graphics;
 using Android.Content;
@@ -15,7 +14,6 @@ using AndroidX.Core.Content;
 using MelleDor.Core;
 using MelleDor.Core.Utils.Web;
 using MelleDor.Core.Interfaces;
-using MelleDor.Droid.Adapters;
 using LorroTiaLocalization;
 using Exception = System.Exception;
 using Debug = System.Diagnostics.Debug;
@@ -77,7 +75,7 @@ namespace MelleDor
             buttonStartVideoCall = FindViewById<Button>(Resource.Id.start_video_call);
             buttonStartVideoCall.Click += ButtonStartVideoCall_Click;
 
-            InitializeHeaderTitle(applyIcomoonfont: false);
+            InitializeHeaderTitle(noClickEvents: false);
 
             if (secundaryButtonFromHeader != null)
                 secundaryButtonFromHeader.Visibility = ViewStates.Invisible;
@@ -230,7 +228,7 @@ namespace MelleDor
                             // Other failures pass without a message.
                             if (args.Object is JsonError)
                                 GaltatoToast.ShowToast(this, "Mislukt", ToastType.Error);
-                        }, AdvanchedWebClient.HttpMethod.Post, data,
+                        }, AdvanchedWebClient.HttpMethod.POST, data,
                         success202: true);
                 });
             });

@@ -250,7 +250,7 @@ namespace MelleDor
 
 			if (BaseContext?.ContentResolver != null)
 			{
-				var result = Settings.System.GetString(ContentResolver, "firebase.test.lab");
+				var result = Android.Provider.Settings.System.GetString(ContentResolver, "firebase.test.lab");
 				// A null setting counts as "false"; only a value equal to "true" ignoring case
 				// enables pre-launch test mode.
 				if ("true".Equals(result?.ToLowerInvariant() ?? "false"))
@@ -838,15 +838,14 @@ namespace MelleDor
 					return;
 				}
 
-				// A patient needs the Practitioner flag cleared off... rather: a patient account
-				// is refused unless the level includes Practitioner, and a practitioner unless it
-				// includes Patient, so each flag admits the opposite role.
-				if (!account.IsPractitioner && ((securityAttributes[0].Level & AccessLevel.Practitioner) != AccessLevel.Practitioner))
+				// A patient account is refused unless the level includes Patient, and a
+				// practitioner unless it includes Practitioner.
+				if (!account.IsPractitioner && ((securityAttributes[0].Level & AccessLevel.Patient) != AccessLevel.Patient))
 				{
 					hasAccess = false;
 					return;
 				}
-				else if (account.IsPractitioner && ((securityAttributes[0].Level & AccessLevel.Patient) != AccessLevel.Patient))
+				else if (account.IsPractitioner && ((securityAttributes[0].Level & AccessLevel.Practitioner) != AccessLevel.Practitioner))
 				{
 					hasAccess = false;
 				}
@@ -1626,6 +1625,8 @@ namespace MelleDor
 		}
 		#endregion
 		#region dialog methods
+
+		public void ShowSimpleAlert(string title, string description, string okbutton) => ShowSimpleAlert(title, description, okbutton, null, null);
 
 		public void ShowSimpleAlert(string title, string description, string okbutton, string cancelbutton, System.Action okAction)
 		{

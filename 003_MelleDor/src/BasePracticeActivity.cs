@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
-using Android.Media.Midi;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Content;
@@ -145,7 +144,7 @@ namespace MelleDor
                             // was.
                             if (imagePractice != null && args.Data != null && args.Data.Length > 0)
                             {
-                                using (var bm = Graphics.ReadBitmap(args.Data, disposeStreamAfterReading: false))
+                                using (var bm = Graphics.ReadBitmap(args.Data, resample: false))
                                 {
                                     try
                                     {
@@ -208,7 +207,7 @@ namespace MelleDor
                                     // empty byte array.
                                     if (imagePractice != null && args.Data != null)
                                     {
-                                        using (var bm = Graphics.ReadBitmap(args.Data, disposeStreamAfterReading: false))
+                                        using (var bm = Graphics.ReadBitmap(args.Data, resample: false))
                                         {
                                             imagePractice.SetImageBitmap(bm);
                                             imagePractice.Visibility = ViewStates.Visible;

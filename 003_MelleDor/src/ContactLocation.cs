@@ -10,7 +10,6 @@ using MelleDor.Core.Model;
 using LorroTiaLocalization;
 using MelleDor.Activities;
 using MelleDor.BL.Managers;
-using MelleDor.DL.API;
 using MelleDor.Helpers;
 using Android.Webkit;
 using Android.Widget;
@@ -20,7 +19,6 @@ using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 using Android.Graphics;
 using Android.Net;
-using Javax.Security.Auth;
 using Android.Graphics.Drawables;
 
 namespace MelleDor

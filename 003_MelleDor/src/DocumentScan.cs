@@ -14,7 +14,6 @@ using MelleDor.Core.Pages;
 using Xamarin.Forms.Platform.Android;
 using Android.Views;
 using MelleDor.Core;
-using MelleDor.Core.Structs;
 using MiriTia.Scanflow;
 using MelleDor.Core.Interfaces;
 using Java.IO;

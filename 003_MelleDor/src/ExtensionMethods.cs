@@ -7,7 +7,7 @@ using Android.Views.InputMethods;
 
 namespace MelleDor
 {
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
         /// <summary>
         /// Does nothing when there is no activity or no focused view, because the window token

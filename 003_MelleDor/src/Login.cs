@@ -16,7 +16,6 @@ using Android.App;
 using System.Collections.Generic;
 using Android.Content.PM;
 using Android.Graphics;
-using MelleDor.Droid;
 using LorroTiaLocalization;
 
 namespace MelleDor

@@ -12,7 +12,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using MelleDor;
-using MelleDor.Droid;
 using LorroTiaLocalization;
 
 namespace MelleDor

@@ -8,7 +8,6 @@ using Android.Net;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using MelleDor.Core;
 using MelleDor.Core.Model;

@@ -26,8 +26,8 @@ namespace MelleDor
     {
 	       ViewFlipper flipper;
 	       TextView profileName;
-	       EditText email;
-        EditText mobileNumber;
+	       protected EditText email;
+        protected EditText mobileNumber;
 	       /// <summary>
 	       /// Counts how many flipper pages have been advanced from the first, so the Back key can
 	       /// step back through pages before leaving the activity.
@@ -207,6 +207,12 @@ namespace MelleDor
             {
                 GaltatoToast.ShowToast(activity, TranslationManager.Translate("No network connection"));
             };
+            Request(service);
+        }
+
+        /// <summary>Asks for the verification key with the details entered.</summary>
+        protected virtual void Request(AuthenticationManager service)
+        {
             service.RequestVerificationKeyEmailMobile(email.Text, mobileNumber.Text);
         }
 

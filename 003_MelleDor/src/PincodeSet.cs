@@ -14,8 +14,6 @@ using MelleDor.Core;
 using LorroTiaLocalization;
 using MelleDor.BL.Managers;
 using System.Linq;
-using AndroidX.AppCompat.App;
-using ActionBar = AndroidX.AppCompat.App.ActionBar;
 
 namespace MelleDor
 {

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using MelleDor.BL.Managers;
 using MelleDor.Core;
-using MelleDor.Core.Localization;
 using MelleDor.Core.Model;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;

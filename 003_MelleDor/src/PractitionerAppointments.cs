@@ -170,7 +170,7 @@ namespace MelleDor
             selectPractitioner.Text = TranslationManager.Translate("Practitioners Select");
             selectPractitioner.TextSize = 13;
             selectPractitioner.Background = null;
-            selectPractitioner.SetTextColor(global::Android.Graphics.Color.ParseColor(Core.AppConfig.Current.GetHeaderFgColorRGB()));
+            selectPractitioner.SetTextColor(Core.AppConfig.Current.GetHeaderFgColorRGB());
 
             // A new handler is attached every time this method runs. If it runs more than once,
             // one tap opens the dialog once per call.

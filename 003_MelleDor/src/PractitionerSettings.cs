@@ -12,8 +12,6 @@ using Android.Widget;
 using MelleDor.BL.Managers;
 using MelleDor.Core;
 using MelleDor.Core.Model;
-using ZXing.Net.Mobile.Forms;
-using Environment = Android.OS.Environment;
 
 namespace MelleDor
 {

@@ -16,11 +16,9 @@ using System.Threading.Tasks;
 using MelleDor.Helpers;
 using MelleDor.BL.Managers;
 using static Android.Resource;
-using MelleDor.Core.Identity;
 using AndroidX.Core.Content;
 using LorroTiaLocalization;
 using Android.Graphics.Drawables;
-using Java.Util.Functions;
 
 namespace MelleDor
 {

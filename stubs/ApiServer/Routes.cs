@@ -34,6 +34,8 @@ namespace ApiServer
 
         void AddRoutes()
         {
+            AddAccountRoutes();
+
             // Programs and e-exercise programs: objects kept as stored, owned through "clientid".
             MapOwnedCollection("/program", "programs");
             MapOwnedCollection("/e-exercise-program", "eexercise_programs");

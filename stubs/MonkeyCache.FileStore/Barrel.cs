@@ -47,6 +47,18 @@ namespace MonkeyCache.FileStore
 		/// <summary>Whether the key's data is past its expiry (true when there is none).</summary>
 		public bool IsExpired(string key) => (Read(key)?.ExpiresUtc ?? DateTime.MinValue) <= DateTime.UtcNow;
 
+		/// <summary>Removes everything kept.</summary>
+		public void EmptyAll()
+		{
+			lock (locker)
+			{
+				if (Directory.Exists(Folder))
+				{
+					Directory.Delete(Folder, true);
+				}
+			}
+		}
+
 		static Entry Read(string key)
 		{
 			lock (locker)

@@ -1,5 +1,4 @@
 using Android.Widget;
-using MelleDor.Fragments;
 
 namespace MelleDor.Activities
 {
@@ -20,5 +19,6 @@ namespace MelleDor.Activities
         /// </summary>
         bool GetMenuButtonIsBack();
         void OpenMenu();
+        void OnBackPressed();
     }
 }

@@ -67,17 +67,17 @@ namespace MelleDor.Adapters {
 
             if (!initialized) {
                 line1.Click += (a, b) => {
-                    OpenLocation?.Invoke(line1, new Android.Widget.AdapterView.ItemClickEventArgs(parent, icon, (int)view.Tag, 0));
+                    OpenLocation?.Invoke(line1, new Android.Widget.AdapterView.ItemClickEventArgs((Android.Widget.AdapterView)parent, icon, (int)view.Tag, 0));
                 };
                 line2.Click += (a, b) => {
-                    OpenLocation?.Invoke(line2, new Android.Widget.AdapterView.ItemClickEventArgs(parent, icon, (int)view.Tag, 0));
+                    OpenLocation?.Invoke(line2, new Android.Widget.AdapterView.ItemClickEventArgs((Android.Widget.AdapterView)parent, icon, (int)view.Tag, 0));
                 };
                 view.Click += (a, b) => {
-                    OpenLocation?.Invoke(row2, new Android.Widget.AdapterView.ItemClickEventArgs(parent, icon, (int)view.Tag, 0));
+                    OpenLocation?.Invoke(row2, new Android.Widget.AdapterView.ItemClickEventArgs((Android.Widget.AdapterView)parent, icon, (int)view.Tag, 0));
                 };
 
                 icon.Click += (a, b) => {
-                    MakePhoneCall?.Invoke(icon, new Android.Widget.AdapterView.ItemClickEventArgs(parent, icon, (int)view.Tag, 0));
+                    MakePhoneCall?.Invoke(icon, new Android.Widget.AdapterView.ItemClickEventArgs((Android.Widget.AdapterView)parent, icon, (int)view.Tag, 0));
                 };
             } 
 

@@ -9,8 +9,6 @@ using Android.OS;
 using Android.Content;
 using MelleDor.Adapters;
 using MelleDor.Core.Model;
-using static AndroidX.Core.Text.ICUCompat;
-using GenericActivity;
 using LorroTiaLocalization;
 
 namespace MelleDor.Helpers
@@ -127,7 +125,7 @@ namespace MelleDor.Helpers
         /// Same flow as ShowClientDialog, with a caller-supplied title, translated button labels
         /// and any Tag type. T is used only by the cast on the OK path.
         /// </summary>
-        public static void ShowGenericPersonDialog<T> (Activity context, string title, List<GenericItem> items, DialogEventHandler resultCallback, DialogEventHandler noResultCallback)
+        public static void ShowGenericPersonDialog<T> (Activity context, string title, List<GenericItem> items, DialogEventHandler resultCallback, DialogEventHandler noResultCallback = null)
         {
             var dialog = new Dialog(context);
 

@@ -4,7 +4,7 @@ namespace MelleDor.Helpers
 {
 	public static class StringHelpers
 	{
-		public static string GetAppNameEndingWithApp(string title)
+		public static string GetAppNameEndingWithApp(this string title)
 		{
 			// Trailing whitespace is ignored: "Fysio App " is returned as is, and "Fysio" becomes
 			// "Fysio App".

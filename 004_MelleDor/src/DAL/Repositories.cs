@@ -20,12 +20,12 @@ namespace MelleDor.DAL
     public sealed class UnsynchronisedProgramRepository : AccountScopedRepository<UnsynchronisedProgram> { }
     public sealed class UnsynchronisedProgramResultRepository : AccountScopedRepository<UnsynchronisedProgramResult> { }
 
-    public sealed class ProgramResultRepository : AccountScopedRepository<ProgramResult>
+    public sealed class ProgramResultRepository : AccountScopedRepository<Core.Model.ProgramResult>
     {
         /// <summary>The account's results of one program.</summary>
-        public static IEnumerable<ProgramResult> GetAll(Account account, int programId)
+        public static IEnumerable<Core.Model.ProgramResult> GetAll(Account account, int programId)
         {
-            return GetAll(account, nameof(ProgramResult.ProgramId), programId);
+            return GetAll(account, nameof(Core.Model.ProgramResult.ProgramId), programId);
         }
     }
 }

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System.Net.Http;
 using Xamarin.Forms;
-using Syncfusion.SfChart.XForms;
 using Syncfusion.Licensing;
 
 namespace MelleDor.XForms

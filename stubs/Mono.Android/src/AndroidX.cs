@@ -124,6 +124,12 @@ namespace AndroidX.Fragment.App
 	{
 		public View View { get; internal set; }
 		public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState) => null;
+
+		/// <summary>Called once the view is in its container (the stand-in joins Android's view-created and attach steps).</summary>
+		public virtual void OnViewCreated(View view, Android.OS.Bundle savedInstanceState) { }
+
+		/// <summary>Called when the view leaves its container: the fragment is replaced or its activity is destroyed.</summary>
+		public virtual void OnDestroyView() { }
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -137,13 +143,30 @@ namespace AndroidX.Fragment.App
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
+		/// <summary>As on Android, a container the activity's views lack is an error.</summary>
 		internal void Replace(int containerViewId, Fragment fragment)
 		{
-			var container = activity.FindViewById<ViewGroup>(containerViewId);
-			if (Fragments.TryGetValue(containerViewId, out var old) && old.View != null) container?.RemoveView(old.View);
+			var container = activity.FindViewById(containerViewId) as ViewGroup
+				?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + containerViewId.ToString("x") + " (" + ResourceTable.IdName(containerViewId) + ") for fragment " + fragment.GetType().Name);
+			if (Fragments.TryGetValue(containerViewId, out var old)) Remove(container, old);
 			Fragments[containerViewId] = fragment;
 			fragment.View = fragment.OnCreateView(activity.LayoutInflater, container, null);
-			if (fragment.View != null) container?.AddView(fragment.View);
+			if (fragment.View != null) container.AddView(fragment.View);
+			fragment.OnViewCreated(fragment.View, null);
+		}
+
+		static void Remove(ViewGroup container, Fragment fragment)
+		{
+			if (fragment.View != null) container.RemoveView(fragment.View);
+			fragment.OnDestroyView();
+			fragment.View = null;
+		}
+
+		/// <summary>The activity is destroyed: every fragment's view goes.</summary>
+		internal void DestroyViews()
+		{
+			foreach (var f in Fragments.Values) f.OnDestroyView();
+			Fragments.Clear();
 		}
 	}
 
@@ -173,6 +196,12 @@ namespace AndroidX.Fragment.App
 		FragmentManager supportFragmentManager;
 
 		public FragmentManager SupportFragmentManager => supportFragmentManager ??= new FragmentManager(this);
+
+		protected internal override void OnDestroy()
+		{
+			supportFragmentManager?.DestroyViews();
+			base.OnDestroy();
+		}
 	}
 }
 

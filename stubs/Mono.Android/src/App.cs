@@ -169,7 +169,14 @@ namespace Android.App
 			if (Phone.DismissDialog(this)) IsShowing = false;
 		}
 
-		internal void Cancel() => Dismiss();
+		/// <summary>Raised when the user cancels the dialog (back), before it is dismissed.</summary>
+		public event EventHandler CancelEvent;
+
+		internal void Cancel()
+		{
+			CancelEvent?.Invoke(this, EventArgs.Empty);
+			Dismiss();
+		}
 
 		internal virtual void Describe(Screen screen) { }
 	}

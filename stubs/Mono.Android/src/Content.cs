@@ -20,7 +20,7 @@ namespace Android.Content
 	public class Context : Java.Lang.Object
 	{
 		public const string LayoutInflaterService = "layout_inflater", WindowService = "window", InputMethodService = "input_method",
-			CameraService = "camera", NotificationService = "notification", AlarmService = "alarm";
+			CameraService = "camera", NotificationService = "notification", AlarmService = "alarm", ConnectivityService = "connectivity";
 
 		static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 
@@ -53,6 +53,8 @@ namespace Android.Content
 						InputMethodService => new Views.InputMethods.InputMethodManager(),
 						NotificationService => new App.NotificationManager(),
 						AlarmService => new App.AlarmManager(),
+						CameraService => new Hardware.Camera2.CameraManager(),
+						ConnectivityService => new Net.ConnectivityManager(),
 						_ => null
 					};
 					services[name] = service;
@@ -159,6 +161,8 @@ namespace Android.Content
 	public interface ISharedPreferencesEditor
 	{
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
+		ISharedPreferencesEditor PutString(string key, string value);
+		ISharedPreferencesEditor PutInt(string key, int value);
 		bool Commit();
 	}
 
@@ -200,6 +204,8 @@ namespace Android.Content
 			public Editor(SharedPreferences owner) { this.owner = owner; }
 
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { changes[key] = value; return this; }
+			public ISharedPreferencesEditor PutString(string key, string value) { changes[key] = value; return this; }
+			public ISharedPreferencesEditor PutInt(string key, int value) { changes[key] = value; return this; }
 
 			public bool Commit()
 			{

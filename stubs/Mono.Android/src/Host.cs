@@ -59,6 +59,9 @@ namespace Android.StandIn
 		/// <summary>Whether a permission request is granted (the user taps "allow").</summary>
 		public static bool GrantPermissions { get; set; } = true;
 
+		/// <summary>Whether the phone has a network connection.</summary>
+		public static bool Online { get; set; } = true;
+
 		/// <summary>Takes package name and version name from an AndroidManifest.xml.</summary>
 		public static void ReadManifest(string manifestFile)
 		{

@@ -4,6 +4,11 @@ using System.IO;
 
 namespace Java.Lang
 {
+	public abstract class Enum : Object
+	{
+		protected Enum(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+	}
+
 	public interface ICharSequence { }
 
 	public interface IRunnable : IDisposable
@@ -12,11 +17,35 @@ namespace Java.Lang
 	}
 
 	/// <summary>Base of every Android object; holds a boxed .NET value when made from a string or number.</summary>
-	public class Object : IDisposable, Android.Runtime.IJavaObject
+	public class Object : IDisposable, Android.Runtime.IJavaObject, Java.Interop.IJavaPeerable
 	{
 		internal object Value;
+		IntPtr handle;
+		bool bound;
 
 		public Object() { }
+
+		public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { SetHandle(handle, transfer); }
+
+		/// <summary>The object's handle in the JNI stand-in's handle table.</summary>
+		public IntPtr Handle => handle != IntPtr.Zero || bound ? handle : (handle = Java.Interop.JavaVM.Register(this));
+
+		public Java.Interop.JniObjectReference PeerReference => new Java.Interop.JniObjectReference(Handle);
+
+		public virtual Java.Interop.JniPeerMembers JniPeerMembers => null;
+
+		protected virtual IntPtr ThresholdClass => IntPtr.Zero;
+
+		protected virtual Type ThresholdType => GetType();
+
+		protected void SetHandle(IntPtr value, Android.Runtime.JniHandleOwnership transfer)
+		{
+			bound = true;
+			handle = Java.Interop.JavaVM.Bind(this, value, transfer);
+		}
+
+		public static T GetObject<T>(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) where T : class, Android.Runtime.IJavaObject =>
+			(T)Java.Interop.JavaVM.GetObject(handle, transfer, typeof(T));
 
 		internal Object(object value) { Value = value; }
 
@@ -90,6 +119,11 @@ namespace Java.Lang
 	{
 		public IllegalStateException() { }
 		public IllegalStateException(string message) : base(message) { }
+	}
+
+	public class IllegalArgumentException : RuntimeException
+	{
+		public IllegalArgumentException(string message) : base(message) { }
 	}
 
 	public class NullPointerException : RuntimeException { }

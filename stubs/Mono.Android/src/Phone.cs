@@ -622,6 +622,7 @@ namespace Android.StandIn
 			if (verb == "tap" && arg != null && !int.TryParse(arg, out index)) return "usage: tap ID [N]";
 			var root = dialog != null ? dialog.Window.DecorView : activity.Window.DecorView;
 			var matches = Screen.Visible(root).Where(v => v.Id != -1 && ResourceTable.IdName(v.Id) == idName).ToList();
+			if (matches.Count == 0 && dialog == null && FormsHost.TryCommand(verb, idName, index, arg, activity, out var reply)) return reply;
 			if (matches.Count == 0) return "no visible view " + idName + (dialog != null ? " in the dialog" : "");
 			var view = matches[0];
 			if (verb == "tap" && index >= 0)
@@ -702,6 +703,11 @@ namespace Android.StandIn
 			var seen = new Dictionary<string, int>();
 			foreach (var view in Visible(root))
 			{
+				if (view is PageView page)
+				{
+					FormsHost.Render(this, page);
+					continue;
+				}
 				if (view.Id == -1 || view.Id == Android.Resource.Id.Content && view is AndroidX.AppCompat.Widget.ContentFrameLayout) continue;
 				var name = ResourceTable.IdName(view.Id);
 				seen[name] = seen.TryGetValue(name, out var n) ? n + 1 : 0;

@@ -451,7 +451,7 @@ namespace Android.Widget
 			}
 		}
 
-		void Invalidated() => rows = null;
+		internal void Invalidated() => rows = null;
 
 		/// <summary>The row views, made by the adapter's GetView (again after NotifyDataSetChanged).</summary>
 		internal IReadOnlyList<View> Rows
@@ -459,7 +459,7 @@ namespace Android.Widget
 			get
 			{
 				if (rows != null || adapter == null) return rows ?? (IReadOnlyList<View>)Array.Empty<View>();
-				var made = new List<View>();
+				var made = new List<View>(Headers);
 				for (int i = 0; i < adapter.Count; i++)
 				{
 					var row = adapter.GetView(i, null, this);
@@ -471,12 +471,16 @@ namespace Android.Widget
 			}
 		}
 
+		/// <summary>Rows above the adapter's items; they take the first positions.</summary>
+		internal List<View> Headers { get; } = new List<View>();
+
 		internal void TapRow(int position)
 		{
 			var row = Rows[position];
+			var id = position < Headers.Count ? -1 : adapter.GetItemId(position - Headers.Count);
 			SelectedItemPosition = position;
-			ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, adapter.GetItemId(position)));
-			ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, row, position, adapter.GetItemId(position)));
+			ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, id));
+			ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, row, position, id));
 		}
 
 		internal override View FindViewTraversal(int id)
@@ -534,6 +538,12 @@ namespace Android.Widget
 
 		public Drawable Divider { get; set; }
 		public int DividerHeight { get; set; }
+
+		public void AddHeaderView(View view)
+		{
+			Headers.Add(view);
+			Invalidated();
+		}
 	}
 
 	public interface IFilterable : Runtime.IJavaObject
@@ -631,7 +641,7 @@ namespace Android.Webkit
 		public string Url { get; private set; }
 		public string Data { get; private set; }
 		internal WebChromeClient WebChromeClient { get; private set; }
-		internal Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
+		public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
 		internal List<string> Scripts { get; } = new List<string>();
 		public bool HorizontalScrollBarEnabled { get; set; }
 		public bool VerticalScrollBarEnabled { get; set; }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MelleDor.Core.Model;
 using MelleDor.DAL;
@@ -14,6 +15,13 @@ namespace MelleDor.BL.Managers
         public static AppText Get(string code)
         {
             return AppTextRepository.GetAll().Where(o => o.Code == code).OrderByDescending(o => o.Timestamp).FirstOrDefault();
+        }
+
+        /// <param name="texts">The server's texts, which replace the stored ones.</param>
+        public static void SaveAll(List<AppText> texts)
+        {
+            AppTextRepository.DeleteAll();
+            AppTextRepository.SaveAll(texts);
         }
     }
 }

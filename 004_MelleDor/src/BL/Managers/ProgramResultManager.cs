@@ -5,6 +5,8 @@ using MelleDor.DAL;
 
 namespace MelleDor.BL.Managers
 {
+    using ProgramResult = MelleDor.Core.Model.ProgramResult;
+
     /// <summary>
     /// Caches every result of an account on the first GetAll(account); any change made through this
     /// class clears that account's cache.

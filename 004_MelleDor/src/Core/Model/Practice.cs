@@ -85,6 +85,12 @@ namespace MelleDor.Core.Model
         [JsonProperty("has_q")]
         public bool HasQuestionaire { get; set; }
 
+        [JsonProperty("whatsapp_mobile")]
+        public string WhatsappMobile { get; set; }
+
+        [JsonProperty("contact_whatsapp")]
+        public int ContactWhatsapp { get; set; }
+
         private string twitter = "LorroTia";
         public string Twitter { get { return this.twitter; } set { this.twitter = value; } }
 
@@ -160,6 +166,12 @@ namespace MelleDor.Core.Model
                 if (obj.ContainsKey("has_q"))
                 {
                     HasQuestionaire = (bool)obj["has_q"];
+                }
+
+                if (obj.ContainsKey("whatsapp_mobile"))
+                {
+                    WhatsappMobile = (string)obj["whatsapp_mobile"];
+                    ContactWhatsapp = obj["contact_whatsapp"] ?? 0;
                 }
 
                 if (obj.ContainsKey("theme"))
@@ -356,17 +368,11 @@ namespace MelleDor.Core.Model
         [JsonProperty("forwardemail")]
         public string ForwardEmail { get; set; }
 
-        [JsonProperty("whatsapp_mobile")]
-        public string WhatsAppMobile { get; set; }
-
         [JsonProperty("contact_phone")]
         public int ContactPhone { get; set; }
 
         [JsonProperty("contact_email")]
         public int ContactEmail { get; set; }
-
-        [JsonProperty("contact_whatsapp")]
-        public int ContactWhatsapp { get; set; }
 
         [JsonProperty("needs_gdpr_approval")]
         public int NeedsGDPRApproval { get; set; }

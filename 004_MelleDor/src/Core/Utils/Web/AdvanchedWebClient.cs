@@ -58,11 +58,11 @@ namespace MelleDor.Core.Utils.Web
         /// <summary>
         /// Calls the url and hands the reply as <typeparamref name="T"/> to <paramref name="success"/>. With
         /// <paramref name="synchrone"/> the handlers have run when this returns; otherwise they run on a
-        /// background thread.
+        /// background thread. A 202 (accepted) reply counts as success only with <paramref name="success202"/>.
         /// </summary>
         public static void GetJson<T>(Account account, string url, WebResponseEventHandler success, WebResponseEventHandler error,
             HttpMethod method = HttpMethod.GET, Dictionary<string, object> parameters = null, bool synchrone = false,
-            Dictionary<string, byte[]> binaryData = null, int timeout = 30000)
+            Dictionary<string, byte[]> binaryData = null, int timeout = 30000, bool success202 = false)
         {
             Run(async () =>
             {
@@ -74,7 +74,7 @@ namespace MelleDor.Core.Utils.Web
                         args.Status = response.StatusCode;
                         args.Data = await response.Content.ReadAsByteArrayAsync();
                         var text = System.Text.Encoding.UTF8.GetString(args.Data);
-                        if (!response.IsSuccessStatusCode)
+                        if (!response.IsSuccessStatusCode || (response.StatusCode == HttpStatusCode.Accepted && !success202))
                         {
                             args.Object = ToError(text, (int)response.StatusCode);
                             error?.Invoke(url, args);
@@ -206,6 +206,10 @@ namespace MelleDor.Core.Utils.Web
         /// </summary>
         static object Convert(Type type, string text)
         {
+            if (typeof(JsonValue).IsAssignableFrom(type))
+            {
+                return JsonValue.Parse(text);
+            }
             var item = type.IsGenericType && typeof(IList).IsAssignableFrom(type) ? type.GetGenericArguments()[0] : null;
             var ctor = (item ?? type).GetConstructor(new[] { typeof(JsonObject) });
             if (ctor == null)

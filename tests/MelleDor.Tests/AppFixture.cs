@@ -1,0 +1,55 @@
+using System;
+using Android.StandIn;
+using MelleDor.Core;
+using MelleDor.Core.Model;
+
+namespace MelleDor.Tests
+{
+	/// <summary>
+	/// The app on the phone stand-in, as the host program runs it: a fresh data folder, the stand-in server
+	/// with its shipped data, and commands typed as a user would.
+	/// </summary>
+	sealed class AppFixture : IDisposable
+	{
+		public ServerFixture Api { get; } = new ServerFixture();
+
+		public AppFixture()
+		{
+			AndroidHost.AppHost.Configure(TestData.NewDataFolder());
+			AppConfig.Current = null;
+			BaseActivity.menu = null;
+			BaseActivity.ActiveProgram = new EExerciseActiveProgramContainer(null);
+			StateReminder.EnteredPincode = false;
+		}
+
+		/// <summary>Starts the app's launcher and gives the first screen.</summary>
+		public string Start() => AndroidHost.AppHost.Start();
+
+		/// <summary>Types a command (tap, type, back, ...) and gives what the phone answered.</summary>
+		public string Do(string command) => Phone.Execute(command);
+
+		public string Show() => Phone.Execute("show");
+
+		/// <summary>The type name of the screen on top.</summary>
+		public string Screen => Phone.Top?.GetType().Name;
+
+		/// <summary>Stores an account with a PIN on the device, as a finished login leaves it.</summary>
+		public Account SignedIn(Account account, string pin = "1234")
+		{
+			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
+			account.TermsAccepted = true;
+			account.TermsAcceptedTimestamp = int.MaxValue;
+			BL.Managers.AccountManager.Save(account);
+			BL.Managers.AccountManager.SetActiveAccount(account);
+			new SyncDataManager(account).Sync(SyncFlags.FirstAppointmentAndInformation);
+			Pincode.Set(pin);
+			return account;
+		}
+
+		public void Dispose()
+		{
+			Phone.Reset();
+			Api.Dispose();
+		}
+	}
+}
