@@ -71,7 +71,7 @@ namespace Android.Views
 		public Java.Lang.Object Tag { get; set; }
 		public virtual bool Enabled { get; set; } = true;
 		public bool Clickable { get; set; }
-		public bool Focusable { get; set; } = true;
+		public bool Focusable { get; set; }
 		public float Alpha { get; set; } = 1f;
 		public string ContentDescription { get; set; }
 		public int Width => 0;

@@ -103,8 +103,8 @@ namespace Android.Widget
 
 	public class EditText : TextView
 	{
-		public EditText(Context context) : base(context) { }
-		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public EditText(Context context) : base(context) { Focusable = true; }
+		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
 	}
 
 	public class Button : TextView
