@@ -41,9 +41,29 @@ namespace MelleDor.Tests
 			account.TermsAcceptedTimestamp = int.MaxValue;
 			BL.Managers.AccountManager.Save(account);
 			BL.Managers.AccountManager.SetActiveAccount(account);
-			new SyncDataManager(account).Sync(SyncFlags.FirstAppointmentAndInformation);
+			var synced = new System.Threading.ManualResetEventSlim();
+			var sync = new SyncDataManager(account);
+			sync.Completed += (sender, e) => synced.Set();
+			sync.Sync(SyncFlags.FirstAppointmentAndInformation);
+			synced.Wait(System.TimeSpan.FromSeconds(20));
 			Pincode.Set(pin);
 			return account;
+		}
+
+		/// <summary>Types a PIN on the lock screen's keypad.</summary>
+		public void EnterPin(string pin)
+		{
+			foreach (var digit in pin)
+			{
+				Do("tap pincode_keypad_" + digit);
+			}
+		}
+
+		/// <summary>Starts a screen as another screen of the app would.</summary>
+		public void Open(Type screen)
+		{
+			Phone.Start(new Android.Content.Intent(Android.App.Application.Context, screen));
+			Phone.RunUntilIdle();
 		}
 
 		public void Dispose()
