@@ -17,6 +17,7 @@ namespace AndroidHost
             Host.AssetsFolder = Path.Combine(AppContext.BaseDirectory, "Assets");
             Host.ResourceClass = typeof(MelleDor.Resource);
             Host.ReadManifest(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+            Phone.Busy = () => MelleDor.Core.Utils.Web.AdvanchedWebClient.PendingRequests > 0;
         }
 
         /// <summary>Starts the app's launcher screen and gives the screen shown.</summary>

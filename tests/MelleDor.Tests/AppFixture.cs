@@ -34,17 +34,17 @@ namespace MelleDor.Tests
 		public string Screen => Phone.Top?.GetType().Name;
 
 		/// <summary>Stores an account with a PIN on the device, as a finished login leaves it.</summary>
-		public Account SignedIn(Account account, string pin = "1234")
+		public Account SignedIn(Account account, string pin = "1234", int termsAccepted = int.MaxValue)
 		{
 			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
 			account.TermsAccepted = true;
-			account.TermsAcceptedTimestamp = int.MaxValue;
+			account.TermsAcceptedTimestamp = termsAccepted;
 			BL.Managers.AccountManager.Save(account);
 			BL.Managers.AccountManager.SetActiveAccount(account);
 			var synced = new System.Threading.ManualResetEventSlim();
 			var sync = new SyncDataManager(account);
 			sync.Completed += (sender, e) => synced.Set();
-			sync.Sync(SyncFlags.FirstAppointmentAndInformation);
+			sync.Sync(SyncFlags.SYNC_REQUIRED);
 			synced.Wait(System.TimeSpan.FromSeconds(20));
 			Pincode.Set(pin);
 			return account;
@@ -56,6 +56,15 @@ namespace MelleDor.Tests
 			foreach (var digit in pin)
 			{
 				Do("tap pincode_keypad_" + digit);
+			}
+		}
+
+		/// <summary>The value of a key of a user in the server's data.</summary>
+		public string UserValue(int id, string key)
+		{
+			lock (Api.Server.SyncRoot)
+			{
+				return Api.Item("users", id)[key]?.ToString();
 			}
 		}
 

@@ -23,10 +23,10 @@ namespace MelleDor.Tests
 		}
 
 		/// <summary>The patient of the data file.</summary>
-		public static Account Client() => new Account(101, "Anna de Boer", "client-key-101") { PracticeId = 1 };
+		public static Account Client() => new Account(101, "Anna de Boer", "client-key-101") { PracticeId = 1, Birthday = "12-04-1980" };
 
 		/// <summary>The practitioner of the data file.</summary>
-		public static Account Practitioner() => new Account(7, "Jeroen de Vries", "practitioner-key-7", "practitioner") { PracticeId = 1 };
+		public static Account Practitioner() => new Account(7, "Jeroen de Vries", "practitioner-key-7", "practitioner") { PracticeId = 1, Birthday = "30-09-1975" };
 
 		/// <summary>One item of a collection of the server's state.</summary>
 		public JsonObject Item(string collection, int id)

@@ -42,10 +42,10 @@ namespace MelleDor.Core
             this.account = account;
         }
 
-        /// <summary>Syncs unless the same flags were synced for this account less than <paramref name="minInterval"/> ago.</summary>
+        /// <summary>Syncs unless the same flags were synced into this device's data for this account less than <paramref name="minInterval"/> ago.</summary>
         public void Sync(SyncFlags flags, TimeSpan minInterval)
         {
-            var key = (account?.Id ?? 0) + ":" + (int)flags;
+            var key = Database.FilePath + ":" + (account?.Id ?? 0) + ":" + (int)flags;
             lock (lastSync)
             {
                 if (lastSync.TryGetValue(key, out var last) && DateTime.Now - last < minInterval)

@@ -167,6 +167,9 @@ namespace Android.StandIn
 		/// Waits until the UI queue is empty, no tracked background work is pending, the thread pool is idle and nothing
 		/// happened for <see cref="QuietPeriod"/>. False when <see cref="Timeout"/> (or the given timeout) passed first.
 		/// </summary>
+		/// <summary>Work of the app's own that the phone also waits for (e.g. its web requests in flight).</summary>
+		public static Func<bool> Busy { get; set; }
+
 		public static bool RunUntilIdle(TimeSpan? timeout = null)
 		{
 			if (IsUiThread) throw new InvalidOperationException("RunUntilIdle cannot run on the UI thread.");
@@ -178,7 +181,8 @@ namespace Android.StandIn
 				{
 					var now = DateTime.UtcNow;
 					bool quiet = queue.Count == 0 && !running && background == 0 && now - lastChange >= QuietPeriod;
-					if (quiet && ThreadPoolIdle()) return true;
+					if (Busy?.Invoke() == true) lastChange = now;
+					else if (quiet && ThreadPoolIdle()) return true;
 					if (now >= deadline) return false;
 					Monitor.Wait(gate, 10);
 				}

@@ -141,9 +141,9 @@ namespace Android.StandIn
 		{
 			var root = Host.ResourcesFolder;
 			if (root == null || !Directory.Exists(root)) return null;
-			return Directory.GetDirectories(root, kind + "*").OrderBy(d => d.Length)
-				.SelectMany(d => Directory.GetFiles(d))
-				.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
+			var files = Directory.GetDirectories(root, kind + "*").OrderBy(d => d.Length).SelectMany(d => Directory.GetFiles(d)).ToList();
+			return files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
+				?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>The layout/*.xml file of a layout id (file names match the Resource.Layout field ignoring case).</summary>
