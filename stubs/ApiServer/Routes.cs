@@ -35,6 +35,11 @@ namespace ApiServer
         void AddRoutes()
         {
             AddAccountRoutes();
+            AddNewsRoutes();
+            AddAppointmentRoutes();
+            AddExerciseRoutes();
+            AddFormRoutes();
+            AddSettingRoutes();
 
             // Programs and e-exercise programs: objects kept as stored, owned through "clientid".
             MapOwnedCollection("/program", "programs");
