@@ -477,6 +477,12 @@ namespace Android.Widget
 		internal void TapRow(int position)
 		{
 			var row = Rows[position];
+			// A row that handles its own clicks takes the touch; the list's ItemClick does not fire.
+			if (row.HasClickHandler)
+			{
+				row.PerformClick();
+				return;
+			}
 			var id = position < Headers.Count ? -1 : adapter.GetItemId(position - Headers.Count);
 			SelectedItemPosition = position;
 			ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, id));

@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using Android.Gms.Maps;
+using Android.StandIn;
+using Android.Webkit;
+using Xunit;
+
+namespace MelleDor.Tests
+{
+	public class DashboardTests : IDisposable
+	{
+		readonly AppFixture app = new AppFixture();
+
+		public void Dispose()
+		{
+			Host.PlayServices = false;
+			Host.Location = null;
+			app.Dispose();
+		}
+
+		void Home(Core.Model.Account account = null)
+		{
+			app.SignedIn(account ?? ServerFixture.Client());
+			app.Start();
+			app.EnterPin("1234");
+		}
+
+		static string Html(int id) => Phone.Top.FindViewById<WebView>(id).Data;
+
+		[Fact]
+		public void TheDashboardShowsTheAccountsDataAndEachTileOpensItsScreen()
+		{
+			Home();
+			var home = app.Show();
+			foreach (var text in new[] { "Jeroen de Vries | 14:00", "e-Exercise Heup", "Week 3: volhouden", "Rugoefeningen", "Nieuwe locatie Oost", "Intakevragenlijst", "About the practice | Samen in beweging", "Contact", "Scan document" })
+			{
+				Assert.Contains(text, home);
+			}
+
+			var screens = new[] { (1, "AppointmentActivity"), (4, "EExerciseWeb"), (5, "EExerciseWeb"), (6, "ProgramWeb"), (8, "News"), (10, "BriteraForms"), (12, "AboutPractice"), (13, "Contact"), (14, "DocumentScan") };
+			foreach (var (tile, screen) in screens)
+			{
+				app.Do("tap genericListView " + tile);
+				Assert.Equal(screen, app.Screen);
+				app.Do("back");
+				Assert.Equal("AccountHome", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void APractitionersDashboardShowsClientsAndNoScan()
+		{
+			Home(ServerFixture.Practitioner());
+			var home = app.Show();
+			Assert.Contains("Anna de Boer | 14:00", home);
+			Assert.DoesNotContain("Scan document", home);
+		}
+
+		[Fact]
+		public void TheNewsListShowsTheItemsAndALinkOpensInBrowser()
+		{
+			Home();
+			app.Do("tap genericListView 8");
+			var news = app.Show();
+			Assert.Contains("[0] Vanaf deze maand", news);
+			Assert.Contains("[2] Tijdens de feestdagen", news);
+
+			app.Do("tap lstNews 0");
+			Assert.Equal("News", app.Screen);
+			app.Do("tap lstNews 1");
+			Assert.Equal("Browser", app.Screen);
+			Assert.Contains("webView  WebView  url https://www.example.com/tips", app.Show());
+		}
+
+		[Fact]
+		public void AboutAppShowsTheAboutText()
+		{
+			Home();
+			app.Do("menu");
+			app.Do("tap menu_title 11");
+			Assert.Equal("AboutApp", app.Screen);
+			Assert.Contains("Deze app hoort bij uw fysiotherapiepraktijk.", Html(Resource.Id.WebViewHtmlContent));
+		}
+
+		[Fact]
+		public void AboutPracticeShowsThePractice()
+		{
+			Home();
+			app.Do("tap genericListView 12");
+			Assert.Contains("TextViewHeaderPractice  TextView  \"Fysiotherapie De Linde\"", app.Show());
+			Assert.Contains("Welkom bij Fysiotherapie De Linde.", Html(Resource.Id.WebViewHtmlContent));
+		}
+
+		[Fact]
+		public void ContactListsTheLocationsAndOpensOne()
+		{
+			Host.PlayServices = true;
+			Home();
+			app.Do("tap genericListView 13");
+			var contact = app.Show();
+			Assert.Contains("[0] Centrum | Lindelaan 12", contact);
+			Assert.Contains("[1] Oost | Parkweg 3", contact);
+
+			app.Do("tap android:list 1");
+			var location = app.Show();
+			Assert.Contains("tv_location_name  TextView  \"Oost\"", location);
+			Assert.Contains("tv_address  TextView  \"Parkweg 3\\nAmsterdam\"", location);
+			Assert.Contains("tv_phone  TextView  \"020-7654321\"", location);
+			Assert.DoesNotContain("row_whatsapp", location);
+			var marker = GoogleMap.Maps.Last().Markers.Single();
+			Assert.Equal(("Oost", 52.36, 4.93), (marker.Title, marker.Position.Latitude, marker.Position.Longitude));
+			Assert.Contains("android.intent.action.DIAL tel:020-7654321", app.Do("tap row_phone"));
+			Assert.Contains("android.intent.action.VIEW https://maps.example/?ll=52.36,4.93", app.Do("tap row_address"));
+		}
+
+		[Fact]
+		public void APracticeWithOneLocationOpensItAtOnce()
+		{
+			lock (app.Api.Server.SyncRoot)
+			{
+				app.Api.Item("practices", 1)["locations"].AsArray().RemoveAt(1);
+			}
+			Home();
+			app.Do("tap genericListView 13");
+			Assert.Equal("ContactLocation", app.Screen);
+			Assert.Contains("tv_location_name  TextView  \"Centrum\"", app.Show());
+		}
+
+		[Fact]
+		public void ThePracticeLookupListsPracticesByDistance()
+		{
+			Host.Location = (52.38, 4.63);
+			Home();
+			app.Open(typeof(FindPractice));
+			var list = app.Show();
+			Assert.Contains("[0] Fysio aan Zee | Haarlem (0.7 km)", list);
+			Assert.Contains("[1] Fysiotherapie De Linde | Amsterdam (17.7 km)", list);
+		}
+	}
+}
