@@ -33,7 +33,7 @@ namespace Android.StandIn
 		static DateTime lastChange = DateTime.UtcNow;
 
 		/// <summary>How long nothing may happen before the phone counts as idle (lets work from plain Task.Run land).</summary>
-		public static TimeSpan QuietPeriod { get; set; } = TimeSpan.FromMilliseconds(150);
+		public static TimeSpan QuietPeriod { get; set; } = TimeSpan.FromMilliseconds(300);
 
 		/// <summary>The longest RunUntilIdle (and so each command) waits.</summary>
 		public static TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
