@@ -369,7 +369,7 @@ namespace ApiServer
             var forms = Coll("forms").OfType<JsonObject>().Where(f => Int(f["clientid"]) == UserId(r.User));
             if (r["active"] is "1" or "true") forms = forms.Where(f => Bool(f["Active"]));
             if (r["first"] != null) forms = forms.Take(r.Int("first"));
-            return Array(forms.Select(f => Without(f, "clientid")));
+            return Array(forms.Select(f => Without(f, "clientid", "Questions")));
         }
     }
 }

@@ -7,6 +7,9 @@ namespace Java.Lang
 	public abstract class Enum : Object
 	{
 		protected Enum(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+		/// <summary>The constant's name, as its Java class's name() gives it.</summary>
+		public string Name() => (string)JniPeerMembers.Class.Method("name.()Ljava/lang/String;")(Java.Interop.JavaVM.Target(Handle), System.Array.Empty<object>());
 	}
 
 	public interface ICharSequence { }
