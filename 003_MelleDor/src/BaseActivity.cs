@@ -814,7 +814,7 @@ namespace MelleDor
 				|| this is Login || this is LoginWithCode || this is LoginWithEmail || this is RegisterWithEmail 
 				|| this is Intro || this is Introduction || this is PincodeSet || this is PincodeEnter 
 				|| this is PincodeLost || this is PincodeLostMobileEmail || this is PincodeLostMobileBirthdate 
-				|| this is UnlockApp || this is VideoCallActivity)
+				|| this is UnlockApp || this is VideoCallActivity || this is FAQ || this is FAQDetail)
 			{
 				needsAccess = false;
 				return;

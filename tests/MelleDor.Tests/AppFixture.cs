@@ -22,8 +22,12 @@ namespace MelleDor.Tests
 			StateReminder.EnteredPincode = false;
 		}
 
-		/// <summary>Starts the app's launcher and gives the first screen.</summary>
-		public string Start() => AndroidHost.AppHost.Start();
+		/// <summary>Starts the app's launcher (which reads its config asset, as on a phone) and gives the first screen.</summary>
+		public string Start()
+		{
+			AppConfig.Current = null;
+			return AndroidHost.AppHost.Start();
+		}
 
 		/// <summary>Types a command (tap, type, back, ...) and gives what the phone answered.</summary>
 		public string Do(string command) => Phone.Execute(command);

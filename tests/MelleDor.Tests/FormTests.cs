@@ -44,14 +44,13 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
-		public void ThePublicFaqOfTheLoginScreenIsRefusedWithoutAnAccount()
+		public void ThePublicFaqOpensFromTheLoginScreen()
 		{
 			app.Start();
 			app.Do("tap HeaderSecondaryNavigationButton");
 
-			// FAQ's level (Patient) lacks Public: the screen starts, asks for the public list, and is sent back.
 			lock (app.Api.Server.SyncRoot) Assert.Contains(app.Api.Server.Requests, r => r.StartsWith("GET /faq/public"));
-			Assert.Equal("Login", app.Screen);
+			Assert.Equal("FAQ", app.Screen);
 		}
 
 		[Fact]
