@@ -607,11 +607,11 @@ namespace MelleDor
                 }
                 if (appointmentLocation != null)
                 {
-                    appointmentLocation.Text = TranslationManager.Translate("Appointment About VideoCalling");
+                    appointmentLocation.Text = TranslationManager.Translate("Appointment VideoCalling");
                 }
                 if (appointmentAddress != null)
                 {
-                    appointmentAddress.Text = TranslationManager.Translate("Appointment VideoCalling");
+                    appointmentAddress.Text = TranslationManager.Translate("Appointment About VideoCalling");
                 }
                 if (buttonStartVideoCall != null)
                 {

@@ -22,8 +22,9 @@ namespace ApiServer
             Map("GET", V1 + "/practice", r => PracticeJson(PracticeId(r.User)));
             Map("GET", V1 + "/settings", r => Settings(r.User).DeepClone());
             Map("PUT", V1 + "/settings", r => { Update(r, Settings(r.User)); return true; });
+            // A client gets their own appointments; a practitioner those of the practice (the app filters per practitioner).
             Map("GET", V1 + "/appointments", r => Array(Coll("appointments").OfType<JsonObject>()
-                .Where(a => Int(a[IsPractitioner(r.User) ? "practitionerid" : "clientid"]) == UserId(r.User)).Select(AppointmentJson)));
+                .Where(a => IsPractitioner(r.User) ? PracticeOf(Int(a["practitionerid"])) == PracticeId(r.User) : Int(a["clientid"]) == UserId(r.User)).Select(AppointmentJson)));
             Map("GET", V1 + "/agenda", Agenda);
             Map("GET", V1 + "/clients", r => Array(OfPractice(r, "clients").Select(c => Without(c, "practiceid"))));
             Map("GET", V1 + "/practitioners", r => Array(OfPractice(r, "practitioners").Select(PractitionerJson)));

@@ -55,7 +55,7 @@ namespace MelleDor.Core
     {
         public bool MenuVisible { get; set; }
 
-        public bool SecondaryVisible { get; set; }
+        public bool SecondaryVisible { get; set; } = true;
 
         public bool MenuIsBack { get; set; }
 

@@ -625,7 +625,7 @@ namespace Android.StandIn
 			int index = -1;
 			if (verb == "tap" && arg != null && !int.TryParse(arg, out index)) return "usage: tap ID [N]";
 			var root = dialog != null ? dialog.Window.DecorView : activity.Window.DecorView;
-			var matches = Screen.Visible(root).Where(v => v.Id != -1 && ResourceTable.IdName(v.Id) == idName).ToList();
+			var matches = Screen.Visible(root).Where(v => Screen.Name(v) == idName).ToList();
 			if (matches.Count == 0 && dialog == null && FormsHost.TryCommand(verb, idName, index, arg, activity, out var reply)) return reply;
 			if (matches.Count == 0) return "no visible view " + idName + (dialog != null ? " in the dialog" : "");
 			var view = matches[0];
@@ -644,6 +644,11 @@ namespace Android.StandIn
 			switch (verb)
 			{
 				case "type":
+					if (view is NumberPicker picker && int.TryParse(arg, out var number))
+					{
+						picker.Value = number;
+						return null;
+					}
 					if (view is not TextView text) return idName + " is not a text field";
 					text.RequestFocus();
 					text.Text = arg ?? "";
@@ -712,8 +717,8 @@ namespace Android.StandIn
 					FormsHost.Render(this, page);
 					continue;
 				}
-				if (view.Id == -1 || view.Id == Android.Resource.Id.Content && view is AndroidX.AppCompat.Widget.ContentFrameLayout) continue;
-				var name = ResourceTable.IdName(view.Id);
+				var name = Name(view);
+				if (name == null || view.Id == Android.Resource.Id.Content && view is AndroidX.AppCompat.Widget.ContentFrameLayout) continue;
 				seen[name] = seen.TryGetValue(name, out var n) ? n + 1 : 0;
 				var label = seen[name] == 0 ? name : name + " " + seen[name];
 				var state = view.Describe();
@@ -724,6 +729,9 @@ namespace Android.StandIn
 				}
 			}
 		}
+
+		/// <summary>A view's id name; a list or a tappable view made in code without an id goes by its class name (e.g. ListView).</summary>
+		public static string Name(View view) => view.Id != -1 ? ResourceTable.IdName(view.Id) : view is AdapterView || view.HasClickHandler ? view.GetType().Name : null;
 
 		/// <summary>The visible views of a tree, depth first (list rows excluded).</summary>
 		public static IEnumerable<View> Visible(View root)
