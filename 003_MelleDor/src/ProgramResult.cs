@@ -112,9 +112,7 @@ namespace MelleDor
             question2.Text = "...";
 
             FindViewById<TextView>(Resource.Id.textView2).Text = TranslationManager.Translate("Enter a motivational message");
-            // The translated max-length hint is put into the field as real text, so it counts as
-            // input and the send check below will not treat it as empty.
-            FindViewById<EditText>(Resource.Id.editTextMsg).Text = TranslationManager.Translate("Coach message max length");
+            FindViewById<EditText>(Resource.Id.editTextMsg).Hint = TranslationManager.Translate("Coach message max length");
             FindViewById<Button>(Resource.Id.btnSendMessage).Text = TranslationManager.Translate("Send Message");
             FindViewById<TextView>(Resource.Id.tvDateHeader).Text = TranslationManager.Translate("Result colomn date");
             FindViewById<TextView>(Resource.Id.tvTimeHeader).Text = TranslationManager.Translate("Result colomn time");
@@ -159,9 +157,9 @@ namespace MelleDor
                     GaltatoToast.ShowToast(this, TranslationManager.Translate("Unknown error description"), ToastType.Error);
                     return;
                 }
-                // A selected client id of 0 means no client is chosen, so there is no recipient
+                // A selected client id of -1 means no client is chosen, so there is no recipient
                 // for the message.
-                if (account.SelectedClientId == 0)
+                if (account.SelectedClientId == -1)
                 {
                     GaltatoToast.ShowToast(this, TranslationManager.Translate("No client selected alart"), ToastType.Error);
                     return;

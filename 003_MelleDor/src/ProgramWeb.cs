@@ -822,7 +822,7 @@ namespace MelleDor
 			{
 				Intent intent = new Intent();
 				intent.SetClass(this, typeof(ProgramWeb));
-				intent.PutExtra("program", programId);
+				intent.PutExtra("id", programId);
 				intent.PutExtra("tag", tag);
 				intent.PutExtra("weekNr", weekNr);
                 this.StartActivity(intent);

@@ -27,7 +27,8 @@ namespace ApiServer
             Map("GET", V1 + "/agenda", Agenda);
             Map("GET", V1 + "/clients", r => Array(OfPractice(r, "clients").Select(c => Without(c, "practiceid"))));
             Map("GET", V1 + "/practitioners", r => Array(OfPractice(r, "practitioners").Select(PractitionerJson)));
-            Map("GET", V1 + "/programs", r => Mine(r, "programs"));
+            Map("GET", V1 + "/programs", r => Array(Coll("programs").OfType<JsonObject>()
+                .Where(o => MayAccess(r.User, Int(o["clientid"]))).Select(o => Without(o, "clientid"))));
             Map("GET", V1 + "/e-exercise-programs", r => Mine(r, "eexercise_programs"));
             Map("GET", V1 + "/programresults", r => Array(Coll("program_results").OfType<JsonObject>()
                 .Where(o => Find("programs", Int(o["program_id"])) is JsonObject p && MayAccess(r.User, Int(p["clientid"]))).Select(o => o.DeepClone())));

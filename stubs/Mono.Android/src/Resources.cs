@@ -234,7 +234,8 @@ namespace Android.StandIn
 
 		static void AddChildren(Context context, XElement element, ViewGroup parent)
 		{
-			foreach (var child in element.Elements().Where(e => e.Name.LocalName != "requestFocus")) parent.AddView(Build(context, child));
+			foreach (var child in element.Elements().Where(e => e.Name.LocalName != "requestFocus"))
+				parent.AddView(Build(context, child), new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent));
 		}
 
 		static Type Resolve(string name, bool hasChildren)
