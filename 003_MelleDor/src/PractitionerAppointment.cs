@@ -370,7 +370,7 @@ namespace MelleDor
             this.secundaryButtonFromHeader.Click += delegate (object a, EventArgs b)
             {
                 // Results are not opened until a client has been selected on the account.
-                if (this.account.SelectedClientId == 0)
+                if (this.account.SelectedClientId == -1)
                 {
                     return;
                 }
