@@ -498,7 +498,7 @@ namespace MelleDor
 			public const int progress = 0x7f0d0027;
 			public const int PushOptIn = 0x7f0d0028;
 			public const int RequestVerificationCode = 0x7f0d0029;
-			public const int Settings = 0x7f0d002a;
+			public const int practitioner_settings = 0x7f0d002a;
 			public const int settings = 0x7f0d002b;
 			public const int SimpleContent = 0x7f0d002c;
 			public const int SlidingMenuTemplate = 0x7f0d002d;

@@ -61,7 +61,7 @@ namespace MelleDor
             base.OnCreate(bundle);
 
             //create view
-            SetContentView(Resource.Layout.Settings);
+            SetContentView(Resource.Layout.practitioner_settings);
             _content = GetContentView();
 
             //Init header title

@@ -18,6 +18,8 @@ namespace AndroidHost
             Host.ResourceClass = typeof(MelleDor.Resource);
             Host.ReadManifest(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
             Phone.Busy = () => MelleDor.Core.Utils.Web.AdvanchedWebClient.PendingRequests > 0;
+            // Pushes come from the cloud the stand-in server plays, to the app's push service.
+            Firebase.Messaging.FirebaseMessagingService.Connect(typeof(MelleDor.Services.MyFirebaseMessagingService), Environment.GetEnvironmentVariable("MELLEDOR_SERVER_URL"));
         }
 
         /// <summary>Starts the app's launcher screen and gives the screen shown.</summary>
@@ -36,6 +38,7 @@ namespace AndroidHost
                 if (args[i] == "--data") data = args[i + 1];
             }
             Configure(data);
+            Host.GalleryPicture = Environment.GetEnvironmentVariable("MELLEDOR_PICTURE");
             Console.WriteLine(Start());
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

@@ -218,6 +218,7 @@ namespace ApiServer
                 if (r[param] == null) continue;
                 p[key] = bool.TryParse(r[param], out bool b) ? b : throw new ApiError(400, $"Parameter '{param}' must be true or false");
             }
+            if (r["displayinformalname"] != null) Settings(r.User)["display_informal_name"] = p["displayinformalname"].DeepClone();
             foreach (var key in new[] { "default_question1", "default_question2", "default_motivation" })
                 if (r[key] != null) p[key] = r[key];
 

@@ -1,6 +1,10 @@
-// Stand-in of Firebase.Messaging: the messaging service base class the app's push service derives from, and the push messages it receives.
+// Stand-in of Firebase.Messaging: the messaging service base class the app's push service derives from, the push messages it receives,
+// and the phone's connection to Firebase Cloud Messaging that brings them.
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.StandIn;
 
@@ -22,6 +26,42 @@ namespace Firebase.Messaging
 			var task = Task.Run(() => service.OnMessageReceived(message));
 			Phone.TrackBackground(task);
 			return task;
+		}
+
+		static volatile string cloud;
+		static Type service;
+		static Thread connection;
+
+		/// <summary>
+		/// The connection Google Play services keep to Firebase Cloud Messaging, played by asking the cloud (the stand-in
+		/// server's GET {cloud}/fcm/{token}) every half second for the pushes kept for this install's token and delivering
+		/// each to the app's service. A later call points the connection at another cloud.
+		/// </summary>
+		public static void Connect(Type serviceType, string cloudUrl)
+		{
+			service = serviceType;
+			cloud = cloudUrl;
+			if (connection != null) return;
+			connection = new Thread(() =>
+			{
+				using var http = new HttpClient();
+				while (true)
+				{
+					Thread.Sleep(500);
+					try
+					{
+						var reply = http.Send(new HttpRequestMessage(HttpMethod.Get, cloud + "/fcm/" + Uri.EscapeDataString(Iid.FirebaseInstanceId.Instance.Token)));
+						foreach (var push in JsonNode.Parse(reply.Content.ReadAsStream()).AsArray())
+						{
+							var message = new RemoteMessage.Builder(Iid.FirebaseInstanceId.Instance.Token).SetMessageId((string)push["id"]);
+							foreach (var data in push["data"].AsObject()) message.AddData(data.Key, (string)data.Value);
+							Deliver(service, message.Build());
+						}
+					}
+					catch (Exception) { }
+				}
+			}) { IsBackground = true, Name = "fcm" };
+			connection.Start();
 		}
 	}
 

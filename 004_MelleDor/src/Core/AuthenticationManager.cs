@@ -47,11 +47,16 @@ namespace MelleDor.Core
             Request(Webservice.BaseUrlV1 + "/login/code/email", null, new Dictionary<string, object> { { "email", email }, { "mobile", mobile } });
         }
 
-        /// <summary>Ends the account's session on the server.</summary>
+        /// <summary>Ends the account's session on the server, then removes the account and its data from this device.</summary>
         public void Logout(Account account)
         {
             AdvanchedWebClient.GetJson<bool>(account, Webservice.BaseUrlV1 + "/logout",
-                (sender, args) => VerificationCompleted?.Invoke(this, true, account, account.GetPractice(), null),
+                (sender, args) =>
+                {
+                    SyncDataManager.ClearOfflineData(account, true);
+                    DAL.AccountRepository.Delete(account.Id);
+                    VerificationCompleted?.Invoke(this, true, account, account.GetPractice(), null);
+                },
                 (sender, args) => RequestFailed?.Invoke(this, EventArgs.Empty),
                 AdvanchedWebClient.HttpMethod.POST, new Dictionary<string, object>());
         }

@@ -59,6 +59,9 @@ namespace Android.StandIn
 		/// <summary>Whether a permission request is granted (the user taps "allow").</summary>
 		public static bool GrantPermissions { get; set; } = true;
 
+		/// <summary>The picture file a gallery app returns when the app asks for an image (GET_CONTENT); null: the user cancels.</summary>
+		public static string GalleryPicture { get; set; }
+
 		/// <summary>Whether the phone has a network connection.</summary>
 		public static bool Online { get; set; } = true;
 

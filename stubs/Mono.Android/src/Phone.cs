@@ -287,7 +287,9 @@ namespace Android.StandIn
 			if (intent.Component == null)
 			{
 				Notice("intent: " + intent);
-				if (caller != null) DeliverLater(caller, requestCode, Result.Canceled, null);
+				var picked = (intent.Extras?.Get("android.intent.extra.INTENT") as Intent ?? intent).Action == Intent.ActionGetContent && Host.GalleryPicture != null
+					? new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Host.GalleryPicture))) : null;
+				if (caller != null) DeliverLater(caller, requestCode, picked != null ? Result.Ok : Result.Canceled, picked);
 				return;
 			}
 			var type = intent.Component;
