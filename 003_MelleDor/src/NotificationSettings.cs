@@ -163,12 +163,12 @@ namespace MelleDor
 				time.SetText(sb.Progress.MinutesToTime(TranslationManager.Translate("Before departure"))
 				                       , TextView.BufferType.Normal);
 
-				okBtn.Click += (object s, System.EventArgs eve) =>
+				cancelBtn.Click += (object s, System.EventArgs eve) =>
 				{
 					d.Hide();
 				};
 
-				cancelBtn.Click += (object s, System.EventArgs eve) =>
+				okBtn.Click += (object s, System.EventArgs eve) =>
 				{
 					settings.DepartureTime = sb.Progress;
 					leaveReminderTime.Text = sb.Progress.MinutesToTime(TranslationManager.Translate("Before departure"));
