@@ -215,31 +215,25 @@ namespace MelleDor.Core.Pages
             valuationLabel.Text = $"{TranslationManager.Translate("Result colomn V1")}: {TranslationManager.Translate(version1 ? "Exercise result question 1 V1" : "Exercise result question 1")}\n"
                 + $"{TranslationManager.Translate("Result colomn V2")}: {TranslationManager.Translate(version1 ? "Exercise result question 2 V1" : "Exercise result question 2")}";
             valuationChart.Series.Clear();
-            valuationChart.Series.Add(new LineSeries
-            {
-                ItemsSource = q1.OrderBy(o => o.Nr).Select(o => new ResultChartPoint(WeekName(o.Nr), o.Value)).ToList(),
-                XBindingPath = nameof(ResultChartPoint.Week),
-                YBindingPath = nameof(ResultChartPoint.Value),
-                Label = TranslationManager.Translate("Result colomn V1"),
-            });
-            valuationChart.Series.Add(new LineSeries
-            {
-                ItemsSource = q2.OrderBy(o => o.Nr).Select(o => new ResultChartPoint(WeekName(o.Nr), o.Value)).ToList(),
-                XBindingPath = nameof(ResultChartPoint.Week),
-                YBindingPath = nameof(ResultChartPoint.Value),
-                Label = TranslationManager.Translate("Result colomn V2"),
-            });
+            valuationChart.Series.Add(Series(new LineSeries(), q1.Select(o => (o.Nr, o.Value)), "Result colomn V1"));
+            valuationChart.Series.Add(Series(new LineSeries(), q2.Select(o => (o.Nr, o.Value)), "Result colomn V2"));
             valuationLabel.IsVisible = valuationChart.IsVisible = q1.Count > 0 || q2.Count > 0;
 
             minutesChart.Series.Clear();
-            minutesChart.Series.Add(new ColumnSeries
-            {
-                ItemsSource = minutes.OrderBy(o => o.Key).Select(o => new ResultChartPoint(WeekName(o.Key), o.Value)).ToList(),
-                XBindingPath = nameof(ResultChartPoint.Week),
-                YBindingPath = nameof(ResultChartPoint.Value),
-                Label = TranslationManager.Translate("Result colomn duration"),
-            });
+            minutesChart.Series.Add(Series(new ColumnSeries(), minutes.Select(o => (o.Key, (double)o.Value)), "Result colomn duration"));
             minutesLabel.IsVisible = minutesChart.IsVisible = minutes.Count > 0;
+        }
+
+        /// <summary>
+        /// A chart series of values per week, in week order, named by the translation of the label key.
+        /// </summary>
+        private static XyDataSeries Series(XyDataSeries series, IEnumerable<(int Week, double Value)> values, string label)
+        {
+            series.ItemsSource = values.OrderBy(o => o.Week).Select(o => new ResultChartPoint(WeekName(o.Week), o.Value)).ToList();
+            series.XBindingPath = nameof(ResultChartPoint.Week);
+            series.YBindingPath = nameof(ResultChartPoint.Value);
+            series.Label = TranslationManager.Translate(label);
+            return series;
         }
 
         /// <summary>
