@@ -344,6 +344,7 @@ namespace MelleDor
 							if (!string.IsNullOrWhiteSpace(lang))
 							{
 								language = new Java.Util.Locale(lang);
+								speaker?.SetLanguage(language);
 							}
 						}
                         this.RunOnMyUIThread(() => 

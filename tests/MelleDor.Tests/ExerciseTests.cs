@@ -54,8 +54,8 @@ namespace MelleDor.Tests
 			app.Do("tap genericListView 6");
 			Assert.Contains("webView  WebView  url " + app.Api.Server.BaseUrl + "/web/hwo/#/", app.Show());
 			Assert.Contains("\"apiKey\":\"client-key-101\"", Command(new { command = "getuser" }));
-			Assert.Contains("\"cmd\":\"speak\",\"status\":true", Command(new { command = "speak", value = "Til uw been &amp; houd vast" }));
-			Assert.Equal("Til uw been & houd vast", TextToSpeech.Spoken.Last().Text);
+			Assert.Contains("\"cmd\":\"speak\",\"status\":true", Command(new { command = "speak", value = "Lift your leg &amp; hold", lang = "en" }));
+			Assert.Equal(("Lift your leg & hold", "en"), (TextToSpeech.Spoken.Last().Text, TextToSpeech.Spoken.Last().Language));
 
 			Command(new { command = "program", value = 2, weekNr = 3 });
 			Assert.Equal(2, Phone.Top.Intent.GetIntExtra("id", -1));
