@@ -158,6 +158,8 @@ namespace MelleDor
                                         account.SelectedClientId = (int)client.Id;
                                         AccountManager.Save(account);
                                         ShowProgress(TranslationManager.Translate("Exercise results title"), TranslationManager.Translate("Loading"), true);
+                                        service = new ResultsService(account);
+                                        service.ResultListLoaded += OnResultListLoaded;
                                         service.LoadResultList();
                                     }
 

@@ -90,6 +90,17 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void APractitionerSeesTheResultsOfTheChosenClient()
+		{
+			Home(ServerFixture.Practitioner());
+			app.Do("menu");
+			app.Do("tap menu_title 3");
+			app.Do("tap Button");
+			app.Do("tap android:list 0");
+			Assert.Contains("[1] Rugoefeningen | Week 2", app.Show());
+		}
+
+		[Fact]
 		public void AProgramResultOpensFromTheWebApp()
 		{
 			Home(ServerFixture.Client());
