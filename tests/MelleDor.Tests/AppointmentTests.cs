@@ -184,6 +184,7 @@ namespace MelleDor.Tests
 
 			app.Do("tap video_hangup");
 			Assert.Equal(TwilioVideo.RoomState.Disconnected, room.State);
+			Assert.False(room.LocalParticipant.LocalVideoTracks[0].IsCapturing);
 			Assert.Equal("AppointmentActivity", app.Screen);
 		}
 

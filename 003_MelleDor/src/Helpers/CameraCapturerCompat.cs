@@ -180,6 +180,7 @@ namespace MelleDor.Helpers {
         }
 
         public void StopCapture() {
+            activeCapturer?.StopCapture();
         }
 
         /// <summary>
