@@ -446,9 +446,8 @@ namespace MelleDor
                 return;
             }
 
-            // Stays zero, so any positive stored timestamp counts as success, even one left over
-            // from an earlier test.
-            int initialTimestamp = 0;
+            // The timestamp of the last test push before this test; only a later one counts as success.
+            double initialTimestamp = Convert.ToDouble(GetSharedPreferences("aas", FileCreationMode.Private).GetString("test_push_timestamp", "0"));
             // The request is only sent when a push token exists. Otherwise the test title text
             // changes and no progress is shown.
             if (!string.IsNullOrWhiteSpace(DeviceInfo.GetPushToken()))
