@@ -203,8 +203,8 @@ namespace MelleDor.Core.Model
         }
 
         /// <summary>
-        /// Builds request parameters with the same keys the JSON constructor reads. Every value is
-        /// a lowercase string, e.g. true becomes "true" and DepartureTime 60 becomes "60".
+        /// Builds request parameters with the same keys the JSON constructor reads. Every value but
+        /// the names is a lowercase string, e.g. true becomes "true" and DepartureTime 60 becomes "60".
         /// PracticeHasSMS is never sent.
         /// </summary>
         public Dictionary<string, object> GetAsParameters()
@@ -222,9 +222,8 @@ namespace MelleDor.Core.Model
             result.Add("questionnaire_reminder", QuestionnaireReminder.ToString().ToLower());
             result.Add("econsult_reminder", EConsultReminder.ToString().ToLower());
             result.Add("display_informal_name", DisplayInformalName.ToString().ToLower());
-            // Names are lowercased too, so "Jan" is sent as "jan".
-            result.Add("formal_name", FormalName == null ? string.Empty : FormalName.ToString().ToLower());
-            result.Add("informal_name", InformalName == null ? string.Empty : InformalName.ToString().ToLower());
+            result.Add("formal_name", FormalName == null ? string.Empty : FormalName.ToString());
+            result.Add("informal_name", InformalName == null ? string.Empty : InformalName.ToString());
             
             return result;
         }
