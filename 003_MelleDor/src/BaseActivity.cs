@@ -875,6 +875,8 @@ namespace MelleDor
 		protected override void OnResume()
 		{
 			base.OnResume();
+			// The drawer is static: a menu screen that comes back takes it over again from the screen it opened.
+			if (IsMenuEnabled(this)) _slidingLayout = FindViewById<MySlidingPanelLayout>(Resource.Id.sliding_layout);
 
 			// Login, PIN, intro and public FAQ or form screens are reachable without a PIN, so
 			// they never trigger the lock screen.

@@ -45,6 +45,8 @@ namespace MelleDor.Tests
 				app.Do("back");
 				Assert.Equal("AccountHome", app.Screen);
 			}
+			app.Do("menu");
+			Assert.Contains("menu_title 13", app.Show());
 		}
 
 		[Fact]
