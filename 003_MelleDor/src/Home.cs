@@ -9,8 +9,8 @@ namespace MelleDor
 {
     /// <summary>
     /// The app's start: it opens the first screen for the stored accounts and closes. Without an account
-    /// that is the login screen, without a PIN the PIN screen, otherwise the dashboard (the PIN lock
-    /// follows), or the screen a reminder or push message names.
+    /// that is the login screen (by e-mail in the MelteNia variant), without a PIN the PIN screen,
+    /// otherwise the dashboard (the PIN lock follows), or the screen a reminder or push message names.
     /// </summary>
     [Activity(Label = "LorroTia", MainLauncher = true, NoHistory = true, Icon = "@drawable/icon", Theme = "@style/Theme.MyTheme")]
     [Menu(MenuVisible = false)]
@@ -25,7 +25,7 @@ namespace MelleDor
             var account = AccountManager.GetActiveAccount() ?? AccountManager.GetFirst();
             if (account == null)
             {
-                intent.SetClass(this, typeof(Login));
+                intent.SetClass(this, AppConfig.Current.GetMelteNia() ? typeof(LoginWithEmail) : typeof(Login));
             }
             else if (!Pincode.IsSet())
             {

@@ -47,8 +47,9 @@ namespace MelleDor
 
             var button2 = FindViewById<Button>(Resource.Id.button2);
 
-            // On success LoginSuccessful runs on the thread that raised the event and switches to
-            // the UI thread only for navigation.
+            // A sent code (valid, no account) only ends the progress, so the code can be typed below; on
+            // a login LoginSuccessful runs on the thread that raised the event and switches to the UI
+            // thread only for navigation.
             mngr.VerificationCompleted += (s, valid, a, p, r) =>
             {
                 if (!valid)
@@ -66,6 +67,11 @@ namespace MelleDor
                             GaltatoToast.ShowToast(this, TranslationManager.Translate("Login Data Unknown Error"), ToastType.Error);
                         }
                     });
+                    return;
+                }
+                if (a == null)
+                {
+                    RunOnUiThread(HideProgress);
                     return;
                 }
 

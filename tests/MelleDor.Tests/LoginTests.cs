@@ -104,15 +104,19 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
-		public void ACodeIsRequestedByEmailAndMobile()
+		public void TheEmailVariantLogsInWithARequestedCode()
 		{
-			app.Start();
-			app.Open(typeof(RequestVerificationCodeWithEmail));
+			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json"))) { MelteNia = true };
+			app.Open(typeof(Home));
+			app.Do("tap lost");
 			app.Do("type editText2 anna@example.com");
 			app.Do("type editText1 0612345678");
 			app.Do("tap btnLogin");
 
 			Assert.NotEqual("123456", app.UserValue(101, "code"));
+			app.Do("type editText3 " + app.UserValue(101, "code"));
+			app.Do("tap button2");
+			Assert.Equal("PincodeSet", app.Screen);
 		}
 
 		[Fact]
