@@ -79,7 +79,7 @@ namespace MelleDor.Tests
 		{
 			Home();
 			app.Do("menu");
-			app.Do("tap menu_title 11");
+			app.Do("tap menu_title 12");
 			Assert.Equal("AboutApp", app.Screen);
 			Assert.Contains("Deze app hoort bij uw fysiotherapiepraktijk.", Html(Resource.Id.WebViewHtmlContent));
 		}

@@ -70,7 +70,8 @@ namespace MelleDor.Tests
 		public void AboutEExerciseShowsItsPage()
 		{
 			Home(ServerFixture.Client());
-			app.Open(typeof(EExerciseAbout));
+			app.Do("menu");
+			app.Do("tap menu_title 5");
 			Assert.Contains("webView1  WebView  html", app.Show());
 			Assert.Contains("e-exercise", ((Android.Webkit.WebView)Phone.Top.FindViewById(Resource.Id.webView1)).Data);
 		}
@@ -80,7 +81,7 @@ namespace MelleDor.Tests
 		{
 			Home(ServerFixture.Client());
 			app.Do("menu");
-			app.Do("tap menu_title 5");
+			app.Do("tap menu_title 6");
 			Assert.Contains("[3] Knierevalidatie | 2 results", app.Show());
 
 			app.Do("tap android:list 1");

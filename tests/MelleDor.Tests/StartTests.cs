@@ -33,9 +33,9 @@ namespace MelleDor.Tests
 			app.Start();
 			app.EnterPin("1234");
 			app.Do("menu");
-			Assert.Contains("menu_title 11  TextView  \"About the app\"", app.Show());
+			Assert.Contains("menu_title 12  TextView  \"About the app\"", app.Show());
 
-			app.Do("tap menu_title 11");
+			app.Do("tap menu_title 12");
 			Assert.Equal("AboutApp", app.Screen);
 		}
 

@@ -11,6 +11,7 @@ namespace MelleDor.Core.Menu
         News,
         WeekProgram,
         ProgramInfo,
+        EExerciseAbout,
         ProgramResults,
         BriteraForms,
         DocumentScan,

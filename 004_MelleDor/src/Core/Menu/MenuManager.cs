@@ -24,6 +24,7 @@ namespace MelleDor.Core.Menu
             {
                 menu.Add(Item(Screen.WeekProgram, "Next activity", "ic_menu_program.png"));
                 menu.Add(Item(Screen.ProgramInfo, "Menu Information", "ic_menu_information.png"));
+                menu.Add(Item(Screen.EExerciseAbout, "Menu EExercise About", "ic_menu_information.png"));
             }
             menu.Add(Item(Screen.ProgramResults, "Exercise results title", "ic_menu_results.png"));
             if (practice != null && practice.HasQuestionaire)
