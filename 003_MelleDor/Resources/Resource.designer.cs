@@ -365,7 +365,6 @@ namespace MelleDor
 			public const int settings_save = 0x7f0b0105;
 			public const int settingsView = 0x7f0b0106;
 			public const int sliding_layout = 0x7f0b0107;
-			public const int slidingLayout = 0x7f0b0108;
 			public const int start_video_call = 0x7f0b0109;
 			public const int subtitle_bsn_description = 0x7f0b010a;
 			public const int subtitle_bsn_input = 0x7f0b010b;

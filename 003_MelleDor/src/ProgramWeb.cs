@@ -143,7 +143,7 @@ namespace MelleDor
 				}
 			}
 
-			_slidingLayout = FindViewById<MySlidingPanelLayout>(Resource.Id.slidingLayout);
+			_slidingLayout = FindViewById<MySlidingPanelLayout>(Resource.Id.sliding_layout);
 
 			fromHome = Intent.GetBooleanExtra("fromHome", false);
             

@@ -67,6 +67,15 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void TheResultPageOfTheWebAppLocksTheMenuSwipe()
+		{
+			Home(ServerFixture.Client());
+			app.Open(typeof(ProgramWeb));
+			Command(new { command = "state", name = "root.programs.detail.result" });
+			Assert.False(Phone.Top.FindViewById<Helpers.MySlidingPanelLayout>(Resource.Id.sliding_layout).SlidingEnabled);
+		}
+
+		[Fact]
 		public void AboutEExerciseShowsItsPage()
 		{
 			Home(ServerFixture.Client());
