@@ -67,10 +67,20 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void TheResultPageOfTheWebAppLocksTheMenuSwipe()
+		{
+			Home(ServerFixture.Client());
+			app.Open(typeof(ProgramWeb));
+			Command(new { command = "state", name = "root.programs.detail.result" });
+			Assert.False(Phone.Top.FindViewById<Helpers.MySlidingPanelLayout>(Resource.Id.sliding_layout).SlidingEnabled);
+		}
+
+		[Fact]
 		public void AboutEExerciseShowsItsPage()
 		{
 			Home(ServerFixture.Client());
-			app.Open(typeof(EExerciseAbout));
+			app.Do("menu");
+			app.Do("tap menu_title 5");
 			Assert.Contains("webView1  WebView  html", app.Show());
 			Assert.Contains("e-exercise", ((Android.Webkit.WebView)Phone.Top.FindViewById(Resource.Id.webView1)).Data);
 		}
@@ -80,7 +90,7 @@ namespace MelleDor.Tests
 		{
 			Home(ServerFixture.Client());
 			app.Do("menu");
-			app.Do("tap menu_title 5");
+			app.Do("tap menu_title 6");
 			Assert.Contains("[3] Knierevalidatie | 2 results", app.Show());
 
 			app.Do("tap android:list 1");
