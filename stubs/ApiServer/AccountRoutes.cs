@@ -14,8 +14,8 @@ namespace ApiServer
         {
             Map("POST", V1 + "/login", r => Login(r, FindUser(r, "birthdate")), auth: false);
             Map("POST", V1 + "/login/email", r => Login(r, FindUser(r, "email")), auth: false);
-            Map("POST", V1 + "/login/code", r => NewCode(FindUser(r, r["bsn"] != null ? "bsn" : "birthdate", "mobile")), auth: false);
-            Map("POST", V1 + "/login/code/email", r => NewCode(FindUser(r, "email", "mobile")), auth: false);
+            Map("POST", V1 + "/login/code", r => NewCode(FindUser(r, r["bsn"] != null ? "bsn" : "birthdate", "mobile"), false), auth: false);
+            Map("POST", V1 + "/login/code/email", r => NewCode(FindUser(r, "email", "mobile"), true), auth: false);
             Map("POST", V1 + "/logout", r => { r.User["apiKey"] = NewKey(r.User); return true; });
 
             Map("GET", V1 + "/apptexts", r => Array(Coll("apptexts").Select(o => o.DeepClone())), auth: false);
@@ -75,10 +75,11 @@ namespace ApiServer
             };
         }
 
-        /// <summary>A new code for the user, kept in the data (where a tester reads it); the text message is not sent.</summary>
-        bool NewCode(JsonObject user)
+        /// <summary>A new code for the user, kept in the data; the e-mail or text message is not sent but written to the log as one line.</summary>
+        bool NewCode(JsonObject user, bool byEmail)
         {
             user["code"] = random.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
+            Log?.Invoke($"code {user["code"]} for user {UserId(user)} sent by " + (byEmail ? "e-mail to " + Str(user["email"]) : "text message to " + Str(user["mobile"])));
             return true;
         }
 
