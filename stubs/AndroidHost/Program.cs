@@ -18,6 +18,7 @@ namespace AndroidHost
             Host.ResourceClass = typeof(MelleDor.Resource);
             Host.ReadManifest(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
             Phone.Busy = () => MelleDor.Core.Utils.Web.AdvanchedWebClient.PendingRequests > 0;
+            Phone.WebEvent = (webView, name, json) => cdeutsch.JsBridge.RaiseEvent(webView, name, json);
             // Pushes come from the cloud the stand-in server plays, to the app's push service.
             Firebase.Messaging.FirebaseMessagingService.Connect(typeof(MelleDor.Services.MyFirebaseMessagingService), Environment.GetEnvironmentVariable("MELLEDOR_SERVER_URL"));
         }
@@ -39,6 +40,7 @@ namespace AndroidHost
             }
             Configure(data);
             Host.GalleryPicture = Environment.GetEnvironmentVariable("MELLEDOR_PICTURE");
+            Host.PlayServices = true;
             Console.WriteLine(Start());
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

@@ -1,6 +1,7 @@
 // Stand-in of Google Play services Maps (Android.Gms.Maps): the map fragment and a map that records the markers placed and where its camera looks.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Gms.Maps.Model;
 using Android.StandIn;
 
@@ -23,6 +24,22 @@ namespace Android.Gms.Maps
 		{
 			if (!Host.PlayServices) return;
 			Phone.Post(() => callback.OnMapReady(map ??= new GoogleMap()));
+		}
+
+		/// <summary>For the terminal: the camera, then the markers by position (title | snippet | position).</summary>
+		protected override IEnumerable<string> Describe()
+		{
+			if (map == null)
+			{
+				yield return "(no map)";
+				yield break;
+			}
+			yield return FormattableString.Invariant($"camera {map.CameraPosition.Target} zoom {map.CameraPosition.Zoom}");
+			for (int i = 0; i < map.Markers.Count; i++)
+			{
+				var m = map.Markers[i];
+				yield return "[" + i + "] " + string.Join(" | ", new[] { m.Title, m.Snippet?.Replace("\n", ", "), m.Position?.ToString() }.Where(t => !string.IsNullOrEmpty(t)));
+			}
 		}
 	}
 

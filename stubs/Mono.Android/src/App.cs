@@ -47,6 +47,7 @@ namespace Android.App
 		internal bool BackTracking;
 		Window window;
 		LayoutInflater inflater;
+		FragmentManager fragments;
 
 		public Activity() : base(null) { }
 
@@ -60,7 +61,7 @@ namespace Android.App
 		public bool IsChangingConfigurations => false;
 		public Content.PM.ScreenOrientation RequestedOrientation { get; set; }
 		public View CurrentFocus => Window.DecorView.FindFocus();
-		public FragmentManager FragmentManager { get; } = new FragmentManager();
+		public FragmentManager FragmentManager => fragments ??= new FragmentManager(this);
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
 		protected internal virtual void OnStart() { }
@@ -301,17 +302,41 @@ namespace Android.App
 		}
 	}
 
-	public class Fragment : Java.Lang.Object { }
+	/// <summary>A fragment; the terminal shows it under the view it was added to.</summary>
+	public class Fragment : Java.Lang.Object
+	{
+		/// <summary>What the terminal shows of the fragment, line by line.</summary>
+		protected internal virtual IEnumerable<string> Describe() => Enumerable.Empty<string>();
+	}
 
 	public class FragmentManager : Java.Lang.Object
 	{
-		public FragmentTransaction BeginTransaction() => new FragmentTransaction();
+		readonly Activity activity;
+
+		internal FragmentManager(Activity activity) { this.activity = activity; }
+
+		public FragmentTransaction BeginTransaction() => new FragmentTransaction(activity);
 	}
 
+	/// <summary>Fragments to add to views of the activity; a commit puts each into its view.</summary>
 	public class FragmentTransaction : Java.Lang.Object
 	{
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) => this;
-		public int Commit() => 0;
+		readonly Activity activity;
+		readonly List<(int id, Fragment fragment)> added = new List<(int, Fragment)>();
+
+		internal FragmentTransaction(Activity activity) { this.activity = activity; }
+
+		public FragmentTransaction Add(int containerViewId, Fragment fragment)
+		{
+			added.Add((containerViewId, fragment));
+			return this;
+		}
+
+		public int Commit()
+		{
+			foreach (var (id, fragment) in added) activity.FindViewById<ViewGroup>(id).Fragment = fragment;
+			return 0;
+		}
 	}
 
 	[Flags]
@@ -435,7 +460,7 @@ namespace Android.App
 		public void Notify(int id, Notification notification)
 		{
 			lock (Posted) Posted[id] = notification;
-			Phone.Notice("notification: " + notification.Title + " - " + notification.Text);
+			Phone.Notice("notification " + id + ": " + notification.Title + " - " + notification.Text);
 		}
 	}
 }

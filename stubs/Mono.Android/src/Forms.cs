@@ -309,7 +309,7 @@ namespace Android.StandIn
 		};
 
 		/// <summary>The text a web view shows for some HTML: block ends become spaces, other tags go, entities are decoded.</summary>
-		static string HtmlText(string html)
+		internal static string HtmlText(string html)
 		{
 			var text = Regex.Replace(html ?? "", @"<(br|/p|/div|/li|/h\d|/tr|/td)\b[^>]*>", " ", RegexOptions.IgnoreCase);
 			return Regex.Replace(System.Net.WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", "")), @"\s+", " ").Trim();

@@ -475,7 +475,7 @@ namespace Android.StandIn
 			}
 		}
 
-		/// <summary>Calls the receivers of alarms that are due (all set alarms when <paramref name="all"/>); returns how many fired.</summary>
+		/// <summary>Calls the receivers of alarms that are due (all set alarms when <paramref name="all"/>); returns how many fired. Off the UI thread it then waits until the phone is idle.</summary>
 		public static int FireAlarms(bool all = false)
 		{
 			var alarms = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
@@ -487,11 +487,11 @@ namespace Android.StandIn
 				alarms.Alarms.RemoveAll(due.Contains);
 			}
 			foreach (var a in due) a.Operation.Send();
-			RunUntilIdle();
+			if (!IsUiThread) RunUntilIdle();
 			return due.Count;
 		}
 
-		/// <summary>The user taps a notification on the shade: its content intent is sent.</summary>
+		/// <summary>The user taps a notification on the shade: its content intent is sent. Off the UI thread it then waits until the phone is idle.</summary>
 		public static void OpenNotification(int id)
 		{
 			var manager = NotificationManager.FromContext(Application.Context);
@@ -501,7 +501,7 @@ namespace Android.StandIn
 				if (!manager.Posted.Remove(id, out notification)) throw new InvalidOperationException("No notification " + id);
 			}
 			notification.ContentIntent?.Send();
-			RunUntilIdle();
+			if (!IsUiThread) RunUntilIdle();
 		}
 
 		#endregion
@@ -527,7 +527,11 @@ namespace Android.StandIn
 
 		#region Commands
 
-		public const string Help = "commands: show | tap ID [N] | type ID TEXT | check ID | date YYYY-MM-DD | button positive|negative|N | back | menu | quit";
+		public const string Help = "commands: show | tap ID [N] | type ID TEXT | check ID | date YYYY-MM-DD | button positive|negative|N | back | menu | home | resume"
+			+ " | alarms [all] | notification ID | web EVENT JSON | quit";
+
+		/// <summary>Raises an event from the web app in a web view to the app (JsBridge.RaiseEvent), for the "web" command; set by the host.</summary>
+		public static Func<Webkit.WebView, string, string, Task> WebEvent { get; set; }
 
 		/// <summary>The top screen as text (see <see cref="Screen"/>).</summary>
 		public static string Show() => Invoke(() => Screen.Render(stack.LastOrDefault()?.Activity, OpenDialog));
@@ -572,6 +576,42 @@ namespace Android.StandIn
 				case "menu":
 					if (top == null) return "the app is closed";
 					top.Activity.OnKeyDown(Keycode.Menu, new KeyEvent(KeyEventActions.Down, Keycode.Menu));
+					return null;
+				case "home":
+					if (top == null) return "the app is closed";
+					if (top.State == State.Resumed)
+					{
+						top.State = State.Paused;
+						top.Activity.OnPause();
+					}
+					if (top.State == State.Paused)
+					{
+						top.State = State.Stopped;
+						top.Activity.OnStop();
+					}
+					return null;
+				case "resume":
+					if (top == null) return "the app is closed";
+					Settle();
+					return null;
+				case "alarms":
+					return FireAlarms(w.Length > 1 && w[1] == "all") + " alarm(s) fired";
+				case "notification":
+					if (w.Length < 2 || !int.TryParse(w[1], out var id)) return "usage: notification ID";
+					try
+					{
+						OpenNotification(id);
+					}
+					catch (InvalidOperationException e)
+					{
+						return e.Message;
+					}
+					return null;
+				case "web":
+					var web = top == null ? null : Screen.Visible(top.Activity.Window.DecorView).OfType<Webkit.WebView>().FirstOrDefault(v => v.JavascriptInterfaces.Count > 0);
+					if (web == null) return "no web view with a bridge";
+					if (w.Length < 2) return "usage: web EVENT JSON";
+					WebEvent(web, w[1], w.Length > 2 ? w[2] : "{}");
 					return null;
 				case "date":
 					if (dialog is not DatePickerDialog picker) return "no date picker is open";
@@ -720,6 +760,9 @@ namespace Android.StandIn
 					continue;
 				}
 				var name = Name(view);
+				// A table row made in code (no ids in it) shows as a list row does: its position and texts.
+				if (name == null && view is TableRow row && !Visible(row).Skip(1).Any(v => Name(v) != null))
+					Line("    [" + ((ViewGroup)row.Parent).IndexOfChild(row) + "] " + string.Join(" | ", Texts(row)));
 				if (name == null || view.Id == Android.Resource.Id.Content && view is AndroidX.AppCompat.Widget.ContentFrameLayout) continue;
 				seen[name] = seen.TryGetValue(name, out var n) ? n + 1 : 0;
 				var label = seen[name] == 0 ? name : name + " " + seen[name];
@@ -729,6 +772,7 @@ namespace Android.StandIn
 				{
 					for (int i = 0; i < list.Rows.Count; i++) Line("    [" + i + "] " + string.Join(" | ", Texts(list.Rows[i])));
 				}
+				foreach (var line in (view as ViewGroup)?.Fragment?.Describe() ?? Enumerable.Empty<string>()) Line("    " + line);
 			}
 		}
 

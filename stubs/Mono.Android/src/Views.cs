@@ -178,6 +178,9 @@ namespace Android.Views
 	{
 		internal readonly List<View> Children = new List<View>();
 
+		/// <summary>The fragment added to this view, if any.</summary>
+		internal App.Fragment Fragment;
+
 		public ViewGroup(Context context) : base(context) { }
 		public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 

@@ -637,7 +637,7 @@ namespace Android.Webkit
 
 	public class WebChromeClient : Java.Lang.Object { }
 
-	/// <summary>Records what the app loads and runs in it; no page is rendered.</summary>
+	/// <summary>Records what the app loads and runs in it (a script run is printed); no page is rendered.</summary>
 	public class WebView : Views.ViewGroup
 	{
 		public WebView(Context context) : base(context) { }
@@ -654,7 +654,13 @@ namespace Android.Webkit
 
 		public void LoadUrl(string url)
 		{
-			if (url.StartsWith("javascript:")) Scripts.Add(url.Substring(11)); else Url = url;
+			if (!url.StartsWith("javascript:"))
+			{
+				Url = url;
+				return;
+			}
+			Scripts.Add(url.Substring(11));
+			Phone.Notice("script: " + url.Substring(11));
 		}
 
 		public void LoadData(string data, string mimeType, string encoding)
@@ -666,7 +672,13 @@ namespace Android.Webkit
 		public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
 		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
 
-		internal override string Describe() => Url != null ? "url " + Url : Data != null ? "html " + Data.Length + " chars" : "";
+		/// <summary>The url, or the page text of the data (percent-decoded as the WebView does, tags dropped, shortened).</summary>
+		internal override string Describe()
+		{
+			if (Url != null || Data == null) return Url != null ? "url " + Url : "";
+			var text = FormsHost.HtmlText(global::System.Uri.UnescapeDataString(Data));
+			return "html " + Widget.TextView.Quote(text.Length > 240 ? text.Substring(0, 240) + "..." : text);
+		}
 	}
 
 }
