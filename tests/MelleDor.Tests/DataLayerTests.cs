@@ -24,6 +24,7 @@ namespace MelleDor.Tests
 			ClientManager.Save(piet, new Client { Id = 13, Name = "Cor" });
 			AppointmentManager.Save(anna, new Appointment3 { Id = 21, StartDate = DateTime.Now.AddDays(2), Duration = 30 });
 			AppointmentManager.Save(anna, new Appointment3 { Id = 22, StartDate = DateTime.Now.AddDays(-2), Duration = 30 });
+			AppointmentManager.Save(piet, new Appointment3 { Id = 21, StartDate = DateTime.Now.AddDays(2), Duration = 30 });
 			NewsItemManager.Save(anna, new NewsItem3 { Id = 31, Title = "Open", Date = DateTime.Now });
 			ProgramManager.Save(anna, new Program { Id = 41, Name = "Knee" });
 			PractitionerManager.Save(anna, new Practitioner { Id = 51, Name = "Dr. Jansen" });
@@ -33,7 +34,7 @@ namespace MelleDor.Tests
 			Assert.Null(ClientManager.Get(piet, 11));
 			Assert.Equal(new[] { 22, 21 }, AppointmentManager.GetAll(anna).Select(o => o.Id));
 			Assert.Equal(21, AppointmentManager.GetRecent(anna).Single().Id);
-			Assert.Empty(AppointmentManager.GetAll(piet));
+			Assert.Equal(21, AppointmentManager.GetAll(piet).Single().Id);
 			Assert.Equal("Open", NewsItemManager.Get(anna, 31).Title);
 			Assert.Equal("Knee", ProgramManager.Get(anna, 41).Name);
 			Assert.Empty(ProgramManager.GetAll(piet));

@@ -7,35 +7,65 @@ using SQLite;
 namespace MelleDor.DAL
 {
     /// <summary>
-    /// The one SQLite connection of the app, to a file in the app's data folder. It is reopened when
-    /// that folder changes (another data folder means another device state).
+    /// The app's SQLite connections, to files in the app's data folder: one for the rows shared by all
+    /// accounts and one per account for its own rows (a server row that reaches two accounts is kept
+    /// by each). They are reopened when that folder changes (another data folder means another device state).
     /// </summary>
     public static class Database
     {
         public const string FileName = "melledor.db3";
 
-        internal static readonly object Locker = new object();
-        static SQLiteConnection connection;
-        static readonly HashSet<Type> tables = new HashSet<Type>();
+        /// <summary>The start of the name of an account's file, which ends in its id and ".db3".</summary>
+        const string AccountFilePrefix = "melledor-";
 
-        /// <summary>The full path of the database file.</summary>
-        public static string FilePath
+        internal static readonly object Locker = new object();
+        static readonly Dictionary<string, SQLiteConnection> connections = new Dictionary<string, SQLiteConnection>();
+        static readonly HashSet<string> tables = new HashSet<string>();
+        static string folder;
+
+        static string Folder
         {
-            get { return Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, FileName); }
+            get { return Android.App.Application.Context.FilesDir.AbsolutePath; }
         }
 
-        /// <summary>The connection, with the table of <typeparamref name="T"/> created on first use.</summary>
+        /// <summary>The full path of the shared database file.</summary>
+        public static string FilePath
+        {
+            get { return Path.Combine(Folder, FileName); }
+        }
+
+        /// <summary>The connection to the shared file, with the table of <typeparamref name="T"/> created on first use.</summary>
         internal static SQLiteConnection For<T>() where T : new()
         {
-            var path = FilePath;
-            if (connection == null || connection.DatabasePath != path)
+            return Open<T>(FileName);
+        }
+
+        /// <summary>The connection to the account's own file, with the table of <typeparamref name="T"/> created on first use.</summary>
+        internal static SQLiteConnection For<T>(Core.Model.Account account) where T : new()
+        {
+            return Open<T>(AccountFilePrefix + account.Id + ".db3");
+        }
+
+        /// <summary>The names of the accounts' own files in the data folder.</summary>
+        internal static IEnumerable<string> AccountFiles()
+        {
+            return Directory.Exists(Folder) ? Directory.GetFiles(Folder, AccountFilePrefix + "*.db3").Select(Path.GetFileName) : Enumerable.Empty<string>();
+        }
+
+        internal static SQLiteConnection Open<T>(string name) where T : new()
+        {
+            if (folder != Folder)
             {
-                connection?.Close();
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                connection = new SQLiteConnection(path);
-                tables.Clear();
+                Close();
+                folder = Folder;
             }
-            if (tables.Add(typeof(T)))
+            var path = Path.Combine(folder, name);
+            if (!connections.TryGetValue(path, out var connection))
+            {
+                Directory.CreateDirectory(folder);
+                connection = connections[path] = new SQLiteConnection(path);
+            }
+            if (tables.Add(name + ":" + typeof(T).FullName))
             {
                 connection.CreateTable<T>();
             }
@@ -52,21 +82,25 @@ namespace MelleDor.DAL
             return pk.IsAutoInc && Convert.ToInt64(pk.GetValue(item)) == 0 ? db.Insert(item) : db.InsertOrReplace(item);
         }
 
-        /// <summary>Closes the connection, e.g. before the database file is deleted.</summary>
+        /// <summary>Closes the connections, e.g. before the database files are deleted.</summary>
         public static void Close()
         {
             lock (Locker)
             {
-                connection?.Close();
-                connection = null;
+                foreach (var connection in connections.Values)
+                {
+                    connection.Close();
+                }
+                connections.Clear();
                 tables.Clear();
+                folder = null;
             }
         }
     }
 
     /// <summary>
-    /// Rows that belong to one account: every call is limited to the rows of the account it is given,
-    /// and a saved row gets that account's id. Server ids are kept.
+    /// Rows that belong to one account, kept in that account's own file: every call is limited to the rows
+    /// of the account it is given, and a saved row gets that account's id. Server ids are kept.
     /// </summary>
     public abstract class AccountScopedRepository<T> where T : new()
     {
@@ -78,7 +112,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                var db = Database.For<T>();
+                var db = Database.For<T>(account);
                 return db.Query<T>(Select(db) + " and \"" + Mapping(db).PK.Name + "\" = ?", account.Id, id).FirstOrDefault();
             }
         }
@@ -87,7 +121,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                var db = Database.For<T>();
+                var db = Database.For<T>(account);
                 return db.Query<T>(Select(db), account.Id);
             }
         }
@@ -97,7 +131,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                var db = Database.For<T>();
+                var db = Database.For<T>(account);
                 return db.Query<T>(Select(db) + " and \"" + column + "\" = ?", account.Id, value);
             }
         }
@@ -106,7 +140,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                var db = Database.For<T>();
+                var db = Database.For<T>(account);
                 Mapping(db).FindColumn("AccountId").SetValue(item, account.Id);
                 return Database.Store(db, item);
             }
@@ -117,7 +151,7 @@ namespace MelleDor.DAL
             var count = 0;
             lock (Database.Locker)
             {
-                Database.For<T>().RunInTransaction(() => items.ForEach(o => count += Save(account, o)));
+                Database.For<T>(account).RunInTransaction(() => items.ForEach(o => count += Save(account, o)));
             }
             return count;
         }
@@ -126,7 +160,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                var db = Database.For<T>();
+                var db = Database.For<T>(account);
                 return db.Execute("delete from \"" + Mapping(db).TableName + "\" where AccountId = ? and \"" + Mapping(db).PK.Name + "\" = ?", account.Id, id);
             }
         }
@@ -136,7 +170,7 @@ namespace MelleDor.DAL
             var count = 0;
             lock (Database.Locker)
             {
-                var pk = Mapping(Database.For<T>()).PK;
+                var pk = Mapping(Database.For<T>(account)).PK;
                 items.ForEach(o => count += Delete(account, (int)pk.GetValue(o)));
             }
             return count;
@@ -147,7 +181,7 @@ namespace MelleDor.DAL
         {
             lock (Database.Locker)
             {
-                return Database.For<T>().DeleteAll<T>();
+                return Database.AccountFiles().Sum(name => Database.Open<T>(name).DeleteAll<T>());
             }
         }
     }
