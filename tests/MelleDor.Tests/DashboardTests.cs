@@ -50,10 +50,12 @@ namespace MelleDor.Tests
 		[Fact]
 		public void APractitionersDashboardShowsClientsAndNoScan()
 		{
+			Home();
 			Home(ServerFixture.Practitioner());
 			var home = app.Show();
 			Assert.Contains("Anna de Boer | 14:00", home);
 			Assert.DoesNotContain("Scan document", home);
+			Assert.DoesNotContain("Intakevragenlijst", home);
 		}
 
 		[Fact]

@@ -7,29 +7,31 @@ using MonkeyCache.FileStore;
 namespace MelleDor.Core.BusinessLayer
 {
     /// <summary>
-    /// Reads data of the active account from the server, keeping each reply in the file cache for a
-    /// number of minutes, during which it is served from there.
+    /// Reads data of the active account from the server, keeping each reply in the file cache (under the
+    /// account and the address) for a number of minutes, during which it is served from there.
     /// </summary>
     public class CachedDataClient
     {
-        /// <param name="url">The address of the data; also its cache key.</param>
+        /// <param name="url">The address of the data; with the account's id, its cache key.</param>
         /// <param name="minutes">How long a reply is served from the cache.</param>
         /// <returns>The data, or null when it is not cached and the server gave none.</returns>
         public Task<T> Fetch<T>(string url, int minutes) where T : class
         {
-            if (!Barrel.Current.IsExpired(url))
+            var account = AccountManager.GetActiveAccount();
+            var key = account?.Id + ":" + url;
+            if (!Barrel.Current.IsExpired(key))
             {
-                return Task.FromResult(Barrel.Current.Get<T>(url));
+                return Task.FromResult(Barrel.Current.Get<T>(key));
             }
 
             var result = new TaskCompletionSource<T>();
-            AdvanchedWebClient.GetJson<T>(AccountManager.GetActiveAccount(), url,
+            AdvanchedWebClient.GetJson<T>(account, url,
                 (sender, args) =>
                 {
                     var data = args.Object as T;
                     if (data != null)
                     {
-                        Barrel.Current.Add(url, data, TimeSpan.FromMinutes(minutes));
+                        Barrel.Current.Add(key, data, TimeSpan.FromMinutes(minutes));
                     }
                     result.TrySetResult(data);
                 },
