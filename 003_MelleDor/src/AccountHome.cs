@@ -280,6 +280,7 @@ namespace MelleDor
 
             Android.Util.Log.Debug("Firebase", "Push Token: {0}", new object[] { FirebaseInstanceId.Instance.Token });
             DeviceInfo.SetPushToken(FirebaseInstanceId.Instance.Token);
+            Services.MyFirebaseMessagingService.ReportPushIDsToServer(false);
 
             InitializePracticeData(account, practice);
         }
@@ -660,11 +661,13 @@ namespace MelleDor
                     UpdateScreenData();
                 }
 
-                // The new acceptance and its timestamp are saved on the account, and the shared
-                // menu is cleared so it is built again.
+                // The new acceptance and its timestamp are saved on the stored account (read anew,
+                // so what was saved meanwhile, such as the push token report, is kept), and the
+                // shared menu is cleared so it is built again.
                 if (requestCode == ACCEPT_TERMS && data.Extras.ContainsKey("accepted") && data.Extras.GetBoolean("accepted", false))
                 {
                     int acceptedTimestamp = data.Extras.GetInt("accepted_ts", 0);
+                    account = GetAccount();
                     account.TermsAccepted = true;
                     account.TermsAcceptedTimestamp = acceptedTimestamp;
                     AccountManager.Save(account);

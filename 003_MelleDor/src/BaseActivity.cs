@@ -1003,17 +1003,18 @@ namespace MelleDor
 					lockscreenOpen = false;
 				}
 
-				// The push opt-in answer is written to the stored account and the cached menu is
-				// cleared so GetMenu rebuilds it for the changed account.
+				// The push opt-in answer is written to the stored account, the push token is
+				// reported unless the server has it already, and the cached menu is cleared so
+				// GetMenu rebuilds it for the changed account.
 				if (requestCode == PUSH_PERMISSION)
 				{
 					var account = GetAccount();
 					var accepted = data.Extras.GetBoolean("accepts_push", false);
 					account.PushOptInAsked = true;
 					account.PushOptInAllowed = accepted;
-					account.PushTokenSent = false;
 					AccountManager.Save(account);
 					AccountManager.SetActiveAccount(account);
+					MyFirebaseMessagingService.ReportPushIDsToServer(false);
 					menu = null;
 				}
 			}
