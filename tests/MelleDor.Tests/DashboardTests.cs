@@ -116,6 +116,21 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void SyncsOfThePracticeAtOnceAllEnd()
+		{
+			// As Contact and the dashboard do: each sync stores the practice and its locations.
+			var account = app.SignedIn(ServerFixture.Practitioner());
+			using var done = new System.Threading.CountdownEvent(8);
+			for (int i = 0; i < 8; i++)
+			{
+				var sync = new Core.SyncDataManager(account);
+				sync.Completed += (sender, e) => done.Signal();
+				sync.Sync(Core.SyncFlags.FirstAppointmentAndInformation);
+			}
+			Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+		}
+
+		[Fact]
 		public void APracticeWithOneLocationOpensItAtOnce()
 		{
 			lock (app.Api.Server.SyncRoot)

@@ -185,26 +185,27 @@ namespace MelleDor.Core.Model
 
                 if (obj.ContainsKey("locations") && obj["locations"].JsonType == JsonType.Array)
                 {
+                    List<Location> locs = new List<Location>();
                     // The lock is static and so shared by every Practice instance.
                     lock (mylock)
                     {
                         List<int> locationIDs = new List<int>();
 
-                        List<Location> locs = new List<Location>();
                         foreach (JsonValue val in obj["locations"])
                         {
                             Location loc = new Location((JsonObject)val);
                             locs.Add(loc);
                             locationIDs.Add(loc.Id);
                         }
-                        // Locations are saved as a side effect of parsing; LocationIDs keeps only
-                        // their Ids, e.g. "3,7,12".
-                        LocationManager.SaveAll(locs); 
 
                         string ids = string.Join(",", locationIDs.ToArray());
 
                         LocationIDs = ids;
                     }
+                    // Locations are saved as a side effect of parsing; LocationIDs keeps only
+                    // their Ids, e.g. "3,7,12". The save is outside the lock: the database holds
+                    // its own lock while it stores a practice, which reads AppIDs under this one.
+                    LocationManager.SaveAll(locs);
                 }
 
                 if (obj.ContainsKey("apps") && obj["apps"].JsonType == JsonType.Array)
