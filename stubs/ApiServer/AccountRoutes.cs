@@ -27,7 +27,9 @@ namespace ApiServer
                 .Where(a => IsPractitioner(r.User) ? PracticeOf(Int(a["practitionerid"])) == PracticeId(r.User) : Int(a["clientid"]) == UserId(r.User)).Select(AppointmentJson)));
             Map("GET", V1 + "/agenda", Agenda);
             Map("GET", V1 + "/clients", r => Array(OfPractice(r, "clients").Select(c => Without(c, "practiceid"))));
-            Map("GET", V1 + "/practitioners", r => Array(OfPractice(r, "practitioners").Select(PractitionerJson)));
+            // Clients get the practice's practitioners too (their app names the sender of a coach message).
+            Map("GET", V1 + "/practitioners", r => Array(Coll("practitioners").OfType<JsonObject>()
+                .Where(p => Int(p["practiceid"]) == PracticeId(r.User)).Select(PractitionerJson)));
             Map("GET", V1 + "/programs", r => Array(Coll("programs").OfType<JsonObject>()
                 .Where(o => MayAccess(r.User, Int(o["clientid"]))).Select(o => Without(o, "clientid"))));
             Map("GET", V1 + "/e-exercise-programs", r => Mine(r, "eexercise_programs"));
@@ -142,11 +144,24 @@ namespace ApiServer
             if (!IsPractitioner(r.User)) throw new ApiError(403, "Only practitioners send coach messages");
             int client = r.Int("client_id");
             if (!MayAccess(r.User, client)) throw new ApiError(403, $"Client {client} is not in your practice");
-            Coll("coach_messages").Add(new JsonObject
+            var message = new JsonObject
             {
                 ["from"] = UserId(r.User), ["client_id"] = client, ["program_id"] = r.Int("program_id"),
                 ["message"] = r.Required("message").Trim().Length > 0 ? r["message"] : throw new ApiError(400, "The message is empty"), ["date"] = Format(Now())
-            });
+            };
+            Coll("coach_messages").Add(message);
+            // As Firebase, a push for the client's device (the token the client's app reported with /push).
+            if (Str(Find("users", client)?["pushToken"]) is string token && token.Length > 0)
+            {
+                Coll("pushes").Add(new JsonObject
+                {
+                    ["pushToken"] = token, ["data"] = new JsonObject
+                    {
+                        ["type"] = "coach_message", ["client_id"] = client.ToString(), ["program_id"] = Str(message["program_id"]), ["message"] = r["message"],
+                        ["date"] = Now().ToString("dd-MM-yyyy", CultureInfo.InvariantCulture), ["from_id"] = UserId(r.User).ToString()
+                    }
+                });
+            }
             return true;
         }
     }

@@ -9,13 +9,20 @@ namespace ApiServer
         void AddSettingRoutes()
         {
             // Firebase Cloud Messaging's side of the pushes this server sends: the test pushes asked for a device's token
-            // (recorded by /pushTest), each handed out once; the Firebase stand-in on the phone fetches and delivers them.
+            // (recorded by /pushTest) and the other pushes kept for it (coach messages), each handed out once; the
+            // Firebase stand-in on the phone fetches and delivers them.
             Map("GET", "/fcm/{token}", r => Array(Coll("push_tests").OfType<JsonObject>()
                 .Where(t => Str(t["pushToken"]) == r.Route("token") && !Bool(t["delivered"])).ToList()
                 .Select(t => new JsonObject
                 {
                     ["id"] = "test-" + Coll("push_tests").IndexOf(t), ["data"] = new JsonObject { ["type"] = "test" },
-                }.Also(o => t["delivered"] = true))), auth: false);
+                }.Also(o => t["delivered"] = true))
+                .Concat(Coll("pushes").OfType<JsonObject>()
+                .Where(p => Str(p["pushToken"]) == r.Route("token") && !Bool(p["delivered"])).ToList()
+                .Select(p => new JsonObject
+                {
+                    ["id"] = "push-" + Coll("pushes").IndexOf(p), ["data"] = p["data"].DeepClone(),
+                }.Also(o => p["delivered"] = true)))), auth: false);
         }
     }
 }

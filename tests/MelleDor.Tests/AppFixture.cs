@@ -37,8 +37,8 @@ namespace MelleDor.Tests
 		/// <summary>The type name of the screen on top.</summary>
 		public string Screen => Phone.Top?.GetType().Name;
 
-		/// <summary>Stores an account with a PIN on the device, as a finished login leaves it.</summary>
-		public Account SignedIn(Account account, string pin = "1234", int termsAccepted = int.MaxValue)
+		/// <summary>Stores an account with a PIN on the device, as a finished login leaves it (synced with <paramref name="flags"/>).</summary>
+		public Account SignedIn(Account account, string pin = "1234", int termsAccepted = int.MaxValue, SyncFlags flags = SyncFlags.SYNC_REQUIRED)
 		{
 			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
 			account.TermsAccepted = true;
@@ -48,7 +48,7 @@ namespace MelleDor.Tests
 			var synced = new System.Threading.ManualResetEventSlim();
 			var sync = new SyncDataManager(account);
 			sync.Completed += (sender, e) => synced.Set();
-			sync.Sync(SyncFlags.SYNC_REQUIRED);
+			sync.Sync(flags);
 			synced.Wait(System.TimeSpan.FromSeconds(20));
 			Pincode.Set(pin);
 			return account;

@@ -102,8 +102,12 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
-		public void APractitionerSendsACoachMessageButNotAnEmptyOne()
+		public void APractitionersCoachMessageReachesTheClientButNotAnEmptyOne()
 		{
+			// The client on this phone too: its start reports the push token, its login synced the practitioners.
+			var client = app.SignedIn(ServerFixture.Client(), flags: SyncFlags.SYNC_REQUIRED | SyncFlags.Employees);
+			app.Start();
+			app.EnterPin("1234");
 			var practitioner = ServerFixture.Practitioner();
 			practitioner.SelectedClientId = 101;
 			OpenResultAs(practitioner);
@@ -118,6 +122,12 @@ namespace MelleDor.Tests
 				Assert.Equal("Goed bezig, ga zo door!", (string)sent["message"]);
 				Assert.Equal(101, (int)sent["client_id"]);
 			}
+
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => Phone.Events.Contains("notification: MelleDor - "), 5000));
+			BL.Managers.AccountManager.SetActiveAccount(client);
+			Phone.Start(new Intent(Android.App.Application.Context, typeof(ProgramResult)).PutExtra("program", 1));
+			app.Do("tap btnMsg");
+			Assert.Contains("coachMsgMessage  TextView  \"Jeroen de Vries: Goed bezig, ga zo door!\"", app.Show());
 		}
 
 		[Fact]
