@@ -52,10 +52,12 @@ namespace MelleDor.Tests
 		[Fact]
 		public void APractitionersDashboardShowsClientsAndNoScan()
 		{
+			Home();
 			Home(ServerFixture.Practitioner());
 			var home = app.Show();
 			Assert.Contains("Anna de Boer | 14:00", home);
 			Assert.DoesNotContain("Scan document", home);
+			Assert.DoesNotContain("Intakevragenlijst", home);
 		}
 
 		[Fact]
@@ -113,6 +115,21 @@ namespace MelleDor.Tests
 			Assert.Equal(("Oost", 52.36, 4.93), (marker.Title, marker.Position.Latitude, marker.Position.Longitude));
 			Assert.Contains("android.intent.action.DIAL tel:020-7654321", app.Do("tap row_phone"));
 			Assert.Contains("android.intent.action.VIEW https://maps.example/?ll=52.36,4.93", app.Do("tap row_address"));
+		}
+
+		[Fact]
+		public void SyncsOfThePracticeAtOnceAllEnd()
+		{
+			// As Contact and the dashboard do: each sync stores the practice and its locations.
+			var account = app.SignedIn(ServerFixture.Practitioner());
+			using var done = new System.Threading.CountdownEvent(8);
+			for (int i = 0; i < 8; i++)
+			{
+				var sync = new Core.SyncDataManager(account);
+				sync.Completed += (sender, e) => done.Signal();
+				sync.Sync(Core.SyncFlags.FirstAppointmentAndInformation);
+			}
+			Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
 		}
 
 		[Fact]
