@@ -144,7 +144,7 @@ namespace MelleDor.Tests
 				Assert.Equal(101, (int)sent["client_id"]);
 			}
 
-			Assert.True(System.Threading.SpinWait.SpinUntil(() => Phone.Events.Contains("notification: MelleDor - "), 5000));
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => Phone.Events.ToArray().Any(e => e.StartsWith("notification ") && e.EndsWith(": MelleDor - ")), 5000));
 			BL.Managers.AccountManager.SetActiveAccount(client);
 			Phone.Start(new Intent(Android.App.Application.Context, typeof(ProgramResult)).PutExtra("program", 1));
 			app.Do("tap btnMsg");
