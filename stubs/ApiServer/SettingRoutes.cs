@@ -1,4 +1,6 @@
 // Stand-in of the practice's web API: the routes of the setting screens.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -11,18 +13,19 @@ namespace ApiServer
             // Firebase Cloud Messaging's side of the pushes this server sends: the test pushes asked for a device's token
             // (recorded by /pushTest) and the other pushes kept for it (coach messages), each handed out once; the
             // Firebase stand-in on the phone fetches and delivers them.
-            Map("GET", "/fcm/{token}", r => Array(Coll("push_tests").OfType<JsonObject>()
-                .Where(t => Str(t["pushToken"]) == r.Route("token") && !Bool(t["delivered"])).ToList()
-                .Select(t => new JsonObject
-                {
-                    ["id"] = "test-" + Coll("push_tests").IndexOf(t), ["data"] = new JsonObject { ["type"] = "test" },
-                }.Also(o => t["delivered"] = true))
-                .Concat(Coll("pushes").OfType<JsonObject>()
-                .Where(p => Str(p["pushToken"]) == r.Route("token") && !Bool(p["delivered"])).ToList()
+            Map("GET", "/fcm/{token}", r => Array(Deliver("push_tests", "test-", r.Route("token"), t => new JsonObject { ["type"] = "test" })
+                .Concat(Deliver("pushes", "push-", r.Route("token"), p => p["data"].DeepClone()))), auth: false);
+        }
+
+        /// <summary>The pushes of a collection kept for a token and not yet delivered, each marked delivered as it is handed out.</summary>
+        IEnumerable<JsonObject> Deliver(string collection, string idPrefix, string token, Func<JsonObject, JsonNode> data)
+        {
+            return Coll(collection).OfType<JsonObject>()
+                .Where(p => Str(p["pushToken"]) == token && !Bool(p["delivered"])).ToList()
                 .Select(p => new JsonObject
                 {
-                    ["id"] = "push-" + Coll("pushes").IndexOf(p), ["data"] = p["data"].DeepClone(),
-                }.Also(o => p["delivered"] = true)))), auth: false);
+                    ["id"] = idPrefix + Coll(collection).IndexOf(p), ["data"] = data(p),
+                }.Also(o => p["delivered"] = true));
         }
     }
 }
