@@ -40,7 +40,7 @@ namespace MelleDor.Tests
 		/// <summary>Stores an account with a PIN on the device, as a finished login leaves it (synced with <paramref name="flags"/>).</summary>
 		public Account SignedIn(Account account, string pin = "1234", int termsAccepted = int.MaxValue, SyncFlags flags = SyncFlags.SYNC_REQUIRED)
 		{
-			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
+			AppConfig.Current = ServerFixture.Config();
 			account.TermsAccepted = true;
 			account.TermsAcceptedTimestamp = termsAccepted;
 			BL.Managers.AccountManager.Save(account);

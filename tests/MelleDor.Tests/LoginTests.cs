@@ -106,7 +106,8 @@ namespace MelleDor.Tests
 		[Fact]
 		public void TheEmailVariantLogsInWithARequestedCode()
 		{
-			AppConfig.Current = new AppConfig(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json"))) { MelteNia = true };
+			AppConfig.Current = ServerFixture.Config();
+			AppConfig.Current.MelteNia = true;
 			app.Open(typeof(Home));
 			app.Do("tap lost");
 			app.Do("type editText2 anna@example.com");

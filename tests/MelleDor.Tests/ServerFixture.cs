@@ -19,8 +19,11 @@ namespace MelleDor.Tests
 			Server = new StandInServer(Path.Combine(AppContext.BaseDirectory, "data.json"));
 			Server.Start();
 			Environment.SetEnvironmentVariable("MELLEDOR_SERVER_URL", Server.BaseUrl);
-			AppConfig.Current = new AppConfig(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
+			AppConfig.Current = Config();
 		}
+
+		/// <summary>The app's config asset, as the app loads it.</summary>
+		public static AppConfig Config() => new AppConfig(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "AppConfig-store.json")));
 
 		/// <summary>The patient of the data file.</summary>
 		public static Account Client() => new Account(101, "Anna de Boer", "client-key-101") { PracticeId = 1, Birthday = "12-04-1980" };
