@@ -30,6 +30,7 @@ namespace MelleDor
     public class AboutApp : BaseActivity
     {
         private WebView webview;
+        private bool appTextsSynced;
 
 		/// <summary>
 		/// The on create event. Is raised when the activity is created.
@@ -139,9 +140,9 @@ namespace MelleDor
 			}
 
 			string content;
-			// When the text is missing or blank, a fallback message is shown and a sync of the app
-			// texts is started. Completion calls LoadData again. If the texts are still absent
-			// after a sync, another sync starts, and this repeats as long as a connection exists.
+			// When the text is missing or blank, a fallback message is shown and, once per screen, a
+			// sync of the app texts is started. Completion calls LoadData again, which keeps the
+			// fallback if the texts are still absent after that sync.
 			if (appText != null && !string.IsNullOrWhiteSpace(htmlAbout))
             {
                 content = htmlAbout;
@@ -150,8 +151,9 @@ namespace MelleDor
             {
 				content = string.Format(@"<html><body style=""background:{0}; font-family: Roboto, arial, helvetica, sans-serif; line-height: 17pt; font-size: 12pt; margin: 5pt;"" >{1}</body></html>", AppConfig.Current.GetContentBgColorHex(), "De gevraagde informatie is momenteel niet beschikbaar. Probeer het later nog eens.");
 
-				if (Connection.HasWifiOrMobile())
+				if (!appTextsSynced && Connection.HasWifiOrMobile())
 				{
+					appTextsSynced = true;
 					SyncDataManager syncManager = new SyncDataManager(account);
 					syncManager.Completed += delegate 
 					{

@@ -115,6 +115,10 @@ namespace MelleDor
 
             if (lockscreenOpen)
                 return;
+
+            // Coming back (e.g. after moving an appointment) shows the stored appointments again.
+            if (account != null)
+                UpdateScreenData();
         }
 
         /// <summary>

@@ -42,6 +42,9 @@ namespace MelleDor
             Init(this, account, practice);
         }
 
+		/// <summary>The contact click handler Init added to each header's contact button.</summary>
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, EventHandler> contactHandlers = new System.Runtime.CompilerServices.ConditionalWeakTable<View, EventHandler>();
+
 		/// <summary>
 		/// Fills the shared header. Every view is optional and is looked up by id, so a layout
 		/// without one of them skips that part. When the practice is null, only the account name is
@@ -263,6 +266,12 @@ namespace MelleDor
 
                 if (btnContact != null)
                 {
+                    // Init runs again on each start of the dashboard: the handler it added before is replaced.
+                    if (contactHandlers.TryGetValue(btnContact, out var previous))
+                    {
+                        btnContact.Click -= previous;
+                    }
+                    contactHandlers.AddOrUpdate(btnContact, handleContactClick);
                     btnContact.Click += handleContactClick;
                 }
             }

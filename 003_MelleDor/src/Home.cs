@@ -73,6 +73,12 @@ namespace MelleDor
                     intent.PutExtra("id", id);
                     intent.PutExtra("showInfo", (int)ReadMode.Program);
                     break;
+                case "coach_message":
+                    int.TryParse(Intent.GetStringExtra("program_id"), out int program);
+                    intent.SetClass(this, typeof(ProgramResult));
+                    intent.PutExtra("program", program);
+                    intent.PutExtra("showMessage", true);
+                    break;
                 case "eexercise_timer":
                     intent.SetClass(this, typeof(EExerciseWeb));
                     intent.PutExtra("id", id);

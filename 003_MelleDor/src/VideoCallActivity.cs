@@ -12,7 +12,7 @@ namespace MelleDor
 {
     /// <summary>
     /// The video call of an appointment (extra "id"): it joins the appointment's room with its access token,
-    /// showing the front camera, until the user hangs up.
+    /// showing the front camera, until the user hangs up or closes the screen.
     /// </summary>
     [Activity(Label = "Appointment VideoCalling", Theme = "@style/Theme.MyTheme", Icon = "@drawable/icon")]
     [Menu(MenuVisible = false)]
@@ -53,10 +53,16 @@ namespace MelleDor
 
         void HangUp()
         {
+            Finish();
+        }
+
+        /// <summary>Closing the screen (hang-up or back) ends the call.</summary>
+        protected override void OnDestroy()
+        {
             room?.Disconnect();
             videoTrack?.Release();
             audioTrack?.Release();
-            Finish();
+            base.OnDestroy();
         }
 
         public void OnConnected(Room room)

@@ -56,15 +56,15 @@ namespace cdeutsch
 		}
 	}
 
-	/// <summary>An event's data from the web app: the JSON object as a dictionary (numbers as int, long or double; objects as dictionaries; arrays as lists).</summary>
+	/// <summary>An event's data from the web app: the JSON object as a dictionary whose missing keys read as null (numbers as int, long or double; objects as dictionaries; arrays as lists).</summary>
 	public class FireEventData
 	{
 		public FireEventData(string json)
 		{
-			Data = string.IsNullOrWhiteSpace(json) ? new Dictionary<string, object>() : (Dictionary<string, object>)Read(JsonDocument.Parse(json).RootElement);
+			Data = new EventData(string.IsNullOrWhiteSpace(json) ? new Dictionary<string, object>() : (Dictionary<string, object>)Read(JsonDocument.Parse(json).RootElement));
 		}
 
-		public Dictionary<string, object> Data { get; }
+		public EventData Data { get; }
 
 		static object Read(JsonElement e) => e.ValueKind switch
 		{
@@ -76,5 +76,17 @@ namespace cdeutsch
 			JsonValueKind.False => false,
 			_ => null
 		};
+
+		/// <summary>The event's data: a key that isn't there reads as null.</summary>
+		public class EventData : Dictionary<string, object>
+		{
+			public EventData(IDictionary<string, object> data) : base(data) { }
+
+			public new object this[string key]
+			{
+				get => TryGetValue(key, out var value) ? value : null;
+				set => base[key] = value;
+			}
+		}
 	}
 }

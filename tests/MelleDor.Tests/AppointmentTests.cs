@@ -118,8 +118,6 @@ namespace MelleDor.Tests
 			Assert.Contains(moved.ToMyLongDate().ToUpperFirstChar() + " at " + moved.ToMyShortTime(), app.Show());
 
 			app.Do("back");
-			app.Do("menu");
-			app.Do("tap menu_title 1");
 			Assert.Contains(moved.ReadableDate() + " | Jeroen de Vries | " + moved.ToMyShortTime(), app.Show());
 		}
 
@@ -186,6 +184,12 @@ namespace MelleDor.Tests
 			Assert.Equal(TwilioVideo.RoomState.Disconnected, room.State);
 			Assert.False(room.LocalParticipant.LocalVideoTracks[0].IsCapturing);
 			Assert.Equal("AppointmentActivity", app.Screen);
+
+			app.Do("tap start_video_call");
+			room = TwilioVideo.Video.Connections.Last();
+			app.Do("back");
+			Assert.Equal(TwilioVideo.RoomState.Disconnected, room.State);
+			Assert.True(room.LocalParticipant.LocalVideoTracks[0].IsReleased && room.LocalParticipant.LocalAudioTracks[0].IsReleased);
 		}
 
 		[Fact]

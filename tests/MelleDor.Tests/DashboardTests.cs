@@ -47,6 +47,13 @@ namespace MelleDor.Tests
 			}
 			app.Do("menu");
 			Assert.Contains("menu_title 13", app.Show());
+
+			// The dashboard started again after each tile: its header's contact icon still opens Contact once.
+			app.Do("back");
+			app.Do("tap IconContact");
+			Assert.Equal("Contact", app.Screen);
+			app.Do("back");
+			Assert.Equal("AccountHome", app.Screen);
 		}
 
 		[Fact]
@@ -58,6 +65,8 @@ namespace MelleDor.Tests
 			Assert.Contains("Anna de Boer | 14:00", home);
 			Assert.DoesNotContain("Scan document", home);
 			Assert.DoesNotContain("Intakevragenlijst", home);
+			app.Do("menu");
+			Assert.DoesNotContain("\"Questionnaires\"", app.Show());
 		}
 
 		[Fact]
@@ -84,6 +93,22 @@ namespace MelleDor.Tests
 			app.Do("tap menu_title 12");
 			Assert.Equal("AboutApp", app.Screen);
 			Assert.Contains("Deze app hoort bij uw fysiotherapiepraktijk.", Html(Resource.Id.WebViewHtmlContent));
+		}
+
+		[Fact]
+		public void AboutAppWithoutAnAboutTextShowsTheFallbackAndSyncsTheTextsOnce()
+		{
+			lock (app.Api.Server.SyncRoot)
+			{
+				app.Api.Server.Data["apptexts"].AsArray().RemoveAt(0);
+			}
+			Home();
+			int Syncs() { lock (app.Api.Server.SyncRoot) return app.Api.Server.Requests.Count(r => r.EndsWith("/apptexts")); }
+			int before = Syncs();
+			app.Do("menu");
+			app.Do("tap menu_title 12");
+			Assert.Contains("De gevraagde informatie is momenteel niet beschikbaar.", Html(Resource.Id.WebViewHtmlContent));
+			Assert.Equal(1, Syncs() - before);
 		}
 
 		[Fact]
@@ -141,6 +166,12 @@ namespace MelleDor.Tests
 			}
 			Home();
 			app.Do("tap genericListView 13");
+			Assert.Equal("ContactLocation", app.Screen);
+			Assert.Contains("tv_location_name  TextView  \"Centrum\"", app.Show());
+
+			app.Do("back");
+			app.Do("menu");
+			app.Do("tap " + System.Text.RegularExpressions.Regex.Match(app.Show(), "(menu_title \\d+)  TextView  \"Contact\"").Groups[1].Value);
 			Assert.Equal("ContactLocation", app.Screen);
 			Assert.Contains("tv_location_name  TextView  \"Centrum\"", app.Show());
 		}

@@ -144,10 +144,11 @@ namespace MelleDor.Tests
 				Assert.Equal(101, (int)sent["client_id"]);
 			}
 
-			Assert.True(System.Threading.SpinWait.SpinUntil(() => Phone.Events.ToArray().Any(e => e.StartsWith("notification ") && e.EndsWith(": MelleDor - ")), 5000));
+			string shown = null;
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => (shown = Phone.Events.ToArray().FirstOrDefault(e => e.StartsWith("notification ") && e.EndsWith(": MelleDor - Goed bezig, ga zo door!"))) != null, 5000));
 			BL.Managers.AccountManager.SetActiveAccount(client);
-			Phone.Start(new Intent(Android.App.Application.Context, typeof(ProgramResult)).PutExtra("program", 1));
-			app.Do("tap btnMsg");
+			Phone.OpenNotification(int.Parse(shown.Split(' ', ':')[1]));
+			Assert.Equal(("ProgramResult", 1), (app.Screen, Phone.Top.Intent.GetIntExtra("program", -1)));
 			Assert.Contains("coachMsgMessage  TextView  \"Jeroen de Vries: Goed bezig, ga zo door!\"", app.Show());
 		}
 
@@ -169,7 +170,7 @@ namespace MelleDor.Tests
 		{
 			Home(ServerFixture.Client());
 			app.Do("tap genericListView 6");
-			Command(new { command = "reminder", title = "Oefenen", body = "Tijd voor uw oefeningen", seconds = 60, requestId = "r1", badge = 1, screen = "hwo", id = "1" });
+			Command(new { command = "reminder", title = "Oefenen", body = "Tijd voor uw oefeningen", seconds = 60, requestId = "r1", screen = "hwo", id = "1" });
 			Assert.Equal(0, Phone.FireAlarms());
 			Assert.Equal(1, Phone.FireAlarms(all: true));
 

@@ -154,7 +154,10 @@ namespace MelleDor.Tests
 		[Fact]
 		public void ALostPinByMobileAndEmailIsReplacedAfterUnlocking()
 		{
-			app.SignedIn(ServerFixture.Client());
+			// The first account added unlocks, not the practitioner added after it.
+			var client = app.SignedIn(ServerFixture.Client());
+			app.SignedIn(ServerFixture.Practitioner());
+			AccountManager.SetActiveAccount(client);
 			app.Start();
 			app.Open(typeof(PincodeLostMobileEmail));
 			app.Do("tap next");

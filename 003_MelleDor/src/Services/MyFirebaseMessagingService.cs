@@ -12,9 +12,9 @@ namespace MelleDor.Services
 {
     /// <summary>
     /// Receives the app's push messages: a test push marks its arrival for the settings' push test, a
-    /// coach message is kept for the program results screen, and any other message is shown as a
-    /// notification that opens Home with the message's screen. The ids of the messages opened are
-    /// reported to the server.
+    /// coach message is kept for the program results screen and shown as a notification that opens it,
+    /// and any other message is shown as a notification that opens Home with the message's screen. The
+    /// ids of the messages opened are reported to the server.
     /// </summary>
     public class MyFirebaseMessagingService : FirebaseMessagingService
     {
@@ -48,7 +48,7 @@ namespace MelleDor.Services
 
             var intent = new Intent(context, typeof(Home));
             intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
-            foreach (var extra in data.Where(o => o.Key == "type" || o.Key == "iid" || o.Key == "uid"))
+            foreach (var extra in data.Where(o => o.Key == "type" || o.Key == "iid" || o.Key == "uid" || o.Key == "program_id"))
             {
                 intent.PutExtra(extra.Key, extra.Value);
             }
@@ -56,7 +56,7 @@ namespace MelleDor.Services
             intent.PutExtra("google.message_id", message.MessageId);
             var notification = new Notification.Builder(context, BaseActivity.PushChannelID)
                 .SetContentTitle(message.GetNotification()?.Title ?? Core.AppConfig.Current?.AppTitle)
-                .SetContentText(message.GetNotification()?.Body)
+                .SetContentText(message.GetNotification()?.Body ?? (type == "coach_message" ? data["message"] : null))
                 .SetSmallIcon(Resource.Drawable.icon)
                 .SetContentIntent(PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.CancelCurrent))
                 .Build();

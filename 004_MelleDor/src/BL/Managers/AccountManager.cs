@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelleDor.Core.Model;
@@ -13,7 +14,7 @@ namespace MelleDor.BL.Managers
         /// <returns>Returns all accounts on the device, in the order they were added.</returns>
         public static IList<Account> GetAll()
         {
-            return AccountRepository.GetAll().OrderBy(o => o.CreateDate).ThenBy(o => o.Id).ToList();
+            return AccountRepository.GetAll().OrderBy(o => o.DateAdded).ThenBy(o => o.Id).ToList();
         }
 
         /// <returns>Returns the first account added, or null when there is none.</returns>
@@ -39,10 +40,14 @@ namespace MelleDor.BL.Managers
             GlobalStateStorageManager.Save(new GlobalStateStorage(GlobalStateStorageManager.ActiveAccount, account.Id.ToString()));
         }
 
-        /// <param name="item">The Account object to save.</param>
+        /// <param name="item">The Account object to save; it keeps the date it was first added on.</param>
         /// <returns>The number of rows the saved object took up.</returns>
         public static int Save(Account item)
         {
+            if (item.DateAdded == DateTime.MinValue)
+            {
+                item.DateAdded = AccountRepository.Get(item.Id)?.DateAdded ?? DateTime.Now;
+            }
             return AccountRepository.Save(item);
         }
     }

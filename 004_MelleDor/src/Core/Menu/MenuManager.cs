@@ -8,7 +8,7 @@ namespace MelleDor.Core.Menu
     {
         /// <summary>
         /// The side menu for the account: the patient's or the practitioner's screens, the e-exercise rows when a
-        /// program is active, the questionnaires when the practice has them, the patient's
+        /// program is active, the patient's questionnaires when the practice has them, the patient's
         /// scan and FAQ rows, then the practice and app rows.
         /// </summary>
         public static List<MenuItem> GetMenu(Account account, EExerciseProgram activeProgram)
@@ -27,7 +27,7 @@ namespace MelleDor.Core.Menu
                 menu.Add(Item(Screen.EExerciseAbout, "Menu EExercise About", "ic_menu_information.png"));
             }
             menu.Add(Item(Screen.ProgramResults, "Exercise results title", "ic_menu_results.png"));
-            if (practice != null && practice.HasQuestionaire)
+            if (practice != null && practice.HasQuestionaire && !account.IsPractitioner)
             {
                 menu.Add(Item(Screen.BriteraForms, "Menu BriteraForms", "ic_menu_forms.png"));
             }
