@@ -84,7 +84,7 @@ namespace MelleDor
 				}
 			}
 		}
-		private static MySlidingPanelLayout _slidingLayout;
+		private MySlidingPanelLayout _slidingLayout;
 		private LinearLayout _menu;
 		private ViewGroup _content;
 		/// <summary>
@@ -875,8 +875,6 @@ namespace MelleDor
 		protected override void OnResume()
 		{
 			base.OnResume();
-			// The drawer is static: a menu screen that comes back takes it over again from the screen it opened.
-			if (IsMenuEnabled(this)) _slidingLayout = FindViewById<MySlidingPanelLayout>(Resource.Id.sliding_layout);
 
 			// Login, PIN, intro and public FAQ or form screens are reachable without a PIN, so
 			// they never trigger the lock screen.
@@ -1138,7 +1136,7 @@ namespace MelleDor
 		#region Menu key
 		public override bool OnKeyDown(Keycode keyCode, KeyEvent e)
 		{
-			if (keyCode == Keycode.Menu && !IsFinishing && !IsDestroyed)
+			if (keyCode == Keycode.Menu && _slidingLayout != null && !IsFinishing && !IsDestroyed)
 			{
 				// Opens the side bar when the menu is clicked
 				OpenMenu();
@@ -1439,8 +1437,8 @@ namespace MelleDor
 			RectF rectF = new RectF(rect);
 			float roundPx = pixels;
 			paint.AntiAlias = true;
-			// White background and rounded mask mean transparent parts come out white.
-			canvas.DrawRGB(255, 255, 255);
+			// A transparent background, so the SrcIn mask keeps the bitmap inside the rounded corners only.
+			canvas.DrawARGB(0, 0, 0, 0);
 			paint.Color = Color.White;
 			canvas.DrawRoundRect(rectF, roundPx, roundPx, paint);
 			paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
@@ -1624,7 +1622,7 @@ namespace MelleDor
 
 			// Navigation happens in the DrawerClosed handler once the drawer has closed.
 			menuIntentAfterClosed = intent;
-			_slidingLayout.Close();
+			((BaseActivity)senderView.Context)._slidingLayout.Close();
 		}
 		#endregion
 		#region dialog methods

@@ -15,6 +15,14 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void TheMenuKeyOnAScreenWithoutMenuDoesNothing()
+		{
+			app.Start();
+			app.Do("menu");
+			Assert.Equal("Login", app.Screen);
+		}
+
+		[Fact]
 		public void AStoredAccountWithAPinIsLocked()
 		{
 			app.SignedIn(ServerFixture.Client());
