@@ -99,6 +99,28 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void DeletedSettingsAreGoneAtOnce()
+		{
+			var anna = TestData.NewAccount();
+			SettingsManager.Save(anna, new SettingsContainer { DepartureTime = 45 });
+			Assert.Equal(45, SettingsManager.Get(anna).DepartureTime);
+
+			SettingsManager.Delete(anna, anna.Id);
+			Assert.Null(SettingsManager.Get(anna));
+		}
+
+		[Fact]
+		public void PracticesGotStayWhenAPracticeIsSaved()
+		{
+			PracticeManager.Save(new Practice { Id = 1, Code = "FYS1", Name = "Fysio Oost" });
+			var practices = PracticeManager.GetAll();
+
+			PracticeManager.Save(new Practice { Id = 2, Code = "FYS2", Name = "Fysio West" });
+			Assert.Equal("Fysio Oost", practices.Single().Name);
+			Assert.Equal(2, PracticeManager.GetAll().Count);
+		}
+
+		[Fact]
 		public void LastRefreshIsRememberedPerSection()
 		{
 			var anna = TestData.NewAccount();

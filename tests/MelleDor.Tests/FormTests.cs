@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Android.StandIn;
 using Com.Miritia.Pdf;
 using MelleDor.Core.Pages;
 using MiriTia.Core;
@@ -51,6 +52,30 @@ namespace MelleDor.Tests
 
 			lock (app.Api.Server.SyncRoot) Assert.Contains(app.Api.Server.Requests, r => r.StartsWith("GET /faq/public"));
 			Assert.Equal("FAQ", app.Screen);
+		}
+
+		[Fact]
+		public void TheFaqListIsFilledOnTheUiThread()
+		{
+			app.Start();
+			var onUiThread = new List<bool>();
+			lock (app.Api.Server.SyncRoot)
+			{
+				// The server answers the page's request once the lock is let go, so the listener sees every change.
+				var page = Phone.Invoke(() =>
+				{
+					Xamarin.Forms.Forms.Init(Phone.Top, null);
+					return new FAQPage(true);
+				});
+				page.Items.CollectionChanged += (sender, e) => { lock (onUiThread) onUiThread.Add(Phone.IsUiThread); };
+			}
+			Phone.RunUntilIdle();
+
+			lock (onUiThread)
+			{
+				Assert.NotEmpty(onUiThread);
+				Assert.All(onUiThread, Assert.True);
+			}
 		}
 
 		[Fact]

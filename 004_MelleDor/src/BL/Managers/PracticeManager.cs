@@ -45,8 +45,8 @@ namespace MelleDor.BL.Managers
         {
 			lock (locker) {
 				if (cache.Count > 0) {
-					// The live cache list is returned, so callers that change it change the cache.
-					return cache;
+					// A copy is returned, so a later save or delete does not empty the caller's list.
+					return new List<Practice>(cache);
 				}
 				var v = PracticeRepository.GetAll();
 				if (v != null) {
@@ -54,7 +54,7 @@ namespace MelleDor.BL.Managers
 				}
 
 				
-				return cache;
+				return new List<Practice>(cache);
             }
         }
 

@@ -67,6 +67,9 @@ namespace MelleDor.BL.Managers
         /// <returns>The number of rows the deleted object took up.</returns>
         public static int Delete(Account account, int id)
         {
+			lock (mylock) {
+                lastRetrieved = null;
+            }
             return SettingsRepository.Delete(account, id);
         }
     }

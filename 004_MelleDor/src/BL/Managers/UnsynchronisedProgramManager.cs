@@ -64,14 +64,14 @@ namespace MelleDor.BL.Managers
                     // second POST.
                     if (args.Object is int iid)
                     {
-                        program.IsSynchronised = true;
-                        program.ServerId = iid;
-                        Save(account, program);
-
-                        // A non-positive id is treated as a failed upload even though the flags
-                        // were already saved.
+                        // A non-positive id is treated as a failed upload, and the program is kept
+                        // as it was.
                         if (iid > 0)
                         {
+                            program.IsSynchronised = true;
+                            program.ServerId = iid;
+                            Save(account, program);
+
                             ProgramManager.Download(account, iid,
                                 () =>
                                 {

@@ -155,9 +155,11 @@ namespace MelleDor.Core.Model {
                     Room = (string)obj["room"];
                 }
 
-                // A missing "excluded" key reads as false, but an explicit JSON null still fails
-                // the cast and ends the read.
-                Excluded = (bool)(obj["excluded"] ?? false);
+                // A missing "excluded" key or a JSON null reads as false.
+                if (obj.Keys.Contains("excluded"))
+                {
+                    Excluded = (bool)(obj["excluded"] ?? false);
+                }
 
                 // Reading an appointment saves its location to the database as a side effect.
                 if (obj.Keys.Contains("location"))

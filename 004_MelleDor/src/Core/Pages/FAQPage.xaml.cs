@@ -102,7 +102,11 @@ namespace MelleDor.Core.Pages
 
             if (list != null)
             {
-                foreach (var faqItem in list) Items.Add(faqItem);
+                // The bound list is filled on the main thread since this callback may run off it.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    foreach (var faqItem in list) Items.Add(faqItem);
+                });
             }
 
             Model.FAQItem item = null;
