@@ -163,12 +163,16 @@ namespace MelleDor.BL.Managers
                 Webservice.BaseUrlV1 + "/practitioner/" + practitionerId.ToString(),
 				(sender2, args2) => 
 				{
-					// The reply is saved without a null check, even though a wrong type turns it
-					// into null.
 					var practitioner = args2.Object as Practitioner;
-					Save (account, practitioner);
-					if (success != null) {
-						success ();
+					if (practitioner != null) {
+						Save (account, practitioner);
+						if (success != null) {
+							success ();
+						}
+					} else {
+						if (error != null) {
+							error ();
+						}
 					}
 				},
 				(sender, args) =>

@@ -48,9 +48,7 @@ namespace MelleDor.Core.Model
 			}
 			catch (Exception e)
 			{
-				// Reading "date" again here can itself throw when the key is absent, which would
-				// escape the catch.
-				Console.WriteLine("[EXCEPTION] Creating AppText from JSON " + e.Message + (string)obj["date"]);
+				Console.WriteLine("[EXCEPTION] Creating AppText from JSON " + e.Message + (obj.ContainsKey("date") ? (string)obj["date"] : ""));
 				Console.WriteLine(e.StackTrace);
 			}
 		}
@@ -74,7 +72,8 @@ namespace MelleDor.Core.Model
 				return false;
 			}
 
-			return ((AppText)obj).GetHashCode().Equals(GetHashCode());
+			var other = (AppText)obj;
+			return other.Timestamp == Timestamp && (other.Code ?? "") == (Code ?? "") && (other.Text ?? "") == (Text ?? "");
 		}
     }
 }

@@ -86,8 +86,7 @@ namespace MelleDor.Core.Model {
 		}
 
 		/// <summary>
-		/// Name, AccountId and the date fields are not hashed, so a change of name alone does not
-		/// make two clients differ.
+		/// Name, AccountId and the date fields are not hashed; Equals compares the name too.
 		/// </summary>
 		public override int GetHashCode()
 		{
@@ -106,8 +105,9 @@ namespace MelleDor.Core.Model {
 				return false;
 			}
 
-			// Equal hashes mean equal clients, collisions included.
-			return ((Client)obj).GetHashCode().Equals(GetHashCode());
+			var other = (Client)obj;
+			return other.Id == Id && other.Birthday == Birthday && (other.PostalCode ?? "") == (PostalCode ?? "")
+				&& (other.Email ?? "") == (Email ?? "") && (other.MobileNumber ?? "") == (MobileNumber ?? "") && other.Name == Name;
 		}
 	}
 }

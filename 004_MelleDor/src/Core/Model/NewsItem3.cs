@@ -85,9 +85,8 @@ namespace MelleDor.Core.Model
         public override bool Equals(Object obj)
         {
             if (obj == null) return false;
-            // Two items count as equal when their hashes match, so distinct items with a hash
-            // collision also compare equal.
-            return obj is NewsItem3 && ((NewsItem3)obj).GetHashCode().Equals(this.GetHashCode());
+            // Two items count as equal when their title, text and date match.
+            return obj is NewsItem3 other && other.Title == this.Title && other.Text == this.Text && other.Date == this.Date;
         }
     }
 }

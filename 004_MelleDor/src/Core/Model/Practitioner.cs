@@ -8,7 +8,7 @@ using MelleDor.BL.Contracts;
 namespace MelleDor.Core.Model
 {
     /// <summary>
-    /// Practitioner; equality is by a hash of several fields rather than by Id.
+    /// Practitioner; equality is by several fields rather than by Id.
     /// </summary>
     public class Practitioner : IBusinessEntity, IBusinessEntityAccount, IUser
     {
@@ -217,9 +217,12 @@ namespace MelleDor.Core.Model
         public override bool Equals(Object obj)
         {
             if (obj == null) return false;
-            // Equal hashes mean equal, so two different practitioners with colliding hashes also
-            // compare equal.
-            return obj is Practitioner && ((Practitioner)obj).GetHashCode().Equals(this.GetHashCode());
+            // Equal when the fields of the hash are equal.
+            return obj is Practitioner other && other.Id == this.Id && other.Birthday == this.Birthday
+                && other.AllowEmail == this.AllowEmail && other.PracticeID == this.PracticeID
+                && (other.Email ?? "") == (this.Email ?? "") && (other.MobileNumber ?? "") == (this.MobileNumber ?? "")
+                && (other.PictureUrl ?? "") == (this.PictureUrl ?? "") && (other.DefaultMotivation ?? "") == (this.DefaultMotivation ?? "")
+                && (other.DefaultQuestion1 ?? "") == (this.DefaultQuestion1 ?? "") && (other.DefaultQuestion2 ?? "") == (this.DefaultQuestion2 ?? "");
         }
 
         private string name;

@@ -25,8 +25,8 @@ namespace MelleDor.Core.Model
                 // In case of reading an instance from the DB, generate the full file path if not present
                 if (String.IsNullOrEmpty(fullFilePath))
                 {
-                    // Each generated name hashes the current tick count, so a second call on a
-                    // fresh instance would give a different file; caching keeps the path stable.
+                    // Each generated name hashes a new unique id, so a second call on a fresh
+                    // instance would give a different file; caching keeps the path stable.
                     fullFilePath = GenerateFilePath();
                 }
 
@@ -94,7 +94,7 @@ namespace MelleDor.Core.Model
                 ext = ".mp3"; //Important for android as this forces it to recognise files as voice.
             }	
 
-            string name = DateTime.Now.Ticks.ToString();
+            string name = Guid.NewGuid().ToString();
             string fileName = MD5.GetHash(name) + ext;
 
             Context context = Application.Context;

@@ -44,7 +44,7 @@ namespace MelleDor.Core.Pages
 				token?.Cancel();
 				token = new CancellationTokenSource();
 				var cancellation = token.Token;
-				var left = progressIndicator.Progress;
+				var left = 0d;
 				Console.WriteLine($"starting busy task");
 				new Task(async () => {
 					// Steps of 0.01 every 50 ms fill the strip from 0 in about 100 steps, roughly
@@ -65,17 +65,17 @@ namespace MelleDor.Core.Pages
 				lastState = true;
 			} else {
 				var oldToken = token;
-				token = new CancellationTokenSource();
+				var hideToken = token = new CancellationTokenSource();
 				new Task(async () => {
 					await Task.Delay(400);
-					if (token.IsCancellationRequested)
+					// The fill loop keeps running through the 400 ms pause and is cancelled then,
+					// also when the indicator was shown again; only a new busy period skips the reset.
+					oldToken?.Cancel();
+					if (hideToken.IsCancellationRequested)
 						return;
 					Device.InvokeOnMainThreadAsync(() => {
 						progressIndicator.Progress = 0;
 					});
-					// The fill loop keeps running through the 400 ms pause and is cancelled after
-					// the reset.
-					oldToken?.Cancel();
 				}, token.Token, TaskCreationOptions.LongRunning).Start();
 
 				lastState = false;
