@@ -123,6 +123,31 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void ASearchReplacesTheShownRowsOnlyWhenItsResultsArePublished()
+		{
+			app.Start();
+			var adapter = new Adapters.GenericItemAdapter(Phone.Top, new List<Adapters.GenericItem> { new Adapters.GenericItem { Line1 = "Anna de Boer" }, new Adapters.GenericItem { Line1 = "Bert Jansen" } });
+			using var drawing = new System.Threading.ManualResetEventSlim();
+			Phone.Post(() => drawing.Wait());
+
+			adapter.Filter.InvokeFilter("bert");
+			bool changedWhileDrawing = System.Threading.SpinWait.SpinUntil(() => adapter.Count != 2, 1000);
+			drawing.Set();
+			Phone.RunUntilIdle();
+			Assert.False(changedWhileDrawing);
+			Assert.Equal(new[] { "Bert Jansen" }, Enumerable.Range(0, adapter.Count).Select(i => adapter.GetItemAtPosition(i).Line1));
+		}
+
+		[Fact]
+		public void ARecycledRowShowsTheIconOfItsNewItem()
+		{
+			app.Start();
+			var adapter = new Adapters.GenericItemAdapter(Phone.Top, new List<Adapters.GenericItem> { new Adapters.GenericItem { Line1 = "Geen resultaten" }, new Adapters.GenericItem { Line1 = "Rugoefeningen", Icon = Resource.Drawable.icon } });
+			var row = Phone.Invoke(() => adapter.GetView(1, adapter.GetView(0, null, null), null));
+			Assert.Equal(Android.Views.ViewStates.Visible, row.FindViewById(Resource.Id.listIcon).Visibility);
+		}
+
+		[Fact]
 		public void APractitionersCoachMessageReachesTheClientButNotAnEmptyOne()
 		{
 			// The client on this phone too: its start reports the push token, its login synced the practitioners.

@@ -126,6 +126,7 @@ namespace MelleDor.Adapters {
                             icon.SetMinimumHeight(80);
                             ivIcon.SetScaleType(ImageView.ScaleType.FitXy);
                             ivIcon.Visibility = Android.Views.ViewStates.Visible;
+                            icon.Visibility = Android.Views.ViewStates.Visible;
                         }
                     }
                 } else {
@@ -259,6 +260,10 @@ namespace MelleDor.Adapters {
         GenericItemAdapter a;
         Java.Lang.Object[] matchObjects;
         /// <summary>
+        /// The items of the last filter run, which PublishResults shows.
+        /// </summary>
+        List<GenericItem> matchList;
+        /// <summary>
         /// Matches a leading yyyyMM, e.g. "202403".
         /// </summary>
         Regex yearMonth = new Regex(@"^\d{4}\d{2}", RegexOptions.Compiled);
@@ -311,12 +316,15 @@ namespace MelleDor.Adapters {
 
                     var enumerable = result as IList<GenericItem> ?? result?.ToList() ?? new List<GenericItem>(0);
 
-                    if (a != null) {
-                        // matchItems is assigned here on the filter's worker thread, before
-                        // PublishResults runs on the UI thread.
-                        a.matchItems = enumerable.ToList<GenericItem>();
-                    };
+                    // Kept for PublishResults, which replaces matchItems on the UI thread that reads
+                    // it in GetView and Count; this runs on the filter's worker thread.
+                    matchList = enumerable.ToList<GenericItem>();
 
+                    if (matchObjects != null) {
+                        foreach (var matchObject in matchObjects) {
+                            matchObject?.Dispose();
+                        }
+                    }
                     matchObjects = new Java.Lang.Object[enumerable.Count];
                     for (int i = 0; i < enumerable.Count; i++) {
                         // Java wrappers are kept in matchObjects so they can be disposed with the
@@ -346,6 +354,9 @@ namespace MelleDor.Adapters {
             activity.RunOnUiThread(() => {
                 if (activity.IsFinishing) {
                     return;
+                }
+                if (matchList != null) {
+                    a.matchItems = matchList;
                 }
                 a.NotifyDataSetChanged();
             });
