@@ -79,19 +79,12 @@ namespace MelleDor
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
-        public Task Init(string licenseKey)
+        public async Task Init(string licenseKey)
         {
-            try
-            {
-                CopyTessDataFiles();
-                ScanFlow.Init(Xamarin.Essentials.Platform.CurrentActivity, licenseKey);
-                return Task.FromResult(true);
-            }
-            catch(Exception e)
-            {
-                // Failures are returned as a faulted task instead of being thrown to the caller.
-                return Task.FromException(e);
-            }
+            // The OCR files are written before the licence check, and a failure of either is
+            // returned as a faulted task instead of being thrown to the caller.
+            await CopyTessDataFiles();
+            ScanFlow.Init(Xamarin.Essentials.Platform.CurrentActivity, licenseKey);
         }
 
         public Task<string> StartScanning()
@@ -116,6 +109,7 @@ namespace MelleDor
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                currentTask.TrySetException(e);
             }
             return currentTask.Task;
         }
@@ -134,18 +128,21 @@ namespace MelleDor
                 {
                     var path = System.IO.Path.Join(dir, file.Key);
                     // Existing files are never overwritten, so each file is written only once per
-                    // storage location.
+                    // storage location; a copy is written beside it and only then takes its name,
+                    // so an interrupted copy is made again.
                     if(System.IO.File.Exists(path))
                         continue;
 
                     using (var fs = Xamarin.Essentials.Platform.CurrentActivity.Resources.OpenRawResource(file.Value))
-                    using (var writeStream = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write))
+                    using (var writeStream = new System.IO.FileStream(path + ".part", System.IO.FileMode.Create, System.IO.FileAccess.Write))
                        await fs.CopyToAsync(writeStream);
+                    System.IO.File.Move(path + ".part", path);
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine("ERROR: {0}", ex.Message);
+                throw;
             }
 
         }

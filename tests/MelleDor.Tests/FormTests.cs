@@ -112,6 +112,17 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void AScannerThatCannotOpenFailsTheScanInsteadOfLeavingItWaiting()
+		{
+			Home(ServerFixture.Client());
+			TapItem("genericListView", "Scan document");
+			var scan = Android.StandIn.Phone.Invoke(() => ((DocumentScan)Android.StandIn.Phone.Top).StartScanning());
+
+			var error = Assert.ThrowsAny<AggregateException>(() => scan.Wait(TimeSpan.FromSeconds(5)));
+			Assert.Contains("call ScanFlow.init with a valid licence key first", error.InnerException.Message);
+		}
+
+		[Fact]
 		public void TheBindingsReturnWhatTheJavaSideHolds()
 		{
 			var a4 = new PDFSize(595.0, 842.0);
