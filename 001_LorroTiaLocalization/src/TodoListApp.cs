@@ -92,10 +92,10 @@ namespace LorroTiaLocalization
 		/// <returns>Localized string based on the current culture.</returns>
 		public static string Translate(string key)
 		{
-			// Spaces become underscores before Trim, so outer spaces turn into underscores too:
-			// "Add item" looks up "Add_item", and " Add" looks up "_Add". A null CurrentCulture
-			// makes GetString use the current UI culture.
-			string localizedString = AppResources.ResourceManager.GetString(key.Replace(" ", "_").Trim(), CurrentCulture);
+			// Outer spaces are trimmed before the inner ones become underscores: "Add item" and
+			// " Add item " look up "Add_item". A null CurrentCulture makes GetString use the
+			// current UI culture.
+			string localizedString = AppResources.ResourceManager.GetString(key.Trim().Replace(" ", "_"), CurrentCulture);
 
 			//if key not found, return the key instead
 			if (localizedString == null)

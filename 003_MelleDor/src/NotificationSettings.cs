@@ -165,14 +165,14 @@ namespace MelleDor
 
 				cancelBtn.Click += (object s, System.EventArgs eve) =>
 				{
-					d.Hide();
+					d.Dismiss();
 				};
 
 				okBtn.Click += (object s, System.EventArgs eve) =>
 				{
 					settings.DepartureTime = sb.Progress;
 					leaveReminderTime.Text = sb.Progress.MinutesToTime(TranslationManager.Translate("Before departure"));
-					d.Hide();
+					d.Dismiss();
 				};
 
 				sb.ProgressChanged += (object s, SeekBar.ProgressChangedEventArgs eve) =>

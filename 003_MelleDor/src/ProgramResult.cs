@@ -166,8 +166,8 @@ namespace MelleDor
                 }
                 ShowProgress(TranslationManager.Translate("Send Message"), TranslationManager.Translate("Busy sending alert"), true);
 
-                // The field is cleared on both success and failure. The clear goes through the UI
-                // thread because the callbacks may run on another thread.
+                // The field is cleared once the message is sent and kept when sending fails. The
+                // clear goes through the UI thread because the callbacks may run on another thread.
                 CoachMessageManager.SendMessage(account, account.SelectedClientId, editTextMsg.Text, programId, () =>
                 {
                     HideProgress();
@@ -178,8 +178,6 @@ namespace MelleDor
                 {
                     HideProgress();
                     GaltatoToast.ShowToast(this, TranslationManager.Translate("Message not sent"), ToastType.Error);
-
-                    RunOnMyUIThread(() => { editTextMsg.Text = ""; });
                 });
             };
             // Child 0 of the table is the header row; only the rows after it are removed.
@@ -312,6 +310,13 @@ namespace MelleDor
             }
         }
 
+        protected override void OnStop()
+        {
+            // OnStart adds the layout listener again on every start.
+            rootView?.ViewTreeObserver?.RemoveOnGlobalLayoutListener(this);
+            base.OnStop();
+        }
+
         protected override void OnDestroy()
         {
             resultTable?.Dispose();
@@ -369,6 +374,7 @@ namespace MelleDor
                         }
                         else
                         {
+                            HideProgress();
                             ExceptionOrToast("Program");
                         }
                     });

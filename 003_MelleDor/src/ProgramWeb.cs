@@ -632,7 +632,7 @@ namespace MelleDor
                 apiKey = apiKey,
                 userName = username,
                 join2move = (AppConfig.Current.GetJoin2Move()),
-                sourceCode = account.GetPractice().Theme ?? "lorrotia",
+                sourceCode = account?.GetPractice().Theme ?? "lorrotia",
                 languageCode = TranslationManager.GetCulture().Name,
                 loggedIn,
                 info = this.showInfo.ToString(),

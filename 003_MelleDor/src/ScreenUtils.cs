@@ -20,9 +20,9 @@ namespace MelleDor
         {
             Point size = new Point();
             IWindowManager wm = Application.Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
-            // Below Honeycomb the size comes from the older Width and Height properties of the
-            // display.
-            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb) {
+            // Display.GetSize exists from API 13 (Honeycomb MR2); below it the size comes from the
+            // older Width and Height properties of the display.
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.HoneycombMr2) {
                 wm.DefaultDisplay.GetSize(size);
             } else {				 
                 Display d = wm.DefaultDisplay; 
@@ -74,9 +74,9 @@ namespace MelleDor
                             btnView.Invalidate();
                             break;
                         }
-                    // Only Up clears the filter, so a gesture ending in Cancel leaves the tint in
-                    // place.
+                    // Up and Cancel (e.g. a scrolling parent takes the gesture) clear the filter.
                     case MotionEventActions.Up:
+                    case MotionEventActions.Cancel:
                         {
                             btnView.Background.ClearColorFilter();
                             btnView.Invalidate();

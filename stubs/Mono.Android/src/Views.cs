@@ -16,7 +16,7 @@ namespace Android.Views
 
 	public enum KeyEventActions { Down = 0, Up = 1 }
 
-	public enum MotionEventActions { Down = 0, Up = 1 }
+	public enum MotionEventActions { Down = 0, Up = 1, Cancel = 3 }
 
 	public enum LayerType { Hardware = 2 }
 
@@ -272,6 +272,9 @@ namespace Android.Views
 
 		/// <summary>The stand-in does no layout passes, so a listener is told once, on the UI queue.</summary>
 		public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => Phone.Post(listener.OnGlobalLayout);
+
+		/// <summary>No listener is kept (each is told once), so there is nothing to remove.</summary>
+		public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) { }
 
 	}
 
