@@ -179,9 +179,9 @@ namespace MelleDor
                                 image.SetMaxHeight(50);
                                 
                                 
-                                // Icon is used whenever it is non-null. Logo is used only when
-                                // Icon is null.
-                                var url = string.Concat(Webservice.ServerUrl, (practice.Icon ?? practice.Logo), "?width=", width.ToString(), "&height=", height.ToString());
+                                // Icon is used whenever it is set. Logo is used only when Icon is
+                                // null or empty.
+                                var url = string.Concat(Webservice.ServerUrl, (String.IsNullOrEmpty(practice.Icon) ? practice.Logo : practice.Icon), "?width=", width.ToString(), "&height=", height.ToString());
 
                                 
                                 // fromCache is false, so the image is always downloaded. The
@@ -201,6 +201,13 @@ namespace MelleDor
 
                                         using (var bitmap = Graphics.ReadBitmap(args.Data))
                                         {
+                                            // Image data that cannot be decoded gives no bitmap;
+                                            // the image then keeps its layout default.
+                                            if (bitmap == null)
+                                            {
+                                                return;
+                                            }
+
                                             try
                                             {
                                                 // The bitmap is padded by 30 on each axis, then
@@ -226,17 +233,20 @@ namespace MelleDor
                                 }, (sender, args) =>
                                 {
                                     // On a failed download the practice placeholder is shown
-                                    // instead.
-                                    if (IsFinishing)
+                                    // instead, on the UI thread as the failure can come from another.
+                                    RunOnUiThread(() =>
                                     {
-                                        return;
-                                    }
+                                        if (IsFinishing)
+                                        {
+                                            return;
+                                        }
 
-                                    // Set placeholder
-                                    using (var drawable = ContextCompat.GetDrawable(this, Resource.Drawable.account_practice))
-                                    {
-                                        image.SetImageDrawable(drawable);
-                                    }
+                                        // Set placeholder
+                                        using (var drawable = ContextCompat.GetDrawable(this, Resource.Drawable.account_practice))
+                                        {
+                                            image.SetImageDrawable(drawable);
+                                        }
+                                    });
                                 }, forceRequest: true, useCache: true, cacheKey: url);
                             }
                         }

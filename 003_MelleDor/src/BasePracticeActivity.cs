@@ -120,13 +120,13 @@ namespace MelleDor
                 });
             }
 
-            // Contact shows LogoPractice, while every other screen shows Logo. Both need a
-            // non-blank Logo before anything is requested.
+            // Contact shows LogoPractice when it is set, while every other screen shows Logo. Both
+            // need a non-blank Logo before anything is requested.
             if (practiceLogoExists && !string.IsNullOrWhiteSpace(practice.Logo))
             {
                 bool cachedImage = true;
                 string url = Webservice.ServerUrl + practice.Logo;
-                if (context is Contact)
+                if (context is Contact && !string.IsNullOrWhiteSpace(practice.LogoPractice))
                 {
                     url = Webservice.ServerUrl + practice.LogoPractice;
                 }
@@ -192,9 +192,9 @@ namespace MelleDor
             {
                 if (!string.IsNullOrWhiteSpace(practice.Icon) || !string.IsNullOrWhiteSpace(practice.Logo))
                 {
-                    // The icon falls back to Logo only when Icon is null. A blank but non-null
-                    // Icon still produces a request, for a 96 by 96 size.
-                    AdvanchedWebClient.GetImage(account, Webservice.ServerUrl + ((practice.Icon ?? practice.Logo) + "?width=96&height=96"),
+                    // The icon falls back to Logo when Icon is blank; it is requested at a 96 by
+                    // 96 size.
+                    AdvanchedWebClient.GetImage(account, Webservice.ServerUrl + ((string.IsNullOrWhiteSpace(practice.Icon) ? practice.Logo : practice.Icon) + "?width=96&height=96"),
                         (object sender, AdvanchedWebClient.WebResponseEventArgs args) =>
                         {
                             // Please note the execution of this code could be delayed considerably!

@@ -117,6 +117,7 @@ namespace MelleDor
             if (FAQ.FAQItem == null)
             {
                 this.Finish();
+                return;
             }
 
             // The detail page binds directly to the FAQ item stored by the FAQ screen.

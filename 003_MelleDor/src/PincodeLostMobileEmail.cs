@@ -140,6 +140,9 @@ namespace MelleDor
                             {
                                 using (var bitmap = Graphics.ReadBitmap(WebResponseEventArgs.Data))
                                 {
+                                    // Image data that cannot be decoded gives no bitmap; the
+                                    // image is then left unchanged.
+                                    if (bitmap == null) return;
                                     try
                                     {
                                         using (Bitmap bm = BaseActivity.padBitmap(bitmap, 50, 50))
@@ -168,8 +171,9 @@ namespace MelleDor
                 },
                 (sender, WebResponseEventArgs) =>
                 {
-                    // A failed download also hides the image.
-                    accountImage.Visibility = ViewStates.Invisible;
+                    // A failed download also hides the image, on the UI thread as the failure can
+                    // come from another.
+                    RunOnUiThread(() => accountImage.Visibility = ViewStates.Invisible);
                 }, false, true, practice.Icon);
         }
 

@@ -31,9 +31,8 @@ namespace MelleDor
         TextView textViewRefreshResult;
 
         /// <summary>
-        /// Builds the settings screen. Several early returns can end setup partway, so anything
-        /// wired after one of them is skipped when it returns: a missing settings container in
-        /// Join2Move mode skips the push-test, terms, cache and logo setup.
+        /// Builds the settings screen. The early returns at the end skip only the practice logo:
+        /// without a practice, or with neither an icon nor a logo, no logo is loaded.
         /// </summary>
         protected override void OnCreate(Bundle bundle)
         {
@@ -190,16 +189,12 @@ namespace MelleDor
             LinearLayout linearLayoutNotificationSettings = FindViewById<LinearLayout>(Resource.Id.linearLayoutNotificationSettings);
             LinearLayout linearLayoutSecondNotificationSettings = FindViewById<LinearLayout>(Resource.Id.linearLayoutSecondNotificationSettings);
             linearLayoutSecondNotificationSettings.Visibility = ViewStates.Gone;
-            if (AppConfig.Current.GetJoin2Move())
+            // In Join2Move mode the notification rows become switches, which need the account's
+            // settings container; without one they are left as they are and the rows below are
+            // still wired up.
+            SettingsContainer settings = AppConfig.Current.GetJoin2Move() ? SettingsManager.Get(account) : null;
+            if (settings != null)
             {
-                SettingsContainer settings = SettingsManager.Get(account);
-                // Without a settings container the method returns here, so every row after this
-                // block is never wired up.
-                if (settings == null)
-                {
-                    return;
-                }
-
                 var imageview = FindViewById<ImageView>(Resource.Id.imageviewFirstArrow);
                 imageview.Visibility = ViewStates.Gone;
 
@@ -265,7 +260,7 @@ namespace MelleDor
                     }
                 };
             }
-            else
+            else if (!AppConfig.Current.GetJoin2Move())
             {
                 linearLayoutNotificationSettings.Clickable = true;
                 linearLayoutNotificationSettings.Click += (sender, e) =>
@@ -337,9 +332,9 @@ namespace MelleDor
                 return;
             }
 
-            // Stops unless both the icon and the logo are set. Because of that, the ?? fallback
-            // below always picks the icon.
-            if (practice.Icon == null || practice.Logo == null)
+            // Stops when neither the icon nor the logo is set; the icon is used when set, else the
+            // logo.
+            if (string.IsNullOrEmpty(practice.Icon) && string.IsNullOrEmpty(practice.Logo))
             {
                 return;
             }
@@ -350,7 +345,7 @@ namespace MelleDor
             int height = ScreenUtils.DpToPixels(100);
             accountImage.SetMaxWidth(50);
             accountImage.SetMaxHeight(50);
-            string url = Core.Webservice.ServerUrl + (practice.Icon ?? practice.Logo) + "?width=" + width + "&height=" + height;
+            string url = Core.Webservice.ServerUrl + (string.IsNullOrEmpty(practice.Icon) ? practice.Logo : practice.Icon) + "?width=" + width + "&height=" + height;
             AdvanchedWebClient.GetImage(account, url, (sender, args) =>
             {
                 try
@@ -368,6 +363,13 @@ namespace MelleDor
                         {
                             using (var image = Graphics.ReadBitmap(args.Data, false))
                             {
+                                // Image data that cannot be decoded gives no bitmap; the logo is
+                                // then left unchanged.
+                                if (image == null)
+                                {
+                                    return;
+                                }
+
                                 try
                                 {
                                     // Pads 30 px on each side, then rounds the corners with a 40
@@ -400,7 +402,8 @@ namespace MelleDor
                 }
             }, (sender, args) =>
             {
-                accountImage.Visibility = ViewStates.Invisible;
+                // The failure can come from another thread; the view is changed on the UI thread.
+                RunOnUiThread(() => accountImage.Visibility = ViewStates.Invisible);
             }, false, true, url);
         }
 

@@ -183,7 +183,8 @@ namespace Android.Widget
 		public int MaxWidth { get; private set; }
 
 		public void SetImageResource(int resId) => Drawable = new Drawable { ResourceId = resId };
-		public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+		/// <summary>As on a phone, only the UI thread may change a view's image.</summary>
+		public void SetImageDrawable(Drawable drawable) => Drawable = Phone.IsUiThread ? drawable : throw new Java.Lang.RuntimeException("Only the original thread that created a view hierarchy can touch its views.");
 		public void SetImageBitmap(Bitmap bm) => Bitmap = bm;
 		public void SetMaxWidth(int maxWidth) => MaxWidth = maxWidth;
 		public void SetMaxHeight(int maxHeight) { }
