@@ -114,12 +114,9 @@ namespace MelleDor
                         StartCamera();
                         return;
                     }
-                    // The permission is only requested when Android says no rationale is needed;
-                    // otherwise the tap does nothing.
-                    if (!ActivityCompat.ShouldShowRequestPermissionRationale(this, Manifest.Permission.Camera))
-                    {
-                        ActivityCompat.RequestPermissions(this, new string[] { Manifest.Permission.Camera }, 2);
-                    }
+                    // The permission is requested on each tap, also after an earlier denial (when
+                    // Android asks for a rationale): the user tapped the photo to change it.
+                    ActivityCompat.RequestPermissions(this, new string[] { Manifest.Permission.Camera }, 2);
                 };
                 // Nearby practices are only looked up when the device locale country is "nl". The
                 // result arrives off the UI thread and is stored and shown on it.
@@ -441,9 +438,9 @@ namespace MelleDor
                 }
                 else
                 {
-                    // LastChecked is compared with an hour from now, so any time earlier than that
-                    // clears the active program before the sync.
-                    if (ActiveProgram.LastChecked < DateTime.Now.AddHours(1))
+                    // The active program is cleared before the sync when it was set more than an
+                    // hour ago.
+                    if (ActiveProgram.LastChecked < DateTime.Now.AddHours(-1))
                     {
                         ActiveProgram.SetActiveProgram(null);
                     }
@@ -564,23 +561,28 @@ namespace MelleDor
                         {
                             // The picked image is decoded, scaled to 640 wide when larger than
                             // 640x480, and written as JPEG at quality 80 into the profile file,
-                            // which is then shown.
-                            using (Bitmap galleryImage = imageFromCam = BitmapFactory.DecodeStream(this.ContentResolver.OpenInputStream(data.Data)))
+                            // which is then shown. A file the decoder cannot read leaves the
+                            // profile file as it was.
+                            using (var inStream = this.ContentResolver.OpenInputStream(data.Data))
+                            using (Bitmap galleryImage = imageFromCam = BitmapFactory.DecodeStream(inStream))
                             {
-                                if (imageFromCam.Width > 640 || imageFromCam.Height > 480)
+                                if (galleryImage != null)
                                 {
-                                    // make max size 640x480
-                                    useImage = Graphics.ScaleDownBitmap(imageFromCam, 640f, true);
-                                }
-                                else
-                                {
-                                    useImage = imageFromCam;
-                                }
+                                    if (imageFromCam.Width > 640 || imageFromCam.Height > 480)
+                                    {
+                                        // make max size 640x480
+                                        useImage = Graphics.ScaleDownBitmap(imageFromCam, 640f, true);
+                                    }
+                                    else
+                                    {
+                                        useImage = imageFromCam;
+                                    }
 
-                                using (var outStream = this.ContentResolver.OpenOutputStream(imageUri))
-                                {
-                                    useImage.Compress(Bitmap.CompressFormat.Jpeg, 80, outStream);
-                                    outStream.Close();
+                                    using (var outStream = this.ContentResolver.OpenOutputStream(imageUri))
+                                    {
+                                        useImage.Compress(Bitmap.CompressFormat.Jpeg, 80, outStream);
+                                        outStream.Close();
+                                    }
                                 }
                             }
                         }
@@ -605,8 +607,8 @@ namespace MelleDor
 
                     RunOnMyUIThread(() =>
                     {
-                        // The source dialog was only hidden on choosing, so it is dismissed here
-                        // once the gallery result is handled.
+                        // The source dialog was already dismissed on choosing; dismissing it again
+                        // here does nothing.
                         sourceDialog.Dismiss();
                         LoadProfileImage(imageUri);
                     });
@@ -739,11 +741,11 @@ namespace MelleDor
                     {
                         case 0: // Take New Photo
                             UseCameraAsSource();
-                            sourceDialog.Hide();
+                            sourceDialog.Dismiss();
                             break;
                         case 1: // Select From Library
                             UseGalleryAsSource();
-                            sourceDialog.Hide();
+                            sourceDialog.Dismiss();
                             break;
                     }
                 });

@@ -15,6 +15,8 @@ namespace MelleDor.Tests
 		{
 			Host.PlayServices = false;
 			Host.Location = null;
+			Host.GrantPermissions = true;
+			Host.GalleryPicture = null;
 			app.Dispose();
 		}
 
@@ -23,6 +25,16 @@ namespace MelleDor.Tests
 			app.SignedIn(account ?? ServerFixture.Client());
 			app.Start();
 			app.EnterPin("1234");
+		}
+
+		/// <summary>The dashboard of the Join2Move variant, which has a profile photo.</summary>
+		void Join2MoveHome()
+		{
+			app.SignedIn(ServerFixture.Client());
+			Core.AppConfig.Current.Join2Move = true;
+			app.Open(typeof(Home));
+			app.EnterPin("1234");
+			Assert.Equal("AccountHome", app.Screen);
 		}
 
 		static string Html(int id) => Phone.Top.FindViewById<WebView>(id).Data;
@@ -185,6 +197,35 @@ namespace MelleDor.Tests
 			var list = app.Show();
 			Assert.Contains("[0] Fysio aan Zee | Haarlem (0.7 km)", list);
 			Assert.Contains("[1] Fysiotherapie De Linde | Amsterdam (17.7 km)", list);
+		}
+
+		[Fact]
+		public void TheProfilePhotoAsksForTheCameraAgainAfterADenial()
+		{
+			Join2MoveHome();
+			Host.GrantPermissions = false;
+			app.Do("tap account_profile_image");
+			Assert.DoesNotContain("Select a photo source", app.Show());
+
+			Host.GrantPermissions = true;
+			app.Do("tap account_profile_image");
+			app.Do("tap account_profile_image");
+			Assert.Contains("Select a photo source", app.Show());
+		}
+
+		[Fact]
+		public void APickedFileThatIsNoImageLeavesTheProfilePhoto()
+		{
+			Host.GalleryPicture = System.IO.Path.Combine(Host.DataFolder, "notes.txt");
+			System.IO.File.WriteAllText(Host.GalleryPicture, "not an image");
+			Join2MoveHome();
+			app.Do("tap account_profile_image");
+			app.Do("tap account_profile_image");
+			app.Do("button 1");
+
+			Assert.Equal("AccountHome", app.Screen);
+			Assert.Empty(Phone.Crashes);
+			Assert.DoesNotContain("Select a photo source", app.Show());
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace AndroidX.Core.App
 	/// <summary>Permission requests are answered by the host's grant policy, on the UI queue.</summary>
 	public static class ActivityCompat
 	{
-		public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
+		public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => Phone.WasDenied(permission);
 
 		public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
 		{

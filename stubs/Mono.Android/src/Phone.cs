@@ -26,6 +26,7 @@ namespace Android.StandIn
 		static readonly List<Record> dying = new List<Record>();
 		static readonly List<string> notices = new List<string>();
 		static readonly HashSet<string> granted = new HashSet<string>();
+		static readonly HashSet<string> denied = new HashSet<string>();
 		static Thread ui;
 		static volatile Activity top;
 		static bool running;
@@ -453,7 +454,7 @@ namespace Android.StandIn
 			RunUntilIdle();
 			lock (notices) notices.Clear();
 			lock (Crashes) Crashes.Clear();
-			lock (granted) granted.Clear();
+			lock (granted) { granted.Clear(); denied.Clear(); }
 			var shade = NotificationManager.FromContext(Application.Context);
 			lock (shade.Posted) shade.Posted.Clear();
 			var alarms = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
@@ -466,11 +467,17 @@ namespace Android.StandIn
 			lock (granted) return granted.Contains(permission);
 		}
 
+		/// <summary>Whether the user denied a request for the permission and it is not granted (Android then wants a rationale).</summary>
+		internal static bool WasDenied(string permission)
+		{
+			lock (granted) return denied.Contains(permission) && !granted.Contains(permission);
+		}
+
 		internal static bool RequestPermission(string permission)
 		{
 			lock (granted)
 			{
-				if (Host.GrantPermissions) granted.Add(permission);
+				if (Host.GrantPermissions) granted.Add(permission); else denied.Add(permission);
 				return granted.Contains(permission);
 			}
 		}
