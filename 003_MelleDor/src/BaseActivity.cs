@@ -1343,6 +1343,8 @@ namespace MelleDor
 							{
 								using (var bitmap = Graphics.ReadBitmap(args.Data, false))
 								{ //Where bitmap = image. -->
+									// Image data that cannot be decoded gives no bitmap; the icon is then left unchanged.
+									if (bitmap == null) return;
 									try
 									{
 										using (var paddedBitmap = padBitmap(bitmap, 30, 30))

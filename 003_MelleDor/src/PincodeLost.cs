@@ -138,6 +138,8 @@ namespace MelleDor
 						{
                             using (Bitmap bmp = Graphics.ReadBitmap(args.Data))
 							{
+								// Image data that cannot be decoded gives no bitmap; the image is then left unchanged.
+								if (bmp == null) return;
 								try
                                 {
                                     // The bitmap is padded to 50x50 first; a radius of 200 exceeds
