@@ -369,7 +369,7 @@ namespace MelleDor
                     // Only video appointments are fetched fresh from the server, because their
                     // token and not-before fields change. The local copy is drawn first, then
                     // saved over and drawn again when the server answers.
-                    if (appointment.LocationType == AppointmentLocationType.eConsult)
+                    if (appointment?.LocationType == AppointmentLocationType.eConsult)
                     {
                         Appointment3 serverAppointment = null;
                         await Task.Run(() =>
@@ -382,14 +382,17 @@ namespace MelleDor
                                 },
                                 (th, args) =>
                                 {
-                                });
+                                }, synchrone: true);
                         });
 
-                        // If the request fails, or returns something other than an appointment,
-                        // the locally stored version stays on screen.
+                        // The reply has been handled when Task.Run ends. If the request fails, or
+                        // returns something other than an appointment, the locally stored version
+                        // stays on screen.
                         if (serverAppointment != null)
                         {
                             AppointmentManager.Save(account, serverAppointment, true);
+                            // The call button and the call read the field, so it takes the new token too.
+                            appointment = serverAppointment;
                             LoadAppointmentToScreen(serverAppointment);
                         }
                     }
@@ -399,8 +402,8 @@ namespace MelleDor
 
         private void LoadAppointmentToScreen(Appointment3 appointment)
         {
-            var location = appointment.GetLocation();
-            var practitioner = appointment.GetPractitioner(account);
+            var location = appointment?.GetLocation();
+            var practitioner = appointment?.GetPractitioner(account);
 
             if (appointment != null)
             {
@@ -702,7 +705,11 @@ namespace MelleDor
             }
             else
             {
-                this.FindViewById<ImageView>(Resource.Id.imageView_practitioner).Visibility = ViewStates.Gone;
+                // This runs on LoadAppointmentToScreen's background task, so the view is changed on the UI thread.
+                RunOnMyUIThread(() =>
+                {
+                    this.FindViewById<ImageView>(Resource.Id.imageView_practitioner).Visibility = ViewStates.Gone;
+                });
             }
         }
         #endregion
@@ -739,15 +746,15 @@ namespace MelleDor
             var geoUri = "geo:0,0?q={0}";
             if (appointment.LocationType == AppointmentLocationType.Practice && location != null)
             {
-                geoUri = string.Format(geoUri, location.GetAddress("\n"));
+                geoUri = string.Format(geoUri, System.Net.WebUtility.UrlEncode(location.GetAddress("\n")));
             }
             else
             {
                 // Every non-practice appointment uses the client's street, house number and city.
-                geoUri = string.Format(geoUri, $"{appointment.ClientAddress} {appointment.ClientHouseNumber}, {appointment.ClientCity}");
+                geoUri = string.Format(geoUri, System.Net.WebUtility.UrlEncode($"{appointment.ClientAddress} {appointment.ClientHouseNumber}, {appointment.ClientCity}"));
             }
-            // Spaces become "+" so the geo query survives URI parsing. For example, "Main St 5,
-            // Town" becomes "Main+St+5,+Town".
+            // The address is URL-encoded, so the geo query survives URI parsing. For example,
+            // "Main St 5,\nTown" becomes "Main+St+5%2C%0ATown".
             geoUri = geoUri.Replace(" ", "+");
             var uri = Android.Net.Uri.Parse(geoUri);
             var intent = new Intent(Intent.ActionView, uri);

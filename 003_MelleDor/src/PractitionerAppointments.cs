@@ -33,6 +33,7 @@ namespace MelleDor
         private readonly List<MelleDor.Adapters.GenericItem> list1 = new List<MelleDor.Adapters.GenericItem>();
         private readonly List<MelleDor.Adapters.GenericItem> list2 = new List<MelleDor.Adapters.GenericItem>();
         private int activeListNumber = 1;
+        private int failedLoads;
         
         DateTime currentDate = DateTime.Now;
         Account account;
@@ -260,9 +261,10 @@ namespace MelleDor
                     activeList.Add(item);
                 }
 
-                // Each day has its own list view inside the flipper. The adapter goes into the one
-                // matching activeListNumber, which the date buttons already switched before the
-                // fetch, so the page about to be flipped in gets filled.
+                // Each day has its own list view inside the flipper. The adapter goes into the page
+                // the flipper shows after this load: the other page for a flip, the shown one for a
+                // refresh, so a failed or overtaken fetch cannot leave the counter on a hidden page.
+                activeListNumber = (flip == 0 ? viewFlipper.DisplayedChild : 1 - viewFlipper.DisplayedChild) + 1;
                 var currentList = activeListNumber == 1 ? this.listview1 : this.listview2;
                 currentList.Adapter = new GenericItemAdapter(this, activeList);
 
@@ -370,14 +372,20 @@ namespace MelleDor
             }
             AppointmentSyncer.FetchAppointments(account, currentDate, (sender, d, appointments, refreshDate) =>
             {
+                failedLoads = 0;
                 LoadListIntoViewAndFlip(d, appointments, 0, refreshDate);
             }, (a, b, d) =>
             {
                 HideProgress();
-                // Thread.Sleep blocks whichever thread runs this callback for 600 ms before the
-                // next try.
+                // A failed load is tried again up to three times, 600 ms apart (Thread.Sleep blocks
+                // the web callback's thread, not the UI); after that a pull on the list asks again.
+                if (++failedLoads > 3)
+                {
+                    failedLoads = 0;
+                    return;
+                }
                 Thread.Sleep(600);
-                RefreshCurrentDate("");
+                RunOnMyUIThread(() => RefreshCurrentDate(""));
             }
                 , false, false);
         }

@@ -15,6 +15,8 @@ namespace MelleDor.Tests
 		public void Dispose()
 		{
 			Host.SdkInt = 29;
+			Host.FrontCamera = true;
+			Phone.Timeout = TimeSpan.FromSeconds(30);
 			app.Dispose();
 		}
 
@@ -96,6 +98,37 @@ namespace MelleDor.Tests
 			Assert.Contains("PractitionerAppointment_AppointmentTime  TextView  \"" + tomorrow.ToMyLongDate() + " om 11:00\"", screen);
 			Assert.Contains("tel:020-5556677", app.Do("tap patientPhone"));
 			Assert.Contains("geo:0,0?q=Parkweg+3", app.Do("tap PractitionerAppointment_Address"));
+		}
+
+		[Fact]
+		public void AFailedDayLoadIsNotTriedForeverAndARefreshLoadsItLater()
+		{
+			At(2, DateTime.Today.AddHours(14));
+			OpenAgenda(ServerFixture.Practitioner());
+			app.Api.Server.Stop();
+			Phone.Timeout = TimeSpan.FromSeconds(10);
+			Assert.DoesNotContain("still busy", app.Do("tap PullToRefreshListView 0"));
+
+			app.Api.Server.Start(app.Api.Server.Port);
+			Phone.Timeout = TimeSpan.FromSeconds(30);
+			app.Do("tap PullToRefreshListView 0");
+			Assert.Contains("Anna de Boer | 30 min | 14:00", app.Show());
+		}
+
+		[Fact]
+		public void AFailedDayChangeLeavesTheNextOneOnTheShownPage()
+		{
+			var yesterday = DateTime.Today.AddDays(-1);
+			At(2, yesterday.AddHours(14));
+			OpenAgenda(ServerFixture.Practitioner());
+			app.Api.Server.Stop();
+			app.Do("tap datePrevious");
+
+			app.Api.Server.Start(app.Api.Server.Port);
+			app.Do("tap datePrevious");
+			var screen = app.Show();
+			Assert.Contains("currentDate  TextView  \"" + yesterday.ToDayMonth() + "\"", screen);
+			Assert.Contains("Anna de Boer | 30 min | 14:00", screen);
 		}
 
 		[Fact]
@@ -190,6 +223,35 @@ namespace MelleDor.Tests
 			app.Do("back");
 			Assert.Equal(TwilioVideo.RoomState.Disconnected, room.State);
 			Assert.True(room.LocalParticipant.LocalVideoTracks[0].IsReleased && room.LocalParticipant.LocalAudioTracks[0].IsReleased);
+		}
+
+		[Fact]
+		public void AVideoAppointmentTakesTheTokenTheServerGivesNow()
+		{
+			At(2, DateTime.Now.AddMinutes(5));
+			lock (app.Api.Server.SyncRoot)
+			{
+				app.Api.Item("appointments", 2)["access_token"] = "";
+			}
+			OpenAgenda(ServerFixture.Client());
+			lock (app.Api.Server.SyncRoot)
+			{
+				app.Api.Item("appointments", 2)["access_token"] = "stand-in-token-3";
+			}
+			app.Do("tap ListView 0");
+			Assert.Contains("start_video_call  Button  \"Start video call\"\n", app.Show());
+
+			app.Do("tap start_video_call");
+			Assert.Equal("stand-in-token-3", TwilioVideo.Video.Connections.Last().AccessToken);
+		}
+
+		[Fact]
+		public void APhoneWithoutAFrontCameraHasNoCameraToSwitch()
+		{
+			Host.FrontCamera = false;
+			var capturer = new CameraCapturerCompat(Android.App.Application.Context, CameraCapturerCompat.Source.FrontCamera);
+			capturer.SwitchCamera();
+			Assert.Null(capturer.ActiveCapturer);
 		}
 
 		[Fact]

@@ -71,9 +71,13 @@ namespace MelleDor.Helpers {
 
         /// <summary>
         /// Toggles to the opposite facing camera; both front and back entries must exist in the
-        /// active map, or the lookup throws.
+        /// active map, or the lookup throws. Without a capturer (no camera on the requested side)
+        /// there is nothing to switch.
         /// </summary>
         public void SwitchCamera() {
+            if (activeCapturer == null) {
+                return;
+            }
             Source cameraSource = GetCameraSource();
             Dictionary<Source, string> idMap = usingCamera1() ? camera1IdMap : camera2IdMap;
             string newCameraId = cameraSource == Source.FrontCamera ? idMap[Source.BackCamera] : idMap[Source.FrontCamera];
@@ -86,8 +90,8 @@ namespace MelleDor.Helpers {
         }
 
         /// <summary>
-        /// The legacy path is chosen by camera1Capturer being non-null, so when Camera2 found no
-        /// camera both capturers are null and the Camera2 branches dereference null.
+        /// The legacy path is chosen by camera1Capturer being non-null; when Camera2 found no
+        /// camera both capturers are null, which SwitchCamera checks first.
         /// </summary>
         private bool usingCamera1() {
             return camera1Capturer != null;

@@ -7,14 +7,14 @@ namespace Android.Hardware.Camera2
 {
 	public enum LensFacing { Front = 0, Back = 1, External = 2 }
 
-	/// <summary>The phone's cameras: "0" at the back and "1" at the front, both colour sensors with the usual outputs.</summary>
+	/// <summary>The phone's cameras: "0" at the back and "1" at the front (when the host has one), both colour sensors with the usual outputs.</summary>
 	public class CameraManager : Java.Lang.Object
 	{
 		static readonly (string id, LensFacing facing)[] cameras = { ("0", LensFacing.Back), ("1", LensFacing.Front) };
 
 		internal CameraManager() { }
 
-		public string[] GetCameraIdList() => cameras.Select(c => c.id).ToArray();
+		public string[] GetCameraIdList() => cameras.Where(c => c.facing != LensFacing.Front || Android.StandIn.Host.FrontCamera).Select(c => c.id).ToArray();
 
 		public CameraCharacteristics GetCameraCharacteristics(string cameraId)
 		{

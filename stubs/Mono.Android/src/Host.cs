@@ -62,6 +62,9 @@ namespace Android.StandIn
 		/// <summary>The picture file a gallery app returns when the app asks for an image (GET_CONTENT); null: the user cancels.</summary>
 		public static string GalleryPicture { get; set; }
 
+		/// <summary>Whether the phone has a front camera.</summary>
+		public static bool FrontCamera { get; set; } = true;
+
 		/// <summary>Whether the phone has a network connection.</summary>
 		public static bool Online { get; set; } = true;
 
