@@ -238,7 +238,10 @@ namespace MelleDor
                 {
                     RunOnMyUIThread(new Action(delegate
                     {
-                        sourceDialog.Dismiss();
+                        // After Android recreated this screen while the gallery was open, no dialog is left.
+                        sourceDialog?.Dismiss();
+                        // A read that fails must not leave the last pick's bitmap, disposed below, in use.
+                        imageFromCam = null;
                         try
                         {
                             // Some gallery apps return no data Uri; in that case the earlier
@@ -294,6 +297,7 @@ namespace MelleDor
                 }
                 else if (requestCode == REQ_CODE_CAMERA)
                 {
+                    imageFromCam = null;
                     try
                     {
                         // The static Uri can be null after the process was restarted, so the saved
@@ -370,7 +374,7 @@ namespace MelleDor
         private void StartCamera()
         {
             this.HideSoftKeyboard();
-            imageUri = Android.Net.Uri.FromFile(new Java.IO.File(GenerateFilePath("medewerker")));
+            imageUri = AndroidX.Core.Content.FileProvider.GetUriForFile(this, PackageName, new Java.IO.File(GenerateFilePath("medewerker")));
             imageUriString = imageUri.ToString();
 
             string[] options = { TranslationManager.Translate("Settings Photo New"), TranslationManager.Translate("Settings Photo Select From Library") };
@@ -443,15 +447,14 @@ namespace MelleDor
         }
 
         /// <summary>
-        /// Builds a path like &lt;MyDocuments&gt;/../Library/Exercise/&lt;name&gt;.
+        /// Builds a path like &lt;files dir&gt;/files/&lt;name&gt;, in the folder the app's FileProvider
+        /// shares with the camera app; the folder is created when missing.
         /// </summary>
         private string GenerateFilePath(string name)
         {
-            return global::System.IO.Path.Combine(
-                global::System.IO.Path.Combine(
-                global::System.IO.Path.Combine(
-                global::System.IO.Path.Combine(
-                    global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.MyDocuments), ".."), "Library"), "Exercise"), name);
+            string folder = global::System.IO.Path.Combine(FilesDir.AbsolutePath, "files");
+            global::System.IO.Directory.CreateDirectory(folder);
+            return global::System.IO.Path.Combine(folder, name);
         }
 
         /// <summary>
@@ -460,7 +463,7 @@ namespace MelleDor
         /// </summary>
         private void SaveSettings(object sender, EventArgs e)
         {
-            var licenseType = practice.LicenseType;
+            var licenseType = practice?.LicenseType ?? default(LicenseType);
             ShowProgress(Resource.String.SYNC_SAVING_SETTINGS, Resource.String.SYNC_SAVING_SETTINGS, false);
             PractitionerManager.PostPractitionerUpdateToServer(account, false, newPhotoBytes, settings.DisplayInformalName, delegate
             {
