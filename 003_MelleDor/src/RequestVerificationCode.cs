@@ -128,7 +128,8 @@ namespace MelleDor
             {
                 if (valid)
                 {
-                    RunOnUiThread(() => flipper.ShowNext());
+                    // Skipped once the screen is finishing: Finish has disposed the flipper.
+                    RunOnMyUIThread(() => flipper.ShowNext());
                     // This runs on the callback thread, so screen is increased before the queued
                     // flip has run.
                     screen++;

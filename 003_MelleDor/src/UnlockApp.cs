@@ -35,6 +35,7 @@ namespace MelleDor
         private TextView profileNameView;
         private ImageView profileImageView;
         private Practice practice;
+        private bool datePickerAttached;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -182,11 +183,15 @@ namespace MelleDor
             // Shows only the first two characters; "jansen" becomes "ja***".
             profileNameView.Text = firstAccount.UserName.SafeSubString(0, 2) + "***";
 
-            dateDisplay.Text = firstAccount.Birthday;
+            // Without a stored birthday the date the user picked stays when the screen starts again.
+            if (!string.IsNullOrEmpty(firstAccount.Birthday))
+                dateDisplay.Text = firstAccount.Birthday;
 
-            // The date picker is offered only when the account has no stored birthday.
-            if (string.IsNullOrEmpty(firstAccount.Birthday))
+            // The date picker is offered only when the account has no stored birthday, and its
+            // handlers are attached once, not again on each start.
+            if (string.IsNullOrEmpty(firstAccount.Birthday) && !datePickerAttached)
             {
+                datePickerAttached = true;
                 dateDisplay.Click += (a, b) =>
                 {
                     showDialog();

@@ -177,6 +177,26 @@ namespace MelleDor.Tests
 		}
 
 		[Fact]
+		public void UnlockingWithoutABirthDateOpensOneDatePickerAfterComingBack()
+		{
+			var account = ServerFixture.Client();
+			account.Birthday = "";
+			app.SignedIn(account);
+			Pincode.SetLost(true);
+			app.Start();
+			Assert.Equal("UnlockApp", app.Screen);
+			app.Do("tap date_display");
+			app.Do("date 1980-04-12");
+			app.Do("home");
+			app.Do("resume");
+			Assert.Contains("date_display  TextView  \"12-04-1980\"", app.Show());
+
+			app.Do("tap date_display");
+			app.Do("date 1980-04-12");
+			Assert.DoesNotContain("DatePickerDialog", app.Show());
+		}
+
+		[Fact]
 		public void ALostPinIsRequestedByMobileAndBirthDate()
 		{
 			app.SignedIn(ServerFixture.Client());
