@@ -32,7 +32,7 @@ namespace MelleDor
         /// </summary>
         private View _content;
         /// <summary>
-        /// Static, so it outlives this activity instance and is overwritten on every OnCreate.
+        /// Static, so other screens can reach it; set on every OnCreate and let go in OnDestroy.
         /// </summary>
         public static MoveAppointmentPage MoveAppPage;
         private static AndroidX.Fragment.App.Fragment MoveAppPageFragment = null;
@@ -81,6 +81,14 @@ namespace MelleDor
             // Opens the practice contact screen on top of this one without finishing it, so Back
             // returns here.
             this.StartActivity(typeof(Contact));
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            // The page and its fragment hold this activity and its views.
+            MoveAppPage = null;
+            MoveAppPageFragment = null;
         }
     }
 }

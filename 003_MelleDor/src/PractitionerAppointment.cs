@@ -96,7 +96,8 @@ namespace MelleDor
                     if (viewTreeObserver != null)
                     {
                         // The layout listener hides the footer while the soft keyboard takes
-                        // screen height.
+                        // screen height. It is removed first, so a restart does not add it again.
+                        viewTreeObserver.RemoveOnGlobalLayoutListener(this);
                         viewTreeObserver.AddOnGlobalLayoutListener(this);
                     }
                 }
@@ -319,17 +320,17 @@ namespace MelleDor
                 if (appointment.LocationType == AppointmentLocationType.Practice && location != null)
                 {
                     
-                    str = string.Format(str, location.GetAddress("\n"));
+                    str = string.Format(str, System.Net.WebUtility.UrlEncode(location.GetAddress("\n")));
 
                 }
                 else
                 {
-                    str = string.Format(str, $"{appointment.ClientAddress} {appointment.ClientHouseNumber}, {appointment.ClientCity}");
+                    str = string.Format(str, System.Net.WebUtility.UrlEncode($"{appointment.ClientAddress} {appointment.ClientHouseNumber}, {appointment.ClientCity}"));
                 }
 
 
-                // Spaces become '+' so the query stays one URI component. Other characters, such
-                // as the newlines from GetAddress, are left as they are.
+                // The address is URL-encoded (spaces become '+', newlines from GetAddress, '#' and
+                // '&' are escaped), so the query stays one URI component.
                 str = str.Replace(" ", "+");
                 Android.Net.Uri geoLocation = Android.Net.Uri.Parse(str);
                 Intent intent2 = new Intent("android.intent.action.VIEW", geoLocation);

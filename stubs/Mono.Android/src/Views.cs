@@ -273,6 +273,8 @@ namespace Android.Views
 		/// <summary>The stand-in does no layout passes, so a listener is told once, on the UI queue.</summary>
 		public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => Phone.Post(listener.OnGlobalLayout);
 
+		public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) { }
+
 	}
 
 	public class ViewPropertyAnimator : Java.Lang.Object
