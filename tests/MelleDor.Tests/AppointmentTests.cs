@@ -252,6 +252,9 @@ namespace MelleDor.Tests
 			var capturer = new CameraCapturerCompat(Android.App.Application.Context, CameraCapturerCompat.Source.FrontCamera);
 			capturer.SwitchCamera();
 			Assert.Null(capturer.ActiveCapturer);
+
+			Host.SdkInt = 19;
+			Assert.Null(new CameraCapturerCompat(Android.App.Application.Context, CameraCapturerCompat.Source.FrontCamera).ActiveCapturer);
 		}
 
 		[Fact]

@@ -51,10 +51,12 @@ namespace MelleDor.Helpers {
                 }
             } else {
                 SetCamera1Maps();
-                // Throws KeyNotFoundException when the device has no camera facing the requested
-                // side.
-                camera1Capturer = new CameraCapturer(context, camera1IdMap[cameraSource]);
-                activeCapturer = camera1Capturer;
+                // As on the Camera2 path, no capturer is created when the device has no camera
+                // facing the requested side.
+                if (camera1IdMap.ContainsKey(cameraSource)) {
+                    camera1Capturer = new CameraCapturer(context, camera1IdMap[cameraSource]);
+                    activeCapturer = camera1Capturer;
+                }
                 camera2Capturer = null;
             }
         }
