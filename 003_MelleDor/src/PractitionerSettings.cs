@@ -138,7 +138,8 @@ namespace MelleDor
                     cont.IsDirty = true;
                 }
                 settings = cont;
-                UpdateScreen();
+                // Completed comes from a background task; the views are changed on the UI thread.
+                RunOnMyUIThread(UpdateScreen);
             };
             settingsManager.Sync(SyncFlags.GetSettingsFromServer);
 
@@ -151,7 +152,7 @@ namespace MelleDor
                 {
                     practitioner = PractitionerManager.Get(account, account.Id);
                     if (practitioner != null)
-                        UpdateScreen();
+                        RunOnMyUIThread(UpdateScreen);
                 };
                 practitionerManager.Sync(SyncFlags.GetPractitionerForAccount);
             }
