@@ -6,7 +6,6 @@ using System.Resources;
 using System.ComponentModel;
 
 using System.Diagnostics.CodeAnalysis;
-using System.Resources;
 
 namespace LorroTiaLocalization
 {
@@ -27,7 +26,6 @@ namespace LorroTiaLocalization
 		}
 	}
 
-	[DefaultMemberAttribute("Item")]
 	public class LocalizationResourceManager: INotifyPropertyChanged
 	{
 		
