@@ -58,8 +58,7 @@ public sealed class FilterType : Java.Lang.Enum
             JniArgumentValue* __args = stackalloc JniArgumentValue[1];
             __args[0] = new JniArgumentValue(native_name);
             var __rm = _members.StaticMethods.InvokeObjectMethod("valueOf.(Ljava/lang/String;)Lcom/miritia/core/FilterType;", __args);
-            var __r = GetObject<FilterType>(__rm.Handle, JniHandleOwnership.TransferLocalRef);
-            return __r;
+            return GetObject<FilterType>(__rm.Handle, JniHandleOwnership.TransferLocalRef);
         }
         finally
         {

@@ -43,8 +43,7 @@ public sealed class FlashMode : Java.Lang.Enum
             JniArgumentValue* __args = stackalloc JniArgumentValue[1];
             __args[0] = new JniArgumentValue(native_name);
             var __rm = _members.StaticMethods.InvokeObjectMethod("valueOf.(Ljava/lang/String;)Lcom/miritia/camera/FlashMode;", __args);
-            var __r = GetObject<FlashMode>(__rm.Handle, JniHandleOwnership.TransferLocalRef);
-            return __r;
+            return GetObject<FlashMode>(__rm.Handle, JniHandleOwnership.TransferLocalRef);
         }
         finally
         {
