@@ -658,7 +658,7 @@ namespace MelleDor
                     }
                 }
 
-                if (requestCode == 123)
+                if (requestCode == REFRESH)
                 {
                     UpdateScreenData();
                 }
@@ -702,7 +702,7 @@ namespace MelleDor
                         using (RoundedBitmapDrawable roundedDrawable = RoundedBitmapDrawableFactory.Create(this.Resources, mybitmap))
                         {
                             profileImage.SetImageDrawable(roundedDrawable);
-                            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.JellyBean)
+                            if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
                                 roundedDrawable.CornerRadius = 60f;
                             else
                                 roundedDrawable.CornerRadius = profileImage.MaxWidth / 2;
@@ -830,7 +830,7 @@ namespace MelleDor
         {
             Button preferenceButton = GetSecundaryButtonFromHeader(this);
 
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 using (Android.Graphics.Drawables.Drawable drw = this.BaseContext.GetDrawable(Resource.Drawable.ic_lock_open))
                     preferenceButton.SetCompoundDrawablesWithIntrinsicBounds(drw, null, null, null);
@@ -846,7 +846,7 @@ namespace MelleDor
             int point1 = (preferenceButton.Width - 48) / 2;
             preferenceButton.SetPadding(0 - ScreenUtils.DpToPixels(point1), 0, 10, 0);
             preferenceButton.Text = string.Empty;
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
                 preferenceButton.ContentDescription = TranslationManager.Translate("Content Description Lock");
 
             preferenceButton.Click += new EventHandler(SecondaryButtonClick);

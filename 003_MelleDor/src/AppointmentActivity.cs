@@ -171,7 +171,7 @@ namespace MelleDor
                 StartActivity(typeof(Contact));
             };
 
-            Color colorWhite = (Color)AppConfig.Current.GetWhiteColorRGB();
+            Color colorWhite = AppConfig.Current.GetWhiteColorRGB();
             FindViewById<TextView>(Resource.Id.textview_timeSpan).SetTextColor(colorWhite);
             FindViewById<TextView>(Resource.Id.textview_reminder).SetTextColor(colorWhite);
             textviewDepartMessage = FindViewById<TextView>(Resource.Id.textview_depart_message);

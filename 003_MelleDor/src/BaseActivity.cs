@@ -241,11 +241,11 @@ namespace MelleDor
 			//Used by xamarin essentials to be able to hook into the lifecycle and at startup
 			Xamarin.Essentials.Platform.Init(this, savedInstanceState);
 
-			HeaderBackgroundColor = (Color)AppConfig.Current.GetHeaderBgColorRGB();
-			Brand2Color = (Color)AppConfig.Current.GetBrandColor2RGB();
-			ContrastFgColor = (Color)AppConfig.Current.GetContrastFgColorRGB();
-			ContentBackgroundColor = (Color)AppConfig.Current.GetContentBgColorRGB();
-			AccentColor = (Color)AppConfig.Current.GetAccentColorRGB();
+			HeaderBackgroundColor = AppConfig.Current.GetHeaderBgColorRGB();
+			Brand2Color = AppConfig.Current.GetBrandColor2RGB();
+			ContrastFgColor = AppConfig.Current.GetContrastFgColorRGB();
+			ContentBackgroundColor = AppConfig.Current.GetContentBgColorRGB();
+			AccentColor = AppConfig.Current.GetAccentColorRGB();
 			ScreenUtils.HideTitleAndActionBar(this);
 
 			if (BaseContext?.ContentResolver != null)
@@ -338,7 +338,7 @@ namespace MelleDor
 		public static void StyleButton(Activity context, Button button)
 		{
 			Android.Content.Res.Resources res;
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 11)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
 			{
 				res = context.BaseContext.Resources;
 			}
@@ -362,7 +362,7 @@ namespace MelleDor
 				states.AddState(new[] { -Android.Resource.Attribute.StateEnabled }, GetTintedDrawable(res, Resource.Drawable.myfysio_btn_nomal, Android.Graphics.Color.Gray));
 				states.AddState(Android.Util.StateSet.WildCard.ToArray(), GetTintedDrawable(res, Resource.Drawable.myfysio_btn_nomal, color));
 
-				if ((int)Build.VERSION.SdkInt < 16)
+				if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 				{
 					button.SetBackgroundDrawable(states);
 				}
@@ -595,7 +595,7 @@ namespace MelleDor
 
 							if (menuIsBack)
 							{
-								if ((int)Android.OS.Build.VERSION.SdkInt < 16)
+								if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 								{
 									menuButton.SetBackgroundDrawable(null);
 								}
@@ -643,7 +643,7 @@ namespace MelleDor
 						}
 						else
 						{
-							if ((int)Android.OS.Build.VERSION.SdkInt < 16)
+							if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 							{
 								menuButton.SetBackgroundDrawable(null);
 							}
@@ -682,7 +682,7 @@ namespace MelleDor
 								customButton.LayoutParameters = layoutParams;
 								ReplaceView(secondaryButton, customButton);
 
-								if ((int)Android.OS.Build.VERSION.SdkInt < 16)
+								if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 								{
 									secondaryButton.SetBackgroundDrawable(null);
 								}
@@ -1250,7 +1250,7 @@ namespace MelleDor
 
 			int tag = 0;
 			// During a configuration change the existing menu is kept instead of rebuilt.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 11 && activity.IsChangingConfigurations)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && activity.IsChangingConfigurations)
 			{
 				//If the configurations are changed there is no need to update the view again
 				return;
@@ -1273,7 +1273,7 @@ namespace MelleDor
 			ImageView accountSwitch = menuItemAccount.FindViewById<ImageView>(Resource.Id.MenuListHeaderSwitchAccount);
 
 			//Accessibility support
-			if ((int)Build.VERSION.SdkInt >= 16)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
 			{
 				accountImage.ContentDescription = TranslationManager.Translate("Menu Homescreen");
 				accountSwitch.ContentDescription = TranslationManager.Translate("Content Description Account Switch");
@@ -1595,7 +1595,7 @@ namespace MelleDor
 					// none, id -1 is passed.
 					if (ActiveProgram?.Program == null) ActiveProgram = new EExerciseActiveProgramContainer(EExerciseManager.GetUpcomingActive(account).FirstOrDefault());
 				}
-				intent.PutExtra("showInfo", 2);
+				intent.PutExtra("showInfo", (int)ReadMode.TipsAdvice);
 				intent.PutExtra("id", ActiveProgram?.Program?.Id ?? -1);
 				intent.PutExtra("subId", -1);
 
@@ -1608,7 +1608,7 @@ namespace MelleDor
 				{
 					if (ActiveProgram?.Program == null) ActiveProgram = new EExerciseActiveProgramContainer(EExerciseManager.GetUpcomingActive(account).FirstOrDefault());
 				}
-				intent.PutExtra("showInfo", 1);
+				intent.PutExtra("showInfo", (int)ReadMode.EExercise);
 				intent.PutExtra("id", ActiveProgram?.Program?.Id ?? -1);
 				activityToReturnTo = typeof(EExerciseWeb).Name;
 			}

@@ -117,9 +117,9 @@ namespace MelleDor
         {
             if (resultCode == Result.Ok)
             {
-                // Request code 123 means a child screen has changed data, so the screen data is
+                // Request code REFRESH means a child screen has changed data, so the screen data is
                 // reloaded in the background.
-                if (requestCode == 123)
+                if (requestCode == REFRESH)
                 {
                     Task.Factory.StartNew(UpdateScreenData, TaskCreationOptions.LongRunning);
                 }

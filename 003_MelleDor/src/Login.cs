@@ -179,7 +179,7 @@ namespace MelleDor
 						dlg = new AlternativeDateDialog(this, date, this.OnDateSet);
                         dlg.SetCancelable(true);
                     }
-					else if ((int)Build.VERSION.SdkInt > 11)
+					else if (Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb)
                     {
 						// DatePickerDialog months are 0-based, hence Month - 1. For example, March
 						// (3) is passed as 2.
@@ -194,7 +194,7 @@ namespace MelleDor
 
 					// Between API 11 and N the picker is switched to spinners. Errors from those
 					// properties are ignored, and the dialog then shows in its default style.
-					if ((int)Build.VERSION.SdkInt >= 11 && (int)Build.VERSION.SdkInt < (int)BuildVersionCodes.N)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && Build.VERSION.SdkInt < BuildVersionCodes.N)
                     {
                         try
                         {
@@ -444,7 +444,7 @@ namespace MelleDor
 
             // GetDrawable on the context needs Lollipop. Older versions use the Resources
             // overload.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 using (var drawable = this.BaseContext.GetDrawable(Resource.Drawable.icon_help))
                 {
@@ -468,7 +468,7 @@ namespace MelleDor
             b.Text = string.Empty;
             // ContentDescription is set only from JellyBean, and it gives the text-less button an
             // accessible label.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.JellyBean)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 b.ContentDescription = TranslationManager.Translate("Menu FAQ");
             }

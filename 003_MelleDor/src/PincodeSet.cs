@@ -48,7 +48,7 @@ namespace MelleDor
 
             // Get the FrameLayout views
             var config = AppConfig.Current;
-            var col = (Android.Graphics.Color)config.GetPincodeBgColorRGB();
+            var col = config.GetPincodeBgColorRGB();
             LinearLayout enterPinView1 = FindViewById<LinearLayout>(Resource.Id.enterPinView1);
             enterPinView1.SetBackgroundColor(col);
             ImageView logo = enterPinView1.FindViewById<ImageView>(Resource.Id.logo);
@@ -204,7 +204,7 @@ namespace MelleDor
             var header = enterPinView.FindViewById(Resource.Id.header);
             header.Visibility = ViewStates.Gone;
 
-            var ico = (Android.Graphics.Color)AppConfig.Current.GetPincodeFgColorRGB();
+            var ico = AppConfig.Current.GetPincodeFgColorRGB();
             
             TextView captionView = (TextView)enterPinView.FindViewById(Resource.Id.caption);
             if (captionView != null)

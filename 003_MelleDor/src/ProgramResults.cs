@@ -378,8 +378,8 @@ namespace MelleDor
         {
             if (resultCode == Result.Ok)
             {
-                // Request code 123 reloads the results when the opened screen returns OK.
-                if (requestCode == 123)
+                // Request code REFRESH reloads the results when the opened screen returns OK.
+                if (requestCode == REFRESH)
                 {
                     service.LoadResultList();
                 }

@@ -316,7 +316,7 @@ namespace MelleDor
 						break;
 					case "home":
 						Intent intent = new Intent(this, typeof(AccountHome));
-						if ((int)Build.VERSION.SdkInt >= 11)
+						if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
 						{
 							intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 						}

@@ -83,7 +83,7 @@ namespace MelleDor
                         dialog = new AlternativeDateDialog(this, date, OnDateSet);
                         dialog.SetCancelable(true);
                     }
-                    else if ((int)Build.VERSION.SdkInt > 11)
+                    else if (Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb)
                     {
                         dialog = new DatePickerDialog(this, Resource.Style.Theme_Dialog_TranslucentFlat, OnDateSet, date.Year, date.Month - 1, date.Day);
                     }
@@ -93,7 +93,7 @@ namespace MelleDor
                     }
 
                     //super hacky way of forcing the picker into spinner mode
-                    if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Honeycomb && (int)Build.VERSION.SdkInt < 24)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && Build.VERSION.SdkInt < BuildVersionCodes.Nougat)
                     {
                         try
                         {

@@ -149,7 +149,7 @@ namespace MelleDor
 
             Intent i = new Intent();
             // set forward flags
-            if ((int)Build.VERSION.SdkInt >= 11)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
             {
                 i.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             }

@@ -145,7 +145,7 @@ namespace MelleDor
                             Intent mi = new Intent(this, typeof(Home));
                             // SDK 11 and up clears the whole task so Back cannot return to screens
                             // from the signed-in session; older levels fall back to ClearTop.
-                            if ((int)Build.VERSION.SdkInt >= 11)
+                            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
                             {
                                 mi.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
                             }

@@ -219,7 +219,7 @@ namespace MelleDor
                 );
                 dialogToShow.SetCancelable(true);
             }
-            else if ((int)Build.VERSION.SdkInt > 11)
+            else if (Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb)
             {
                 // Android months are zero-based and DateTime.Month is 1–12, so March (3) is passed
                 // as 2.
@@ -233,7 +233,7 @@ namespace MelleDor
 
             // The upper bound excludes API 24, so this cast only ever sees a DatePickerDialog. A
             // failure to switch to spinner mode leaves the default picker.
-            if ((int)Build.VERSION.SdkInt >= 11 && (int)Build.VERSION.SdkInt < 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && Build.VERSION.SdkInt < BuildVersionCodes.N)
             {
                 try
                 {

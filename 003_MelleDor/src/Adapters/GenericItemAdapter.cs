@@ -45,9 +45,9 @@ namespace MelleDor.Adapters {
 
         internal List<GenericItem> items = new List<GenericItem>();
         internal List<GenericItem> matchItems = new List<GenericItem>();
-        internal Color iconBg = (Color)AppConfig.Current.GetListIconBgColorRGB();
-        internal Color headerTextColor = (Color)AppConfig.Current.GetContentFgColorRGB();
-        internal Color headerBgColor = (Color)AppConfig.Current.GetContentBgColorRGB();
+        internal Color iconBg = AppConfig.Current.GetListIconBgColorRGB();
+        internal Color headerTextColor = AppConfig.Current.GetContentFgColorRGB();
+        internal Color headerBgColor = AppConfig.Current.GetContentBgColorRGB();
         private bool dateFilterOnLine2 = true;
         public bool DateFilterOnLine2 {
             get => dateFilterOnLine2;
@@ -75,7 +75,7 @@ namespace MelleDor.Adapters {
             }
             // The background is reset on every bind because excluded rows change it and the view
             // may be recycled.
-            view.SetBackgroundColor((Color)AppConfig.Current.GetListBgColorRGB());
+            view.SetBackgroundColor(AppConfig.Current.GetListBgColorRGB());
 
             GenericItem item = matchItems[position];
             if (item == null) {
@@ -139,8 +139,8 @@ namespace MelleDor.Adapters {
                     if (tvDate != null && item.Date != DateTime.MinValue) {
                         tvDate.SetWidth(80);
                         tvDate.SetHeight(80);
-                        tvDate.SetBackgroundColor((Color)AppConfig.Current.GetListIconBgColorRGB());
-                        tvDate.SetTextColor((Color)AppConfig.Current.GetListIconFgColorRGB());
+                        tvDate.SetBackgroundColor(AppConfig.Current.GetListIconBgColorRGB());
+                        tvDate.SetTextColor(AppConfig.Current.GetListIconFgColorRGB());
                         // Shows the first two letters of the day name in lower case, e.g. "ma" for
                         // a Monday in a Dutch locale.
                         tvDate.Text = item.Date.ToMyDay().SafeSubString(0, 2).ToLower();
@@ -178,7 +178,7 @@ namespace MelleDor.Adapters {
             if (time != null) {
                 if (!string.IsNullOrWhiteSpace(item.Time)) {
                     if (AppConfig.Current.GetMelteNia()) {
-                        time.SetTextColor((Color)AppConfig.Current.GetAccentColorRGB());
+                        time.SetTextColor(AppConfig.Current.GetAccentColorRGB());
                     }
                     time.SetText(item.Time, TextView.BufferType.Normal);
                     time.Visibility = ViewStates.Visible;
