@@ -136,7 +136,7 @@ namespace MelleDor
                     }
                     else
                     {
-                        if (!ActivityCompat.ShouldShowRequestPermissionRationale(this, (string)Manifest.Permission.AccessFineLocation))
+                        if (!ActivityCompat.ShouldShowRequestPermissionRationale(this, Manifest.Permission.AccessFineLocation))
                         {
                             ActivityCompat.RequestPermissions(this, new string[] { Manifest.Permission.AccessFineLocation }, 1);
                         }
@@ -257,10 +257,9 @@ namespace MelleDor
             if (requestCode == 1 && grantResults.Length > 0)
             {
                 Permission val = grantResults[0];
-                Permission val1 = val;
-                if (val1 != Permission.Denied)
+                if (val != Permission.Denied)
                 {
-                    if (val1 == Permission.Granted)
+                    if (val == Permission.Granted)
                     {
                         new TaskFactory().StartNew(GetLastLocationFromDevice, TaskCreationOptions.LongRunning);
                     }
@@ -284,12 +283,12 @@ namespace MelleDor
 
         private void GetLastLocationFromDevice()
         {
-            Android.Gms.Location.FusedLocationProviderClient m_fusedLocationClient;
-            m_fusedLocationClient = new Android.Gms.Location.FusedLocationProviderClient(this);
+            Android.Gms.Location.FusedLocationProviderClient fusedLocationClient;
+            fusedLocationClient = new Android.Gms.Location.FusedLocationProviderClient(this);
             // Blocks this worker thread until the last known location arrives; it is started as a
             // long-running task for that reason. Without a last location a fixed coordinate is
             // used; both calls search a radius of 150000.
-            Android.Locations.Location loc = m_fusedLocationClient.GetLastLocationAsync().GetAwaiter().GetResult();
+            Android.Locations.Location loc = fusedLocationClient.GetLastLocationAsync().GetAwaiter().GetResult();
             if (loc == null)
                 sync.GetPracticesNearby(52.1326, 5.2913, 150000);
             else
@@ -776,8 +775,7 @@ namespace MelleDor
             }
             var exportFile = new Java.IO.File(path, "profile.jpg");
 
-            var imageUri = FileProvider.GetUriForFile(cw, cw.PackageName, exportFile);
-            return imageUri;
+            return FileProvider.GetUriForFile(cw, cw.PackageName, exportFile);
         }
 
         private void UseCameraAsSource()

@@ -55,7 +55,7 @@ namespace MelleDor
             {
                 // From SDK 26 a channel is required. This uses the channel id "alarm", which must
                 // already be created for the notification to appear.
-                builder = new Notification.Builder(context, "alarm")
+                builder = new Notification.Builder(context, BaseActivity.AlarmChannelID)
                 .SetContentTitle(title)
                 .SetContentText(msg)
                 .SetSmallIcon(Resource.Drawable.icon);

@@ -219,7 +219,7 @@ namespace MelleDor
 			// restarted.
 			if (AppConfig.Current == null)
 			{
-				LoadConfig(this?.Assets);
+				LoadConfig(Assets);
 			}
 			Barrel.ApplicationId = AppConfig.Current.AppID;
 
@@ -765,8 +765,7 @@ namespace MelleDor
 			var titleStub = activity.FindViewById<View>(Resource.Id.HeaderStub);
 			if (titleStub == null) return null;
 
-			var secondaryButton = titleStub.FindViewById<Button>(Resource.Id.HeaderSecondaryNavigationButton);
-			return secondaryButton;
+			return titleStub.FindViewById<Button>(Resource.Id.HeaderSecondaryNavigationButton);
 		}
 
 		internal static Button GetPrimaryButtonFromHeader(Activity activity)
@@ -775,8 +774,7 @@ namespace MelleDor
 			var titleStub = activity.FindViewById<View>(Resource.Id.HeaderStub);
 			if (titleStub == null) return null;
 
-			var primaryButton = titleStub.FindViewById<Button>(Resource.Id.menu_button);
-			return primaryButton;
+			return titleStub.FindViewById<Button>(Resource.Id.menu_button);
 		}
 
 		private static void ReplaceView(View originalView, View replaceWith)

@@ -41,9 +41,8 @@ namespace MelleDor
             // becomes "a%23b%3f". '%' is encoded too, so "%20" becomes "%2520". A null string
             // throws.
             var sb = new StringBuilder(str.Length);
-            char[] charArray = str.ToCharArray();
 
-            foreach (char c in charArray)
+            foreach (char c in str.ToCharArray())
             {
                 switch (c)
                 {

@@ -28,13 +28,13 @@ namespace MelleDor
 		/// </summary>
 		public static void ShowToast(Activity context, int res)
 		{
-			string text = context.GetText(res) as string;
+			string text = context.GetText(res);
 			ShowToast(context, text, Color.Transparent, Color.Transparent, null);
 		}
 
 		public static void ShowToast(Activity context, int res, ToastType type)
 		{
-			string text = context.GetText(res) as string;
+			string text = context.GetText(res);
 			ShowToast(context, text, type);
 		}
 
@@ -98,9 +98,8 @@ namespace MelleDor
 				text.SetText(txt, TextView.BufferType.Normal);
 
 				Toast mytoast = new Toast(context.ApplicationContext);
-				// Centre twice is the same flag; the 50 shifts the toast down by 50 pixels from
-				// the centre.
-				mytoast.SetGravity(GravityFlags.Center | GravityFlags.Center, 0, 50);
+				// The 50 shifts the toast down by 50 pixels from the centre.
+				mytoast.SetGravity(GravityFlags.Center, 0, 50);
 				mytoast.Duration = length;
 				mytoast.View = layout;
 				mytoast.Show();

@@ -17,7 +17,7 @@ namespace MelleDor
 		public static Bitmap ScaleDownBitmap(Bitmap originalImage, float maxImageSize, bool filter) {
 			// The smaller ratio keeps the aspect: 800x400 with max 200 gives ratio 0.25 and
 			// 200x100. Small images are scaled up too.
-			float ratio = Math.Min ((float)maxImageSize / originalImage.Width, (float)maxImageSize / originalImage.Height);
+			float ratio = Math.Min (maxImageSize / originalImage.Width, maxImageSize / originalImage.Height);
 			int width = (int)Math.Round ((float)(ratio * originalImage.Width));
 			int height = (int)Math.Round ((float)(ratio * originalImage.Height));
 

@@ -62,7 +62,6 @@ namespace MelleDor
             }
             SetContentView(Resource.Layout.lvlayoutRefresh);
             View view = GetContentView();
-            var me = this;
 
             LinearLayout ll = (LinearLayout)view.FindViewById(Resource.Id.lvlayoutRefreshll);
             InitializeHeaderTitle(false);
@@ -116,7 +115,7 @@ namespace MelleDor
                             ShowProgress(TranslationManager.Translate("Exercise results title"), TranslationManager.Translate("Loading"), false);
                         }
                         Intent intent = new Intent();
-                        intent.SetClass(me, typeof(EExerciseResult));
+                        intent.SetClass(this, typeof(EExerciseResult));
                         intent.PutExtra("program", ((IProgramResult)tag).GetId());
                         intent.PutExtra("title", ((IProgramResult)tag).GetTitle());
                         intent.PutExtra("type", ((IProgramResult)tag).GetResultType());
@@ -155,7 +154,7 @@ namespace MelleDor
                                     {
                                         // The choice is stored on the account and saved, so later
                                         // screens and the next LoadResultList use this client.
-                                        account.SelectedClientId = (int)client.Id;
+                                        account.SelectedClientId = client.Id;
                                         AccountManager.Save(account);
                                         ShowProgress(TranslationManager.Translate("Exercise results title"), TranslationManager.Translate("Loading"), true);
                                         service = new ResultsService(account);

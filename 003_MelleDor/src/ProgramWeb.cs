@@ -279,7 +279,7 @@ namespace MelleDor
 			Intent i = new Intent(this, typeof(AlarmReceiver));
 			PendingIntent pendingIntent = PendingIntent.GetBroadcast(this, requestId, i, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
-			AlarmManager alarmManager = (AlarmManager)GetSystemService(AlarmChannelID);
+			AlarmManager alarmManager = (AlarmManager)GetSystemService(Context.AlarmService);
 			alarmManager.Cancel(pendingIntent);
 		}
 
@@ -299,7 +299,7 @@ namespace MelleDor
 				
 			PendingIntent pendingIntent = PendingIntent.GetBroadcast(ctx, requestId, i, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
-			AlarmManager alarmManager = (AlarmManager)ctx.GetSystemService(AlarmChannelID);
+			AlarmManager alarmManager = (AlarmManager)ctx.GetSystemService(Context.AlarmService);
 
 			alarmManager.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + (long)seconds * 1000, pendingIntent);
 		}
@@ -796,7 +796,7 @@ namespace MelleDor
 		public void MenuAction()
 		{
 			RunOnUiThread(() => {
-				((INavigationBarActivity)this).OpenMenu();
+				OpenMenu();
 			});
 		}
 

@@ -42,11 +42,11 @@ namespace MelleDor
             d.GetMetrics(metrics);
             // Density is pixels per dp, so 100 dp on a density of 2.75 gives Math.Round(275) = 275
             // pixels.
-            int rgb = (int)(Math.Round(metrics.Density * dp));
+            int pixels = (int)(Math.Round(metrics.Density * dp));
             wm.Dispose();
             d.Dispose();
             metrics.Dispose();
-            return rgb;
+            return pixels;
         }
 
         public static void HideTitleAndActionBar(Activity activity)

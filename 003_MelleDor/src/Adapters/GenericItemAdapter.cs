@@ -257,7 +257,7 @@ namespace MelleDor.Adapters {
     /// </summary>
     class SuggestionsFilter : Android.Widget.Filter {
 
-        GenericItemAdapter a;
+        GenericItemAdapter adapter;
         Java.Lang.Object[] matchObjects;
         /// <summary>
         /// The items of the last filter run, which PublishResults shows.
@@ -274,7 +274,7 @@ namespace MelleDor.Adapters {
         Android.App.Activity activity;
 
         public SuggestionsFilter(GenericItemAdapter adapter, Activity context) {
-            a = adapter;
+            this.adapter = adapter;
             activity = context;
         }
 
@@ -284,12 +284,12 @@ namespace MelleDor.Adapters {
                 if (constraint != null) {
                     string searchFor = constraint.ToString().ToLower();
                     IEnumerable<GenericItem> result = null;
-                    if (a.DateFilterOnLine2) {
+                    if (adapter.DateFilterOnLine2) {
                         Match match = dayMonth.Match(searchFor);
                         // Day/month input is matched as typed against Line2, without lowering
                         // Line2.
                         if (match.Success) {
-                            result = from i in a.items
+                            result = from i in adapter.items
                                      where i.Line2 != null && i.Line2.IndexOf(searchFor) >= 0
                                      select i;
                         } else if (yearMonth.Match(searchFor).Success) {
@@ -297,19 +297,19 @@ namespace MelleDor.Adapters {
                             // Turns "202403" into "3-2024": leading zeros are trimmed from the
                             // month so it matches month-year text in Line2.
                             string datesearch = match.Value.SafeSubString(4, 2).TrimStart('0') + "-" + match.Value.SafeSubString(0, 4);
-                            result = from i in a.items
+                            result = from i in adapter.items
                                      where i.Line2 != null && i.Line2.IndexOf(datesearch) >= 0
                                      select i;
                         } else {
                             // Otherwise a case-insensitive search on Line1 only.
-                            result = from i in a.items
+                            result = from i in adapter.items
                                      where i.Line1 != null && i.Line1.ToLower().IndexOf(searchFor) >= 0
                                      select i;
                         }
                     } else {
                         // With date filtering off, text is searched in both lines
                         // case-insensitively.
-                        result = from i in a.items
+                        result = from i in adapter.items
                                  where (i.Line1 != null && i.Line1.ToLower().IndexOf(searchFor) >= 0) || (i.Line2 != null && i.Line2.ToLower().IndexOf(searchFor) >= 0)
                                  select i;
                     }
@@ -356,9 +356,9 @@ namespace MelleDor.Adapters {
                     return;
                 }
                 if (matchList != null) {
-                    a.matchItems = matchList;
+                    adapter.matchItems = matchList;
                 }
-                a.NotifyDataSetChanged();
+                adapter.NotifyDataSetChanged();
             });
         }
     }
