@@ -118,24 +118,24 @@ namespace MelleDor
                 notificationRowLayout.Visibility = ViewStates.Gone;
             }
 
-            int resourceImageView = Resources.GetIdentifier("ic_tijd_white", "drawable", PackageName);
-            FindViewById<ImageView>(Resource.Id.imageview_timeIcon).SetImageDrawable(ContextCompat.GetDrawable(this, resourceImageView));
+            int drawableId = Resources.GetIdentifier("ic_tijd_white", "drawable", PackageName);
+            FindViewById<ImageView>(Resource.Id.imageview_timeIcon).SetImageDrawable(ContextCompat.GetDrawable(this, drawableId));
             
-            resourceImageView = Resources.GetIdentifier("ic_reminder_white", "drawable", PackageName);
-            FindViewById<ImageView>(Resource.Id.imageview_reminderIcon).SetImageDrawable(ContextCompat.GetDrawable(this, resourceImageView));
+            drawableId = Resources.GetIdentifier("ic_reminder_white", "drawable", PackageName);
+            FindViewById<ImageView>(Resource.Id.imageview_reminderIcon).SetImageDrawable(ContextCompat.GetDrawable(this, drawableId));
             
             // The drawable names depend on the brand colour name, so a drawable must exist for
             // each brand colour.
-            resourceImageView = Resources.GetIdentifier("ic_persoon_" + AppConfig.Current.GetBrand2ColorName(), "drawable", PackageName);
-            FindViewById<ImageView>(Resource.Id.imageView_practitionerIcon).SetImageDrawable(ContextCompat.GetDrawable(this, resourceImageView));
+            drawableId = Resources.GetIdentifier("ic_persoon_" + AppConfig.Current.GetBrand2ColorName(), "drawable", PackageName);
+            FindViewById<ImageView>(Resource.Id.imageView_practitionerIcon).SetImageDrawable(ContextCompat.GetDrawable(this, drawableId));
             
-            resourceImageView = Resources.GetIdentifier("ic_contact_" + AppConfig.Current.GetBrand2ColorName(), "drawable", PackageName);
+            drawableId = Resources.GetIdentifier("ic_contact_" + AppConfig.Current.GetBrand2ColorName(), "drawable", PackageName);
             iconRescheduleAppointment = FindViewById<ImageView>(Resource.Id.image_view_icon_reschedule_appointment);
-            iconRescheduleAppointment.SetImageDrawable(ContextCompat.GetDrawable(this, resourceImageView));
+            iconRescheduleAppointment.SetImageDrawable(ContextCompat.GetDrawable(this, drawableId));
 
-            var LL = FindViewById<LinearLayout>(Resource.Id.text_address_Layout);
-            LL.Clickable = true;
-            LL.Click += GoogleMapsButtonClicked;
+            var addressLayout = FindViewById<LinearLayout>(Resource.Id.text_address_Layout);
+            addressLayout.Clickable = true;
+            addressLayout.Click += GoogleMapsButtonClicked;
 
             appointmentMoveContainer = FindViewById<LinearLayout>(Resource.Id.layout_move_appointment_text);
             appointmentMoveContainer.Clickable = true;
@@ -252,7 +252,7 @@ namespace MelleDor
             StartActivity(intent);
         }
 
-        protected void CallPhone(Object server, EventArgs args)
+        protected void CallPhone(Object sender, EventArgs args)
         {
             if (appointment == null)
                 return;
@@ -661,11 +661,11 @@ namespace MelleDor
             {
                 // The server is asked for an image 200 dp square, converted to the device's
                 // pixels.
-                var d = ScreenUtils.DpToPixels(200);
-                var h = ScreenUtils.DpToPixels(200);
+                var width = ScreenUtils.DpToPixels(200);
+                var height = ScreenUtils.DpToPixels(200);
                 AdvanchedWebClient.GetImage(
                     account,
-                    Webservice.ServerUrl + practitioner.PictureUrl + "?width=" + d + "&height=" + h,
+                    Webservice.ServerUrl + practitioner.PictureUrl + "?width=" + width + "&height=" + height,
                     (sender, args) =>
                     {
                         RunOnMyUIThread(() =>
@@ -773,10 +773,10 @@ namespace MelleDor
 
                 // The default content frame background is cleared, so only the inflated layout's
                 // own background shows.
-                View b1 = mBottomDialogNotificationAction.FindViewById<AndroidX.AppCompat.Widget.ContentFrameLayout>(Android.Resource.Id.Content);
-                if (b1 != null)
+                View contentFrame = mBottomDialogNotificationAction.FindViewById<AndroidX.AppCompat.Widget.ContentFrameLayout>(Android.Resource.Id.Content);
+                if (contentFrame != null)
                 {
-                    b1.Background = null;
+                    contentFrame.Background = null;
                 }
 
                 //"Mobiel" | "Vast"

@@ -201,9 +201,9 @@ namespace MelleDor
                         };
 
                         var selected = account.GetSelectedPractitioner();
-                        var text = (@selected != null)
-                                    && @selected.Id != account.Id
-                                   ? GetString(Resource.String.practitioner_agenda_from, @selected.Name)
+                        var text = (selected != null)
+                                    && selected.Id != account.Id
+                                   ? GetString(Resource.String.practitioner_agenda_from, selected.Name)
                                    : GetString(Resource.String.practitioner_agenda);
                         RunOnUiThread(() =>
                         {

@@ -58,7 +58,7 @@ namespace MelleDor
             }
             // The appointment is looked up in the active account; a null result from Get is passed
             // into Init unchanged.
-            var app = AppointmentManager.Get(AccountManager.GetActiveAccount(), appointmentId);
+            var appointment = AppointmentManager.Get(AccountManager.GetActiveAccount(), appointmentId);
             MoveAppPage = new MoveAppointmentPage();
             var color = HeaderBackgroundColor.ToColor();
             MoveAppPage.SetHeaderColor(color);
@@ -72,7 +72,7 @@ namespace MelleDor
 
             // The page calls back into the activity to open the contact screen or to report that
             // the appointment was moved.
-            MoveAppPage.Init(app, new Action(GotoContact), new Action(AppointmentMoved));
+            MoveAppPage.Init(appointment, GotoContact, AppointmentMoved);
             HideProgress();
         }
 

@@ -75,9 +75,9 @@ namespace MelleDor
             this.patientPhone = base.FindViewById<TextView>(Resource.Id.patientPhone);
             this.patientMobilePhone = base.FindViewById<TextView>(Resource.Id.patientMobilePhone);
             this.googleMapsButton = _content.FindViewById<TextView>(Resource.Id.PractitionerAppointment_Address); 
-            this.googleMapsButton.Click += new EventHandler(this.GoogleMapsButtonClicked);
-            this.patientPhone.Click += new EventHandler(this.PatientPhoneClicked);
-            this.patientMobilePhone.Click += new EventHandler(this.PatientMobilePhoneClicked);
+            this.googleMapsButton.Click += this.GoogleMapsButtonClicked;
+            this.patientPhone.Click += this.PatientPhoneClicked;
+            this.patientMobilePhone.Click += this.PatientMobilePhoneClicked;
             me = this;
             // Without an "id" extra this is -1, and UpdateScreenData then loads nothing.
             this.id = base.Intent.GetIntExtra("id", -1);
@@ -192,7 +192,7 @@ namespace MelleDor
                             TextView appointmentDurationText = this._content.FindViewById<TextView>(Resource.Id.PractitionerAppointment_AppointmentDuration);
                             appointmentDurationText.Text = this.appointment.Duration.MinutesToTime("");
 
-                            TextView AppointmentRoomTextView = ((Activity)this).FindViewById<TextView>(Resource.Id.PractitionerAppointment_AppointmentRoom);
+                            TextView AppointmentRoomTextView = FindViewById<TextView>(Resource.Id.PractitionerAppointment_AppointmentRoom);
                             if (!String.IsNullOrWhiteSpace(appointment.Room))
                             {
                                 AppointmentRoomTextView.Text = string.Format("Ruimte {0}", appointment.Room);
@@ -203,7 +203,7 @@ namespace MelleDor
                                 AppointmentRoomTextView.Visibility = ViewStates.Gone;
                             }
 
-                            TextView appointmentTypeText = ((Activity)this).FindViewById<TextView>(Resource.Id.PractitionerAppointment_AppointmentType);
+                            TextView appointmentTypeText = FindViewById<TextView>(Resource.Id.PractitionerAppointment_AppointmentType);
                             appointmentTypeText.Text = appointment.LocationType.ToString();
 
                             // Only the managed wrappers are disposed; the views stay in the
@@ -217,8 +217,8 @@ namespace MelleDor
 
 
 
-                            TextView locationText = ((Activity)this).FindViewById<TextView>(Resource.Id.PractitionerAppointment_Address);
-                            LinearLayout locationRow = ((Activity)this).FindViewById<LinearLayout>(Resource.Id.row_pract_app_map);
+                            TextView locationText = FindViewById<TextView>(Resource.Id.PractitionerAppointment_Address);
+                            LinearLayout locationRow = FindViewById<LinearLayout>(Resource.Id.row_pract_app_map);
                             // Shown by default and hidden below when there is no usable address.
                             locationRow.Visibility = ViewStates.Visible;
 
@@ -250,7 +250,7 @@ namespace MelleDor
                             locationRow.Dispose();
 
 
-                            TextView patientNameTextView = ((Activity)this).FindViewById<TextView>(Resource.Id.PractitionerAppointment_PatientName); ;
+                            TextView patientNameTextView = FindViewById<TextView>(Resource.Id.PractitionerAppointment_PatientName);
                             patientNameTextView.Text = appointment.ClientName;
 
 
@@ -333,8 +333,8 @@ namespace MelleDor
                 // '&' are escaped), so the query stays one URI component.
                 str = str.Replace(" ", "+");
                 Android.Net.Uri geoLocation = Android.Net.Uri.Parse(str);
-                Intent intent2 = new Intent("android.intent.action.VIEW", geoLocation);
-                this.StartActivity(intent2);
+                Intent intent = new Intent(Intent.ActionView, geoLocation);
+                this.StartActivity(intent);
             }
         }
 
@@ -344,7 +344,7 @@ namespace MelleDor
                 Android.Net.Uri uri = Android.Net.Uri.Parse(string.Format("tel:{0}", this.appointment.ClientPhone));
                 // ACTION_DIAL only fills in the number in the dialer, so no call permission is
                 // needed.
-                Intent intent = new Intent("android.intent.action.DIAL");
+                Intent intent = new Intent(Intent.ActionDial);
                 intent.SetData(uri);
                 this.StartActivity(intent);
             }
@@ -355,7 +355,7 @@ namespace MelleDor
             if (!String.IsNullOrEmpty(this.appointment.ClientMobile))
             {
                 Android.Net.Uri uri = Android.Net.Uri.Parse(string.Format("tel:{0}", this.appointment.ClientMobile));
-                Intent intent = new Intent("android.intent.action.DIAL");
+                Intent intent = new Intent(Intent.ActionDial);
                 intent.SetData(uri);
                 this.StartActivity(intent);
             }

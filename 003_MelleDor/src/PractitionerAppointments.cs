@@ -216,7 +216,7 @@ namespace MelleDor
             if (appointments == null)
                 throw new ArgumentNullException("appointments");
 
-            var twee = AppConfig.Current.GetListIconFgColorName();
+            var iconColorName = AppConfig.Current.GetListIconFgColorName();
 
             RunOnMyUIThread(() =>
             {
@@ -240,7 +240,7 @@ namespace MelleDor
                     Line1 = a.ClientName,
                     Line2 = GetSecondLine(a),
                     Time = a.StartDate.ToMyShortTime(),
-                    Icon = Resources.GetIdentifier(string.Format("ic_afspraken_{0}_{1}", twee, (int)a.LocationType), "drawable", PackageName),
+                    Icon = Resources.GetIdentifier(string.Format("ic_afspraken_{0}_{1}", iconColorName, (int)a.LocationType), "drawable", PackageName),
                     Tag = a,
                     Excluded = a.Excluded
                 }).ToList();
@@ -254,7 +254,7 @@ namespace MelleDor
                         Line1 = TranslationManager.Translate("No appointments"),
                         Line2 = TranslationManager.Translate("No appointments description"),
                         Time = "",
-                        Icon = Resources.GetIdentifier(string.Format("ic_afspraken_{0}_{1}", twee, 0), "drawable", PackageName),
+                        Icon = Resources.GetIdentifier(string.Format("ic_afspraken_{0}_{1}", iconColorName, 0), "drawable", PackageName),
                         Tag = null
 
                     };
@@ -320,7 +320,7 @@ namespace MelleDor
 
             this.listview1 = new PullToRefreshListView(this);
 
-            using (var d = AndroidX.Core.Content.ContextCompat.GetDrawable((Android.Content.Context)this, Resource.Drawable.transparent))
+            using (var d = AndroidX.Core.Content.ContextCompat.GetDrawable(this, Resource.Drawable.transparent))
             {
                 listview1.Divider = d;
             }
@@ -331,7 +331,7 @@ namespace MelleDor
             listview1.Refresh += RefreshCurrentDate;
 
             this.listview2 = new PullToRefreshListView(this);
-            using (var d = AndroidX.Core.Content.ContextCompat.GetDrawable((Android.Content.Context)this, Resource.Drawable.transparent))
+            using (var d = AndroidX.Core.Content.ContextCompat.GetDrawable(this, Resource.Drawable.transparent))
             {
                 listview2.Divider = d;
             }
@@ -355,7 +355,7 @@ namespace MelleDor
         /// The argument is ignored. It exists so the method matches the list Refresh event, which
         /// passes a string.
         /// </summary>
-        void RefreshCurrentDate(string newOwner)
+        void RefreshCurrentDate(string lastUpdated)
         {
             ShowProgress(TranslationManager.Translate("Menu Appointments"), TranslationManager.Translate("Loading"), false);
             var selected = account.GetSelectedPractitioner();
@@ -461,11 +461,11 @@ namespace MelleDor
 
         string GetAppointmentReadableDate(DateTime date)
         {
-            // The day is checked against five seconds ago, despite the variable name. Only
-            // DayOfYear is compared, so the same day in another year also counts as today.
-            var previousTenSeconds = DateTime.Now.Subtract(new TimeSpan(0, 0, 5));
+            // The day is checked against five seconds ago. Only DayOfYear is compared, so the same
+            // day in another year also counts as today.
+            var fiveSecondsAgo = DateTime.Now.Subtract(new TimeSpan(0, 0, 5));
 
-            if (date.DayOfYear == previousTenSeconds.DayOfYear)
+            if (date.DayOfYear == fiveSecondsAgo.DayOfYear)
             {
                 return date.ToMyShortTime();
             }

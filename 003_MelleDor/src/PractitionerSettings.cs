@@ -74,8 +74,8 @@ namespace MelleDor
             noSettings.Visibility = ViewStates.Gone;
 
             //setup header fields
-            LinearLayout changePractitioner = _content.FindViewById<LinearLayout>(Resource.Id.photoBox);
-            changePractitioner.Clickable = true;
+            LinearLayout photoBox = _content.FindViewById<LinearLayout>(Resource.Id.photoBox);
+            photoBox.Clickable = true;
             editPhoto = _content.FindViewById<TextView>(Resource.Id.editPhotoTitle);
             editPhoto.Text = TranslationManager.Translate("Employee Setting Change Photo");
             photo = _content.FindViewById<ImageView>(Resource.Id.employeeImage);
@@ -90,7 +90,7 @@ namespace MelleDor
             nameFormatInformal.Click += NameFormatChanged;
 
             //Set Click event for Photo
-            changePractitioner.Click += (a, b) =>
+            photoBox.Click += (a, b) =>
             {
                 StartCamera();
             };
@@ -125,10 +125,10 @@ namespace MelleDor
             practice = account.GetPractice();
             licenseType = practice?.LicenseType ?? default(LicenseType);
 
-            SyncDataManager settingsManager = new SyncDataManager(account);
+            SyncDataManager settingsSync = new SyncDataManager(account);
             // The server sync replaces the local settings; when the server has none, an empty
             // container marked dirty is used so the screen still shows and a save can create it.
-            settingsManager.Completed += delegate
+            settingsSync.Completed += delegate
             {
                 SettingsContainer cont = SettingsManager.Get(account);
                 //Create if empty
@@ -141,20 +141,20 @@ namespace MelleDor
                 // Completed comes from a background task; the views are changed on the UI thread.
                 RunOnMyUIThread(UpdateScreen);
             };
-            settingsManager.Sync(SyncFlags.GetSettingsFromServer);
+            settingsSync.Sync(SyncFlags.GetSettingsFromServer);
 
             // The practitioner sync only runs when no local copy exists; when it finishes the
             // screen is redrawn only if the practitioner was found.
             if (practitioner == null)
             {
-                SyncDataManager practitionerManager = new SyncDataManager(account);
-                practitionerManager.Completed += delegate
+                SyncDataManager practitionerSync = new SyncDataManager(account);
+                practitionerSync.Completed += delegate
                 {
                     practitioner = PractitionerManager.Get(account, account.Id);
                     if (practitioner != null)
                         RunOnMyUIThread(UpdateScreen);
                 };
-                practitionerManager.Sync(SyncFlags.GetPractitionerForAccount);
+                practitionerSync.Sync(SyncFlags.GetPractitionerForAccount);
             }
 
             //update screen
@@ -237,7 +237,7 @@ namespace MelleDor
             {
                 if (requestCode == REQ_CODE_GALLERY)
                 {
-                    RunOnMyUIThread(new Action(delegate
+                    RunOnMyUIThread(delegate
                     {
                         // After Android recreated this screen while the gallery was open, no dialog is left.
                         sourceDialog?.Dismiss();
@@ -294,7 +294,7 @@ namespace MelleDor
                                 { useImage.Dispose(); }
                             }
                         }
-                    }));
+                    });
                 }
                 else if (requestCode == REQ_CODE_CAMERA)
                 {
@@ -384,7 +384,7 @@ namespace MelleDor
 
             builder.SetSingleChoiceItems(options, -1, (sender, args) =>
             {
-                RunOnMyUIThread(new Action(delegate
+                RunOnMyUIThread(delegate
                 {
                     // Index 0 is the camera and index 1 the gallery, matching the order of the
                     // options array.
@@ -400,26 +400,26 @@ namespace MelleDor
                             sourceDialog.Hide();
                             break;
                     }
-                }));
+                });
             });
 
             builder.SetCancelable(true);
-            builder.SetNegativeButton(TranslationManager.Translate("Button cancel"), delegate (object sender, DialogClickEventArgs EventArgs) { });
+            builder.SetNegativeButton(TranslationManager.Translate("Button cancel"), delegate (object sender, DialogClickEventArgs e) { });
             sourceDialog = builder.Create();
             sourceDialog.Show();
         }
 
         private void UseCameraAsSource()
         {
-            Intent intent3 = new Intent("android.media.action.IMAGE_CAPTURE");
-            // "output" tells the camera app where to write the full-size picture, which
+            Intent intent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
+            // ExtraOutput tells the camera app where to write the full-size picture, which
             // OnActivityResult then reads back.
-            intent3.PutExtra("output", imageUri);
+            intent.PutExtra(Android.Provider.MediaStore.ExtraOutput, imageUri);
 
             try
             {
                 //Open camera
-                this.StartActivityForResult(intent3, REQ_CODE_CAMERA);
+                this.StartActivityForResult(intent, REQ_CODE_CAMERA);
             }
             catch (Exception ex)
             {
@@ -429,22 +429,22 @@ namespace MelleDor
 
         private void UseGalleryAsSource()
         {
-            RunOnMyUIThread(new Action(delegate
+            RunOnMyUIThread(delegate
             {
-                Intent intent3 = new Intent();
-                intent3.SetType("image/*");
-                intent3.SetAction("android.intent.action.GET_CONTENT");
-                intent3.PutExtra("output", imageUri);
+                Intent intent = new Intent();
+                intent.SetType("image/*");
+                intent.SetAction(Intent.ActionGetContent);
+                intent.PutExtra(Android.Provider.MediaStore.ExtraOutput, imageUri);
 
                 try
                 {
-                    this.StartActivityForResult(Intent.CreateChooser(intent3, "Selecteer foto"), REQ_CODE_GALLERY);
+                    this.StartActivityForResult(Intent.CreateChooser(intent, "Selecteer foto"), REQ_CODE_GALLERY);
                 }
                 catch (Exception ex)
                 {
                     MelleDor.GaltatoToast.ShowToast(this, "Foutmelding C) " + ex.Message, Android.Graphics.Color.Transparent, Android.Graphics.Color.Transparent, null, ToastLength.Long);
                 }
-            }));
+            });
         }
 
         /// <summary>
