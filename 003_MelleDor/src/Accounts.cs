@@ -132,12 +132,12 @@ namespace MelleDor
 
                         item.Click += (sender, e) =>
                         {
-                            var agendaItem = (TableLayout)sender;
-                            if (agendaItem != null)
+                            var tile = (TableLayout)sender;
+                            if (tile != null)
                             {
                                 // Accounts added or removed after rendering are not seen until the
                                 // next resume rebuilds the tiles.
-                                var match = accounts.Where(o => o.Id == (int)agendaItem.Tag).FirstOrDefault();
+                                var match = accounts.Where(o => o.Id == (int)tile.Tag).FirstOrDefault();
                                 if (match != null)
                                 {
                                     // Set active account

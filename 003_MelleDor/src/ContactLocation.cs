@@ -12,14 +12,12 @@ using MelleDor.Activities;
 using MelleDor.BL.Managers;
 using MelleDor.Helpers;
 using Android.Webkit;
-using Android.Widget;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 using Android.Graphics;
 using Android.Net;
-using Android.Graphics.Drawables;
 
 namespace MelleDor
 {
@@ -262,12 +260,12 @@ namespace MelleDor
                 // gives (-20, -60, 20, 0).
                 shadow.SetBounds(-shadow.IntrinsicWidth / 2, -shadow.IntrinsicHeight, shadow.IntrinsicWidth / 2,
                     0);
-                using (var bitmap = new Canvas())
+                using (var canvas = new Canvas())
                 using (var bm = Bitmap.CreateBitmap(shadow.IntrinsicWidth, shadow.IntrinsicHeight,
                     Bitmap.Config.Argb8888))
                 {
-                    bitmap.SetBitmap(bm);
-                    shadow.Draw(bitmap);
+                    canvas.SetBitmap(bm);
+                    shadow.Draw(canvas);
                 }
             }
 

@@ -27,7 +27,7 @@ namespace MelleDor
     public class FAQ : BaseActivity
     {
         private View _content;
-        private static Fragment ResultPageFragment;
+        private static Fragment PageFragment;
         private string faqId;
         private string faqLabel;
         private string faqTitle;
@@ -69,9 +69,9 @@ namespace MelleDor
 
             // The Forms page becomes a support fragment hosted by this activity. SetContentView
             // must run first so frame_container exists for the Replace below.
-            ResultPageFragment = c.CreateSupportFragment(this);
+            PageFragment = c.CreateSupportFragment(this);
 
-            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, ResultPageFragment).Commit();
+            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, PageFragment).Commit();
 
             HideProgress();
         }
@@ -141,7 +141,7 @@ namespace MelleDor
     public class BriteraForms : BaseActivity
     {
         private View _content;
-        private static Fragment ResultPageFragment;
+        private static Fragment PageFragment;
 
         public static Core.Pages.Form FormsItem;
 
@@ -167,9 +167,9 @@ namespace MelleDor
 
             // The Forms page becomes a support fragment hosted in frame_container, which is
             // created by SetContentView above.
-            ResultPageFragment = c.CreateSupportFragment(this);
+            PageFragment = c.CreateSupportFragment(this);
 
-            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, ResultPageFragment).Commit();
+            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, PageFragment).Commit();
 
             HideProgress();
         }

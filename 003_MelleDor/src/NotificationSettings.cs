@@ -305,9 +305,9 @@ namespace MelleDor
 
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
-			// A raw result code of -1 is Result.Ok. Any other result, or another request code,
-			// leaves the checkboxes as they are.
-			if ((int)resultCode == -1 && requestCode == PUSH_PERMISSION)
+			// Only Result.Ok for the PUSH_PERMISSION request is handled. Any other result, or another
+			// request code, leaves the checkboxes as they are.
+			if (resultCode == Result.Ok && requestCode == PUSH_PERMISSION)
 			{
 				// Both branches re-derive the app and SMS choices from PushTokenSent rather than
 				// from the returned flag. The declined branch also locks the app options and lets

@@ -14,7 +14,6 @@ using MelleDor.Core.Model;
 using LorroTiaLocalization;
 using AndroidX.Core.Content;
 using AndroidX.Core.Graphics.Drawable;
-using MelleDor.Core;
 using MelleDor.Core.Utils.Web;
 
 namespace MelleDor
@@ -178,7 +177,6 @@ namespace MelleDor
 
 		protected void ClickRequest() {
 			var ar = new AuthenticationManager ();
-			PincodeLost me = this;
 			// On success the lost flag is set and the flipper moves to the final page; screen is
 			// reset to 0 so Back then leaves the activity instead of flipping backwards.
 			ar.VerificationCompleted += (sender1, valid, account, practice, redirect) => {

@@ -47,8 +47,7 @@ namespace MelleDor
             EnableFAQButton();
 
             // Get the FrameLayout views
-            var config = AppConfig.Current;
-            var col = config.GetPincodeBgColorRGB();
+            var col = AppConfig.Current.GetPincodeBgColorRGB();
             LinearLayout enterPinView1 = FindViewById<LinearLayout>(Resource.Id.enterPinView1);
             enterPinView1.SetBackgroundColor(col);
             ImageView logo = enterPinView1.FindViewById<ImageView>(Resource.Id.logo);
@@ -204,13 +203,13 @@ namespace MelleDor
             var header = enterPinView.FindViewById(Resource.Id.header);
             header.Visibility = ViewStates.Gone;
 
-            var ico = AppConfig.Current.GetPincodeFgColorRGB();
+            var color = AppConfig.Current.GetPincodeFgColorRGB();
             
             TextView captionView = (TextView)enterPinView.FindViewById(Resource.Id.caption);
             if (captionView != null)
             {
                 captionView.Text = caption;
-                captionView.SetTextColor(ico);
+                captionView.SetTextColor(color);
             }
 
             if (passwordInputs != null)

@@ -117,9 +117,9 @@ namespace MelleDor
                 };
             }
 
-            var et = FindViewById<Button>(Resource.Id.nextBtn);
-            et.Text = TranslationManager.Translate("Next button");
-            StyleButton(this, et);
+            var nextButton = FindViewById<Button>(Resource.Id.nextBtn);
+            nextButton.Text = TranslationManager.Translate("Next button");
+            StyleButton(this, nextButton);
 
             AuthenticationManager mngr = new AuthenticationManager();
             // screen counts the flipped pages so that Back can return to the form before it leaves
@@ -142,12 +142,12 @@ namespace MelleDor
 
                 // The Next button is disabled while a request is in progress and enabled again
                 // after either outcome, which prevents duplicate requests.
-                RunOnUiThread(() => et.Enabled = true);
+                RunOnUiThread(() => nextButton.Enabled = true);
             };
 
             mngr.RequestFailed += delegate
             {
-                RunOnUiThread(() => et.Enabled = true);
+                RunOnUiThread(() => nextButton.Enabled = true);
                 if (!Connection.HasWifiOrMobile(false))
                 {
                     GaltatoToast.ShowToast(me,
@@ -159,7 +159,7 @@ namespace MelleDor
                     ToastType.Error);
             };
 
-            et.Click += (a, b) =>
+            nextButton.Click += (a, b) =>
             {
                 this.HideSoftKeyboard();
 
@@ -167,7 +167,7 @@ namespace MelleDor
                 // IsNullOrEmpty, so a number made only of spaces is still sent.
                 if (!string.IsNullOrWhiteSpace(dateDisplay.Text) && !string.IsNullOrEmpty(mobileNumber.Text))
                 {
-                    et.Enabled = false;
+                    nextButton.Enabled = false;
                     mngr.RequestVerificationKey(dateDisplay.Text, mobileNumber.Text);
                 }
                 else
@@ -178,7 +178,7 @@ namespace MelleDor
 
             var back = FindViewById<Button>(Resource.Id.goBackBtn);
 
-            ((TextView)back).Text = TranslationManager.Translate("Login Title");
+            back.Text = TranslationManager.Translate("Login Title");
 
             StyleButton(this, back);
 
@@ -224,11 +224,9 @@ namespace MelleDor
             UpdateDisplay();
             dialog.Hide();
 
-            System.Threading.Tasks.TaskFactory task = new System.Threading.Tasks.TaskFactory();
-
             // The short delay lets the dialog close before focus moves, so the keyboard opens on
             // the mobile number field.
-            task.StartNew(() =>
+            new System.Threading.Tasks.TaskFactory().StartNew(() =>
 
             {
 

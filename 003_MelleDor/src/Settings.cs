@@ -231,8 +231,8 @@ namespace MelleDor
 
                 linearLayoutSecondNotificationSettings.Visibility = ViewStates.Visible;
 
-                var imageview2 = FindViewById<TextView>(Resource.Id.textViewTitelECTS);
-                imageview2.Text = TranslationManager.Translate("Notification Settings ActivityReminders");
+                var remindersTitle = FindViewById<TextView>(Resource.Id.textViewTitelECTS);
+                remindersTitle.Text = TranslationManager.Translate("Notification Settings ActivityReminders");
 
                 var imageview3 = FindViewById<ImageView>(Resource.Id.imageviewSecondArrow);
                 imageview3.Visibility = ViewStates.Gone;
@@ -299,7 +299,7 @@ namespace MelleDor
 
                 // Clearing offline data runs off the UI thread. The result label goes back through
                 // RunOnMyUIThread because views may only be touched on the UI thread.
-                Task task = new TaskFactory().StartNew(() =>
+                new TaskFactory().StartNew(() =>
                 {
                     SyncDataManager.ClearOfflineData(account, true);
                     if (ActiveProgram != null)
@@ -477,7 +477,7 @@ namespace MelleDor
 
             ISharedPreferences preferences = GetSharedPreferences("aas", FileCreationMode.Private);
 
-            Task task = new TaskFactory().StartNew(() =>
+            new TaskFactory().StartNew(() =>
             {
                 Thread.Sleep(1000);
                 // Waits 1 s, then checks 101 times about 650 ms apart, roughly 66 s in total. The

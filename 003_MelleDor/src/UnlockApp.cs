@@ -214,9 +214,7 @@ namespace MelleDor
             // and API 11 and below use the plain one.
             if (Build.VERSION.SdkInt == BuildVersionCodes.N)
             {
-                dialogToShow = new AlternativeDateDialog(this, date,
-                new AlternativeDateDialog.OnDateEventHandler(OnDateSet)
-                );
+                dialogToShow = new AlternativeDateDialog(this, date, OnDateSet);
                 dialogToShow.SetCancelable(true);
             }
             else if (Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb)
