@@ -93,12 +93,12 @@ namespace MelleDor.XForms
             viewModel.Title = title;
             // Starts at three rows of 45 (135), matching one round of perRound slots, before any
             // alternatives arrive.
-            listView.HeightRequest = 45 * 3;
+            listView.HeightRequest = 45 * perRound;
             viewModel.Alternatives.CollectionChanged += (sender, e) =>
             {
                 // The list grows with its rows (45 each) until it holds six; past six the height
                 // stays put and the list scrolls, with ScrollTo keeping the newest slot in view.
-                if (viewModel.Alternatives.Count <= 3 * 2)
+                if (viewModel.Alternatives.Count <= perRound * 2)
                     listView.HeightRequest = 45 * viewModel.Alternatives.Count;
 
                 // Runs after every change to Alternatives, so Last() would throw if the collection

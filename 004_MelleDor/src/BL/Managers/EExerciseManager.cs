@@ -363,9 +363,9 @@ namespace MelleDor.BL.Managers
                 (object sender, AdvanchedWebClient.WebResponseEventArgs args) =>
                 {
 
-                    if (args.Object is JsonError error1)
+                    if (args.Object is JsonError jsonError)
                     {
-                        Console.WriteLine(error1.Exception);
+                        Console.WriteLine(jsonError.Exception);
                     }
 
                     error?.Invoke();

@@ -35,9 +35,7 @@ namespace MelleDor.BL.Managers
                     return Cache[id];
                 } else {
 
-					var data = GlobalStateStorageRepository.Get(id);
-
-                    Cache[id] = data;
+                    Cache[id] = GlobalStateStorageRepository.Get(id);
                     return Cache[id];
                 }
             }

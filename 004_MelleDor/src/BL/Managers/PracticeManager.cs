@@ -28,8 +28,7 @@ namespace MelleDor.BL.Managers
                 }
             }
             // The fallback reads the repository only; the cache is filled whole by GetAll.
-            var practice2 = PracticeRepository.Get(id);
-            return practice2;
+            return PracticeRepository.Get(id);
 
         }
 

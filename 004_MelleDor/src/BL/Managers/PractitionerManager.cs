@@ -25,9 +25,8 @@ namespace MelleDor.BL.Managers
         /// <returns>Returns all Practitioner objects found for the given account.</returns>
         public static IList<Practitioner> GetAll(Account account)
         {
-			var v = new List<Practitioner> (PractitionerRepository.GetAll (account));
             // Ordered by Name, like the client list.
-            return v.OrderBy(o => o.Name).ToList();
+            return PractitionerRepository.GetAll(account).OrderBy(o => o.Name).ToList();
         }
 
         /// <param name="account">An Account object containing the account properties to use for authentication.</param>
@@ -78,8 +77,7 @@ namespace MelleDor.BL.Managers
 				(sender, args) => 
 				{
 					// The direct cast throws if the reply object is not a boolean.
-					var resultValue = (bool)args.Object;
-					if (resultValue) {
+					if ((bool)args.Object) {
 						// Get the updated version & save it:
 						DownloadUpdatedPractitioner (account, success, failed);
 					} else {
@@ -161,9 +159,9 @@ namespace MelleDor.BL.Managers
         {
 			AdvanchedWebClient.GetJson<Practitioner>(account,
                 Webservice.BaseUrlV1 + "/practitioner/" + practitionerId.ToString(),
-				(sender2, args2) => 
+				(sender, args) => 
 				{
-					var practitioner = args2.Object as Practitioner;
+					var practitioner = args.Object as Practitioner;
 					if (practitioner != null) {
 						Save (account, practitioner);
 						if (success != null) {

@@ -329,9 +329,9 @@ namespace MelleDor.BL.Managers
 
                     // Logs the underlying exception when the failure carries a JsonError; error is
                     // invoked either way.
-                    if (args.Object is JsonError error1)
+                    if (args.Object is JsonError jsonError)
                     {
-                        Console.WriteLine(error1.Exception);
+                        Console.WriteLine(jsonError.Exception);
                     }
 
                     error?.Invoke();

@@ -56,8 +56,7 @@ namespace MelleDor.BL.Managers
                     // callers.
                     return cache[account.Id];
                 } else {
-					var list = new List<ProgramResult> (ProgramResultRepository.GetAll (account));
-                    cache[account.Id] = list;
+                    cache[account.Id] = new List<ProgramResult> (ProgramResultRepository.GetAll (account));
 				}
                 return cache[account.Id];
             }

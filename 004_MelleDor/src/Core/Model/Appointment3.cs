@@ -300,7 +300,7 @@ namespace MelleDor.Core.Model {
 
 			// Equality is decided by the hash alone, so two different appointments with colliding
 			// hashes count as equal.
-			return ((Appointment3)obj).GetHashCode().Equals(GetHashCode());
+			return obj.GetHashCode().Equals(GetHashCode());
 		}
 
 		/// <summary>
@@ -308,13 +308,13 @@ namespace MelleDor.Core.Model {
 		/// number and city all null give ", " which trims to empty and returns "Onbekend".
 		/// </summary>
 		public string GetClientAddress(bool enter=false) {
-			var hn = ClientCity;
+			var city = ClientCity;
 
 			if (enter) {
-				hn = Environment.NewLine + hn;
+				city = Environment.NewLine + city;
 			}
 
-			var addr = string.Format("{0} {1}, {2}", ClientAddress, ClientHouseNumber, hn);
+			var addr = string.Format("{0} {1}, {2}", ClientAddress, ClientHouseNumber, city);
 			// Trims stray commas and spaces left by empty parts at either end; a new line before
 			// the city is not trimmed.
 			addr = addr.Trim(new char[] {',', ' '});

@@ -198,9 +198,7 @@ namespace MelleDor.Core.Model
                             locationIDs.Add(loc.Id);
                         }
 
-                        string ids = string.Join(",", locationIDs.ToArray());
-
-                        LocationIDs = ids;
+                        LocationIDs = string.Join(",", locationIDs.ToArray());
                     }
                     // Locations are saved as a side effect of parsing; LocationIDs keeps only
                     // their Ids, e.g. "3,7,12". The save is outside the lock: the database holds

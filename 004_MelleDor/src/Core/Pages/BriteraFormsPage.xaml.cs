@@ -30,8 +30,7 @@ namespace MelleDor.Core.Pages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            bool fromTap = true;
-            await vm.LoadData(fromTap);
+            await vm.LoadData(fromTap: true);
         }
 
         /// <summary>
