@@ -28,10 +28,10 @@ namespace Android.StandIn
 			}
 		}
 
-		/// <summary>The app's Android resources folder (layout/, values/, drawable/, raw/), e.g. 003_MelleDor/Resources.</summary>
+		/// <summary>The app's Android resources folder (layout/, values/, drawable/, raw/), e.g. MelleDor/Resources.</summary>
 		public static string ResourcesFolder { get; set; }
 
-		/// <summary>The app's assets folder (Assets.Open reads here), e.g. 003_MelleDor/Assets.</summary>
+		/// <summary>The app's assets folder (Assets.Open reads here), e.g. MelleDor/Assets.</summary>
 		public static string AssetsFolder { get; set; }
 
 		/// <summary>The app's generated resource class (e.g. typeof(MelleDor.Resource)) with nested Id, Layout, String ... classes.</summary>

@@ -1,7 +1,7 @@
 #pragma warning disable 1591
 //------------------------------------------------------------------------------
 // Resource ids of the app, kept by hand like Xamarin's committed Resource.designer.cs.
-// Every Resource.<Kind>.<name> that the code in 003_MelleDor/src and 004_MelleDor/src names
+// Every Resource.<Kind>.<name> that the code in MelleDor/src names
 // is here; the files under Resources/ carry the same names (layout/<name>.xml,
 // drawable/<name>.png, values/*.xml ...). Values follow aapt's ranges for an app package.
 //------------------------------------------------------------------------------
